@@ -1,0 +1,10 @@
+namespace Valvavel.Core.Presentation.UniversalDataBinding
+{
+    /// <summary>
+    /// A view exposing its data binding component.
+    /// </summary>
+    public interface IViewBase
+    {
+        DataBindingComponent DataBindingComponent { get; }
+    }
+}

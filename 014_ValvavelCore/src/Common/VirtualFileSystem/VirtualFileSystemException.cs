@@ -1,0 +1,37 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Valvavel.Core.Common.VirtualFileSystem
+{
+	/// <summary>
+	/// 	Represents an exception for virtual filespaces
+	/// </summary>
+	[Serializable]
+	public class VirtualFileSystemException : Exception
+	{
+		/// <summary>
+		/// 	Iinitializes a new instance of the <code>VirtualFileSystemException</code> class
+		/// </summary>
+		public VirtualFileSystemException() {}
+
+		/// <summary>
+		/// 	Iinitializes a new instance of the <code>VirtualFileSystemException</code> class
+		/// </summary>
+		/// <param name="message">Message of exception</param>
+		public VirtualFileSystemException(string message) : base(message) {}
+
+		/// <summary>
+		/// 	Iinitializes a new instance of the <code>VirtualFileSystemException</code> class
+		/// </summary>
+		/// <param name="message">Message of exception</param>
+		/// <param name="innerException">Inner exception</param>
+		public VirtualFileSystemException(string message, Exception innerException) : base(message, innerException) {}
+
+		/// <summary>
+		/// 	Protected constructor needed for serialization purpose
+		/// </summary>
+		/// <param name="info">SerialisationInfo</param>
+		/// <param name="context">StreamingContext</param>
+		protected VirtualFileSystemException(SerializationInfo info, StreamingContext context) : base(info, context) {}
+	}
+}

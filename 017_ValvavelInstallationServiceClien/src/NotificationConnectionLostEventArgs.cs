@@ -1,0 +1,11 @@
+namespace Valvavel.InstallationService.Client
+{
+    using System;
+
+    /// <summary>
+    /// contains NotificationConnectionLost event args
+    /// </summary>
+    public class NotificationConnectionLostEventArgs : EventArgs
+    {
+    }
+}
