@@ -27,17 +27,17 @@ namespace VALVAVEL.Core.Diagnostics.TrackingV4
         {
             string[] components = line.Split('|');
             // A time field that is not an integer makes this throw FormatException.
-            long thisTime = long.Parse(components[(int) Indexes.Time], CultureInfo.InvariantCulture); //cannot use local culture as the milliseconds received by remote tests are always in US!
+            long thisTime = long.Parse(components[(int) TrackInfos.Timestamp], CultureInfo.InvariantCulture); //cannot use local culture as the milliseconds received by remote tests are always in US!
 
             long lastUpdateTime;
 
-            string messageTrackType = components[(int) Indexes.TrackType];
+            string messageTrackType = components[(int) TrackInfos.State];
 
             if (messageTrackType == _start)
             {
                 // A repeated start with the same relation id overwrites the earlier start time.
                 // The handler always gets zero elapsed here.
-                UpdateValue(TrackTypes.Start, components[(int) Indexes.TrackerName], components[(int) Indexes.TrackMessageRelationID], thisTime, out lastUpdateTime);
+                UpdateValue(TrackTypes.Start, components[(int) TrackInfos.Logger], components[(int) TrackInfos.Relation], thisTime, out lastUpdateTime);
                 handler(TrackTypes.Initial, line, 0);
             }
             else if (messageTrackType == _check)
@@ -45,11 +45,11 @@ namespace VALVAVEL.Core.Diagnostics.TrackingV4
                 // A check is measured from the previous check of the same relation, else from its
                 // start. Its time is stored either way, so start 1000, check 1500, check 1800
                 // reports Start 500, then Check 300.
-                if (UpdateValue(TrackTypes.Check, components[(int) Indexes.TrackerName], components[(int) Indexes.TrackMessageRelationID], thisTime, out lastUpdateTime))
+                if (UpdateValue(TrackTypes.Check, components[(int) TrackInfos.Logger], components[(int) TrackInfos.Relation], thisTime, out lastUpdateTime))
                 {
                     handler(TrackTypes.Check, line, thisTime - lastUpdateTime);
                 }
-                else if (FindValue(TrackTypes.Start, components[(int) Indexes.TrackerName], components[(int) Indexes.TrackMessageRelationID], out lastUpdateTime))
+                else if (FindValue(TrackTypes.Start, components[(int) TrackInfos.Logger], components[(int) TrackInfos.Relation], out lastUpdateTime))
                 {
                     handler(TrackTypes.Start, line, thisTime - lastUpdateTime);
                 }
@@ -61,12 +61,12 @@ namespace VALVAVEL.Core.Diagnostics.TrackingV4
                 // A stop can reach the handler twice: once for time since the last check, then for
                 // time since the start or as Unrelated. Continuing the example, a stop at 2000
                 // reports Check 200, then Start 1000.
-                if (FindValue(TrackTypes.Check, components[(int) Indexes.TrackerName], components[(int) Indexes.TrackMessageRelationID], out lastUpdateTime))
+                if (FindValue(TrackTypes.Check, components[(int) TrackInfos.Logger], components[(int) TrackInfos.Relation], out lastUpdateTime))
                 {
                     handler(TrackTypes.Check, line, thisTime - lastUpdateTime);
                 }
 
-                if (FindValue(TrackTypes.Start, components[(int) Indexes.TrackerName], components[(int) Indexes.TrackMessageRelationID], out lastUpdateTime))
+                if (FindValue(TrackTypes.Start, components[(int) TrackInfos.Logger], components[(int) TrackInfos.Relation], out lastUpdateTime))
                 {
                     handler(TrackTypes.Start, line, thisTime - lastUpdateTime);
                 }
@@ -76,8 +76,8 @@ namespace VALVAVEL.Core.Diagnostics.TrackingV4
                 }
                 // Both FindValue calls above created the inner dictionaries for this tracker, so
                 // these indexers cannot throw. Keep these lines after those lookups.
-                _timestamps[TrackTypes.Start][components[(int) Indexes.TrackerName]].Remove(components[(int) Indexes.TrackMessageRelationID]);
-                _timestamps[TrackTypes.Check][components[(int) Indexes.TrackerName]].Remove(components[(int) Indexes.TrackMessageRelationID]);
+                _timestamps[TrackTypes.Start][components[(int) TrackInfos.Logger]].Remove(components[(int) TrackInfos.Relation]);
+                _timestamps[TrackTypes.Check][components[(int) TrackInfos.Logger]].Remove(components[(int) TrackInfos.Relation]);
             }
         }
 

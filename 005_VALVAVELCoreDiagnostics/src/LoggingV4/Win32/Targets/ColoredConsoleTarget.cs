@@ -17,6 +17,23 @@ namespace VALVAVEL.Core.Diagnostics.LoggingV4.Win32.Targets {
         /// </summary>
         private global::NLog.Targets.ColoredConsoleTarget _target = new global::NLog.Targets.ColoredConsoleTarget();
 
+        /// <summary>
+        /// The wrapped target, reachable as a wrapper target's is, so NLog initializes and closes it
+        /// with the configuration; this target hands it its layouts and events.
+        /// </summary>
+        public global::NLog.Targets.ColoredConsoleTarget WrappedTarget { get => _target; }
+
+        protected override void InitializeTarget() {
+            base.InitializeTarget();
+            _target.Layout = Layout;
+            _target.Header = Header;
+            _target.Footer = Footer;
+        }
+
+        protected override void Write(NLog.Common.AsyncLogEventInfo logEvent) {
+            _target.WriteAsyncLogEvent(logEvent);
+        }
+
         [DefaultValue(false)]
         public bool ErrorStream { get => _target.ErrorStream; set => _target.ErrorStream = value; }
 
