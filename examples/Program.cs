@@ -1,0 +1,18 @@
+using System;
+
+namespace Valvavel.Examples
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : string.Empty)
+            {
+                case "diagnostics": return DiagnosticsExample.Run(args);
+                default:
+                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics");
+                    return 2;
+            }
+        }
+    }
+}
