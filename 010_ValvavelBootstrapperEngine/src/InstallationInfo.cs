@@ -34,7 +34,12 @@ namespace Valvavel.Bootstrapper.Engine
         /// <summary>
         /// Checking for updates has failed.
         /// </summary>
-        Failed = 5
+        Failed = 5,
+
+        /// <summary>
+        /// An older version of the bundle is installed and this bundle updates it.
+        /// </summary>
+        Update = 6
     }
 
     /// <summary>
@@ -119,7 +124,12 @@ namespace Valvavel.Bootstrapper.Engine
         /// <summary>
         /// mode, if the currenty installed version is the same like the mode parameter setupType
         /// </summary>
-        InstalledVersionMaintenance = 4
+        InstalledVersionMaintenance = 4,
+
+        /// <summary>
+        /// an older version of the bundle is installed, this bundle replaces it
+        /// </summary>
+        Update = 5
 
     }
 
@@ -209,7 +219,59 @@ namespace Valvavel.Bootstrapper.Engine
         [System.ComponentModel.Description("sendfeedback")]
         SendFeedback = 30,
         [System.ComponentModel.Description("LxPostgreSql")]
-        LxPostgreSql = 31
+        LxPostgreSql = 31,
+        /// <summary>
+        /// The names below are the ones the setup UI reads and writes; ProgramDir is the same
+        /// variable as InstallDir.
+        /// </summary>
+        [System.ComponentModel.Description("SETUP")]
+        Setup = 32,
+        [System.ComponentModel.Description("NETSETUP")]
+        Netsetup = 33,
+        [System.ComponentModel.Description("NETHOST")]
+        Nethost = 34,
+        [System.ComponentModel.Description("NETWORK")]
+        Network = 35,
+        [System.ComponentModel.Description("INSTALLDIR")]
+        ProgramDir = 36,
+        [System.ComponentModel.Description("INSTALLATIONDIR")]
+        Installationdir = 37,
+        [System.ComponentModel.Description("INSTDIR_REPLACED")]
+        InstDirReplaced = 38,
+        [System.ComponentModel.Description("DATADIRECTORY")]
+        DataDirectory = 39,
+        [System.ComponentModel.Description("QuickScout")]
+        QuickScout = 40,
+        [System.ComponentModel.Description("SINGLEPLACE")]
+        SINGLEPLACE = 41,
+        [System.ComponentModel.Description("S2M_ACTIVATE")]
+        S2M_ACTIVATE = 42,
+        [System.ComponentModel.Description("MW_INST_DONE")]
+        MW_INST_DONE = 43,
+        [System.ComponentModel.Description("USE_SINGLEPLACE_MESSAGEDB")]
+        USE_SINGLEPLACE_MESSAGEDB = 44,
+        [System.ComponentModel.Description("MODE")]
+        Mode = 45,
+        [System.ComponentModel.Description("PERSONALIZE")]
+        Personalize = 46,
+        [System.ComponentModel.Description("UPDATE")]
+        Update = 47,
+        [System.ComponentModel.Description("PATHTOLICENSEFILE")]
+        PathToLicenseFile = 48,
+        [System.ComponentModel.Description("LICENSETYPE")]
+        LicenseType = 49,
+        [System.ComponentModel.Description("USELICENCE")]
+        UseLicence = 50,
+        [System.ComponentModel.Description("COMPANYNAME")]
+        CompanyName = 51,
+        [System.ComponentModel.Description("NOTEPADREQUIRED")]
+        NotepadRequired = 52,
+        [System.ComponentModel.Description("LICENSEAVAILABLE")]
+        LicenseAvailable = 53,
+        [System.ComponentModel.Description("UPDATEISALLOWED")]
+        UpdateIsAllowed = 54,
+        [System.ComponentModel.Description("SQLMODE")]
+        SqlMode = 55
     }
 
 }
