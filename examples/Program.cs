@@ -9,8 +9,9 @@ namespace Valvavel.Examples
             switch (args.Length > 0 ? args[0] : string.Empty)
             {
                 case "diagnostics": return DiagnosticsExample.Run(args);
+                case "core": return CoreExample.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics");
+                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics|core");
                     return 2;
             }
         }

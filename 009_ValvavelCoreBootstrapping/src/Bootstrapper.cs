@@ -20,7 +20,7 @@ namespace Valvavel.Core.Bootstrapping
         /// fragment paths, so the default shares the FragmentPathes map.
         /// </summary>
         private const string _defaultFragmentPathKey = "default";
-        private const string _path = "Path";
+        private const string _path = "PATH";
         /// <summary>
         /// Created eagerly by the static initializer, so the AppDomain event handlers are hooked
         /// before any caller reaches Instance.
@@ -156,7 +156,7 @@ namespace Valvavel.Core.Bootstrapping
                 else
                 {
                     throw new BootstrapperInitializationException(
-                        Resources.EnvironmentsInitialized);
+                        Resources.KernelsInitialized);
                 }
             }
         }
@@ -173,7 +173,7 @@ namespace Valvavel.Core.Bootstrapping
                 else
                 {
                     throw new BootstrapperInitializationException(
-                        Resources.EnvironmentsInitialized);
+                        Resources.KernelsInitialized);
                 }
             }
         }
@@ -343,7 +343,7 @@ namespace Valvavel.Core.Bootstrapping
                 pathBuilder.Append(path);
                 // New entries are put in front of the existing PATH so they are searched first.
                 // This changes only the process environment.
-                pathBuilder.Append(";");
+                pathBuilder.Append(Path.PathSeparator);
             }
 
             pathBuilder.Append(Environment.GetEnvironmentVariable(_path));
@@ -453,7 +453,9 @@ namespace Valvavel.Core.Bootstrapping
         /// </returns>
         private static Assembly FindAssemblyRecursive(DirectoryInfo directoryInfo, string assemblyName)
         {
-            var checkedFile = new FileInfo(Path.Combine(directoryInfo.FullName, assemblyName));
+            // File names are compared ignoring case, as on Windows, so "Foo.dll" finds "foo.dll" on Linux too.
+            var checkedFile = Array.Find(directoryInfo.GetFiles(), f => string.Equals(f.Name, assemblyName, StringComparison.OrdinalIgnoreCase))
+                ?? new FileInfo(Path.Combine(directoryInfo.FullName, assemblyName));
             // Looks in this directory before any subdirectory, so a file higher up the tree wins
             // over a deeper copy with the same name.
             if (checkedFile.Exists) return Assembly.ReflectionOnlyLoadFrom(checkedFile.FullName);

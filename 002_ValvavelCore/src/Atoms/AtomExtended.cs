@@ -20,7 +20,17 @@ namespace Valvavel.Core.Atoms
 		/// Is specified when <see cref="Value"/> has not a value because
 		/// it was set to default.
 		/// </summary>
-		NotSet
+		NotSet,
+
+		/// <summary>
+		/// The value was set to null, so the atom holds no value: the same state as <see cref="NotSet"/>.
+		/// </summary>
+		Undefined = NotSet,
+
+		/// <summary>
+		/// The atom never got a value: the initial state <see cref="None"/>.
+		/// </summary>
+		HasNoValue = None
 	}
 
 	/// <summary>
@@ -44,6 +54,18 @@ namespace Valvavel.Core.Atoms
 		/// The value when the value of the atom was changed.
 		/// </summary>
 		ChangeValue = 3,
+		/// <summary>
+		/// A child atom was added (same as <see cref="AddChild"/>).
+		/// </summary>
+		AtomAdded = AddChild,
+		/// <summary>
+		/// A child atom was removed (same as <see cref="RemoveChild"/>).
+		/// </summary>
+		AtomRemoved = RemoveChild,
+		/// <summary>
+		/// The value of the atom was changed (same as <see cref="ChangeValue"/>).
+		/// </summary>
+		AtomValueChanged = ChangeValue,
 	}
 
 }

@@ -49,7 +49,7 @@ namespace Valvavel.Core.Atoms
 			get
 			{
 				// Throws rather than reporting a state when no AtomValue is attached.
-				if (this.Value == null) throw new InvalidOperationException("ValueIsNull");
+				if (this.Value is null) throw new InvalidOperationException("ValueIsNull");
 				return this.Value.HasValue;
 			}
 		}
@@ -104,7 +104,7 @@ namespace Valvavel.Core.Atoms
 					IAtom output;
 					if (!atom.Atoms.TryGetValue(k, out output))
 					{
-						if (value == null)
+						if (value is null)
 							return;
 						// Missing intermediate segments get empty atoms, and the last segment gets
 						// a typed atom holding the value.
@@ -124,12 +124,12 @@ namespace Valvavel.Core.Atoms
 		{
 			get
 			{
-				if (this.Value == null) throw new InvalidOperationException("ValueIsNull");
+				if (this.Value is null) throw new InvalidOperationException("ValueIsNull");
 				return this.Value.Key;
 			}
 			set
 			{
-				if (this.Value == null) throw new InvalidOperationException("ValueIsNull");
+				if (this.Value is null) throw new InvalidOperationException("ValueIsNull");
 				this.Value.Key = value;
 			}
 		}
@@ -396,7 +396,7 @@ namespace Valvavel.Core.Atoms
 			OnAtomValueChanging(atom, value);
 			OnAtomChanging(atom, value);
 
-			if (value == null)
+			if (value is null)
 			{
 				atom.Value.HasValue = ValueState.Undefined;
 			}

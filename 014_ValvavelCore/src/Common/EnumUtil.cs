@@ -14,7 +14,7 @@ namespace Valvavel.Core.Common
         /// <code>if(EnumUtil.IsFlagSet((ulong)ConnectionState.IsConnected, (ulong)ConnectionState.IsConnecting)) {}</code>
         /// <returns>true wenn das Flag im enum value gesetzt ist</returns>
         [CLSCompliant(false)]
-        public static bool IsFlagSet<T>(T value, T flag) where T : IConvertible
+        public static bool IsFlagSet<T>(this T value, T flag) where T : IConvertible
         {
            // Both values are widened to Int64. A UInt64 above Int64.MaxValue throws
            // OverflowException.

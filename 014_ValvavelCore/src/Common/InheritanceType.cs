@@ -26,6 +26,11 @@ namespace Valvavel.Core.Common
         /// Defines an receiving communication between the communicating components which
         /// are, in this case, registered at the common reference in bottom-up manner.
         /// </summary>
-        LiveWhereRequested
+        LiveWhereRequested,
+
+        /// <summary>
+        /// No inheritance type given; the same as <see cref="Valvavel.Core.Common.InheritanceType.Default"/>.
+        /// </summary>
+        None = Default
     }
 }

@@ -20,5 +20,17 @@ namespace Valvavel.Core.Common.ResourceUpdate
 		/// Allows a current version above the target to count as acceptable.
 		/// </summary>
 		AcceptHigherVersion = 0x02,
+		/// <summary>
+		/// Only the major part decides whether the current version already meets the target.
+		/// </summary>
+		OnlyConsiderMajor = 0x04,
+		/// <summary>
+		/// An update step whose target is at or above the requested target may be used.
+		/// </summary>
+		UseMajorVersionBackwardCompatibility = 0x08,
+		/// <summary>
+		/// An update step counts when its target has the requested major, whatever its minor, build and revision.
+		/// </summary>
+		UseRevisionBackwardCompatibility = 0x10,
 	}
 }

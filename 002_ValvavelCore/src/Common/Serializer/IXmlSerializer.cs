@@ -18,6 +18,14 @@ namespace Valvavel.Core.Common.Serializer
 		Collection,
 		Property,
 		SubProperties,
+		/// <summary>
+		/// A writable member written as a single property (same as <see cref="Property"/>).
+		/// </summary>
+		Default = Property,
+		/// <summary>
+		/// A read-only member of a complex type written as a node with its own properties (same as <see cref="SubProperties"/>).
+		/// </summary>
+		ReadOnlyComplex = SubProperties,
 	}
 	
 	/// <summary>

@@ -18,7 +18,19 @@ namespace Valvavel.Core.Common.XmlMapper
 		/// Skips the node's children while the node itself may still be processed.
 		/// </summary>
 		DontProcessChildren = 2,
-		ProcessAll = 4
+		ProcessAll = 4,
+		/// <summary>
+		/// Same as <see cref="DontProcessNode"/>.
+		/// </summary>
+		Skip = DontProcessNode,
+		/// <summary>
+		/// Same as <see cref="DontProcessChildren"/>.
+		/// </summary>
+		Filter = DontProcessChildren,
+		/// <summary>
+		/// Same as <see cref="ProcessAll"/>: the filter has nothing against the node.
+		/// </summary>
+		Ignorable = ProcessAll
 	};
 
 	/// <summary>

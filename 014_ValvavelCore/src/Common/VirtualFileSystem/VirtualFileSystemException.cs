@@ -28,6 +28,13 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 		public VirtualFileSystemException(string message, Exception innerException) : base(message, innerException) {}
 
 		/// <summary>
+		/// 	Iinitializes a new instance of the <code>VirtualFileSystemException</code> class
+		/// </summary>
+		/// <param name="format">Format of the message of exception</param>
+		/// <param name="args">Values put into the format</param>
+		public VirtualFileSystemException(string format, params object[] args) : base(string.Format(System.Globalization.CultureInfo.CurrentCulture, format, args)) {}
+
+		/// <summary>
 		/// 	Protected constructor needed for serialization purpose
 		/// </summary>
 		/// <param name="info">SerialisationInfo</param>

@@ -2828,6 +2828,16 @@ namespace Valvavel.Core.Common.XmlMapper
 			/// Try parsing the node again.
 			/// </summary>
 			Reparse,
+
+			/// <summary>
+			/// The node was replaced in place (e.g. by included nodes): parse that position again.
+			/// </summary>
+			Dynamic = Reparse,
+
+			/// <summary>
+			/// The node was already handled; nothing is created for it.
+			/// </summary>
+			Null = Skip,
 		}
 		#endregion Private fields
 	}

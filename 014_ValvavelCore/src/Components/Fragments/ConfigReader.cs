@@ -323,7 +323,7 @@ namespace Valvavel.Core.Components.Fragments
       catch(Exception e)
       {
         Log<ConfigReader>.Error(e, "ReadFragmentFile for {0} failed: {1}", fileName, e.Message);
-        throw new KernelException(string.Format(CultureInfo.InvariantCulture, "Could not parse fragment file '"+fileName+"'. See inner exception for details", e));
+        throw new KernelException(string.Format(CultureInfo.InvariantCulture, "Could not parse fragment file '"+fileName+"'. See inner exception for details"), e);
       }
       // The full path is stored because the later passes reload the file from this value, and the
       // current directory can differ from the one used here.
@@ -890,7 +890,7 @@ namespace Valvavel.Core.Components.Fragments
         catch(Exception e2)
         {
           Log<ExtensionNSResolver>.Error("Error using extension point class resolver '"+nsDesc.Handler+"'", e2);
-          throw new KernelException(string.Format(CultureInfo.InvariantCulture, "Error using extension point class resolver '"+nsDesc.Handler+"'", e2));
+          throw new KernelException(string.Format(CultureInfo.InvariantCulture, "Error using extension point class resolver '"+nsDesc.Handler+"'"), e2);
         }
       }
       return null;

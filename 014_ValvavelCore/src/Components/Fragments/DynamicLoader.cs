@@ -8,6 +8,7 @@ using Castle.MicroKernel;
 using Castle.Core;
 using Castle.MicroKernel.Registration;
 using VALVAVEL.Core.Diagnostics;
+using LoggingV4 = VALVAVEL.Core.Diagnostics.LoggingV4;
 using System.Reflection;
 using Valvavel.Core.Common.ComponentActivator;
 using Valvavel.Core.Common.Dynamics;

@@ -2,6 +2,7 @@ using System;
 using Castle.MicroKernel;
 using Castle.MicroKernel.SubSystems.Naming;
 using VALVAVEL.Core.Diagnostics;
+using LoggingV4 = VALVAVEL.Core.Diagnostics.LoggingV4;
 
 namespace Valvavel.Core.Components.Fragments
 {
