@@ -5,7 +5,7 @@ namespace Valvavel.Bootstrapper.UI.Common
     /// </summary>
     public enum CheckState
     {
-        Success = 0,
+        NoProblem = 0,
         Warning = 1,
         Error = 2
     }

@@ -4,8 +4,9 @@ using System.Linq;
 using System.Xml.Linq;
 
 using Valvavel.Bootstrapper.Engine;
+using Valvavel.Bootstrapper.UI.Common.ConfigurationManager;
 
-namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
+namespace Valvavel.LxFairuse
 {
     /// <summary>
     /// Reads the serial numbers stored for one year. A missing or unparsable file surfaces as the
@@ -15,8 +16,8 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
     {
         public List<string> Read(string dataPath, string year)
         {
-            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "Datapath = " + dataPath);
-            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "Year = " + year);
+            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Datapath = " + dataPath);
+            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Year = " + year);
             string filename = FairuseXmlFileManager.GenerateFilename(dataPath, year);
 
             XDocument doc = FairuseXmlFileManager.LoadXml(filename);

@@ -5,8 +5,9 @@ using System.IO;
 using System.Globalization;
 
 using Valvavel.Bootstrapper.Engine;
+using Valvavel.Bootstrapper.UI.Common.ConfigurationManager;
 
-namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
+namespace Valvavel.LxFairuse
 {
     /// <summary>
     /// Appends a product entry to the year's file unless its serial number is already recorded
@@ -16,16 +17,16 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
     {
         public void Write(string datapath, string year, string serial, string shortVersion, string productname)
         {
-            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "Datapath = " + datapath);
-            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "Year = " + year);
-            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "version = " + shortVersion);
-            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "productname = " + productname);
+            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Datapath = " + datapath);
+            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Year = " + year);
+            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "version = " + shortVersion);
+            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "productname = " + productname);
 
             string filename = FairuseXmlFileManager.GenerateFilename(datapath, year);
 
             if (File.Exists(filename))
             {
-                InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "The file '" + filename + "' exists");
+                InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "The file '" + filename + "' exists");
                 XDocument doc = FairuseXmlFileManager.LoadXml(filename);
 
                 // Duplicates are judged by serial text alone, so a second product or version with
@@ -34,7 +35,7 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
                       where node.Value == serial
                       select node).Any())
                 {
-                    InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "The serialnumber not in fairusexmlfile. Write serialnumber.");
+                    InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "The serialnumber not in fairusexmlfile. Write serialnumber.");
                     // add node for program
                     XElement product = GenerateProductNode(year, serial, shortVersion, productname, DateTime.Now);
 
@@ -45,19 +46,19 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
                 }
                 else
                 {
-                    InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "The serialnumber is already in fairusexmlfile. No need to write serialnumber.");
+                    InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "The serialnumber is already in fairusexmlfile. No need to write serialnumber.");
                 }
             }
             else
             {
-                InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "The file '" + filename + "' does not exists, create File and write serialnumber.");
+                InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "The file '" + filename + "' does not exists, create File and write serialnumber.");
 
                 // Creating the folder first is needed because saving into a missing directory
                 // fails.
                 string file_path = Path.GetDirectoryName(filename);
                 if (!Directory.Exists(file_path))
                 {
-                    InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "Create directory");
+                    InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Create directory");
                     Directory.CreateDirectory(file_path);
                 }
 
@@ -70,7 +71,7 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
                 doc.Save(filename);
             }
 
-            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "Done.");
+            InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Done.");
         }
 
         /// <summary>

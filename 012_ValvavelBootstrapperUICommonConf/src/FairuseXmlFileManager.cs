@@ -33,8 +33,8 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
             }
             catch (Exception ex)
             {
-                InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, "exception while renaming file because of bad format");
-                InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.standard, ex.Message);
+                InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "exception while renaming file because of bad format");
+                InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, ex.Message);
                 // Failure is only logged; the caller still throws its own format error.
                 return false;
             }

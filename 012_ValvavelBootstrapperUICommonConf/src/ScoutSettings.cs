@@ -21,7 +21,8 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
         Block,
         Warn,
         OSLandingPage,
-        MessageOnly
+        MessageOnly,
+        FairuseAdminRights
     }
 
     public class ScoutSettings

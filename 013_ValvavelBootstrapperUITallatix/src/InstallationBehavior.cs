@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using Valvavel.Bootstrapper.Engine;
 
-namespace Valvavel.Bootstrapper.UI.Tallatix
+namespace Valvavel.Bootstrapper.UI.Common
 {
     /// <summary>
     /// Kinds of installation the installer interface can perform; the interface reads this value to
@@ -29,6 +29,42 @@ namespace Valvavel.Bootstrapper.UI.Tallatix
 
         MinorUpdate,
 
-        MajorUpdate
+        MajorUpdate,
+
+        Install,
+
+        Modify,
+
+        Repair,
+
+        Uninstall,
+
+        Download,
+
+        Upgrade,
+
+        UpgradeDefaultPath,
+
+        ReinstallDefaultPath,
+
+        UpdateFromBootstrapper,
+
+        UpdateFromParallelSetup,
+
+        UpdateInSameLocation,
+
+        NoInstallation,
+
+        Client,
+
+        Single,
+
+        NTWServer,
+
+        Cascade,
+
+        InstallInstance,
+
+        InstallationLevelChange
     }
 }

@@ -1,5 +1,5 @@
 using Valvavel.Bootstrapper.Engine;
-using Valvavel.Bootstrapper.Engine.Disk;
+using static Valvavel.Bootstrapper.Engine.Disk;
 using Valvavel.Bootstrapper.UI.Common;
 using Valvavel.Bootstrapper.UI.Common.BaseClasses;
 using Valvavel.Bootstrapper.UI.Common.Controls;

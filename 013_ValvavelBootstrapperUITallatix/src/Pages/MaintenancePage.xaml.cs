@@ -16,6 +16,45 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
         public bool ShowUpgradeRadioButton { get; private set; }
 
         #endregion
+
+        #region Constructor
+        /// <summary>
+        /// Repair, uninstall, and the upgrade of a single place installation to multi place, which
+        /// the next page (SingleToMultiUpgradePage) carries out.
+        /// </summary>
+        public MaintenancePage(Common.ViewModel viewModel, Common.InstallationModel installationModel, Engine.Settings settings, Common.StateMachine stateMachine, Engine.BundleTag bundleTag)
+            : base(viewModel, installationModel, settings, stateMachine)
+        {
+            _bundleTag = bundleTag;
+            InitializeComponent();
+
+            object singlePlace = settings.GetSettingValue(Common.HelperClass.GetEnumValue(Engine.SettingsVariable.SINGLEPLACE));
+            ShowUpgradeRadioButton = _bundleTag != Engine.BundleTag.Client
+                && Common.ConfigurationManager.BootstrapperConfiguration.Instance.ModeSelectionEnabled
+                && singlePlace != null && singlePlace.ToString() == ((int)Common.SinglePlace.Enabled).ToString();
+
+            UpgradeRadioButton.Content = StringResource["MaintenanceUpgrade"];
+            RepairRadioButton.Content = StringResource["MaintenanceRepair"];
+            UninstallRadioButton.Content = StringResource["MaintenanceUninstall"];
+            UpgradeRadioButton.Visibility = ShowUpgradeRadioButton ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            UpgradeRadioButton.Checked += UpgradeRadioButton_Checked;
+            RepairRadioButton.Checked += RepairRadioButton_Checked;
+            UninstallRadioButton.Checked += UninstallRadioButton_Checked;
+
+            LeftButtonVisible = System.Windows.Visibility.Hidden;
+            LeftButtonEnabled = false;
+            RightButtonVisible = System.Windows.Visibility.Visible;
+            RightButtonEnabled = false;
+            RightButtonText = StringResource["Continue"];
+
+            FooterControl.InstallationHints.InstallationHintsTextBlock = Common.HelperClass.ReplaceHyperlinks(FooterControl.InstallationHints.InstallationHintsTextBlock,
+                StringResource["InstallationsHinweise"], Settings, StringResource, Common.HelperClass.HyperlinkRequestNavigate, 20);
+            FooterControl.InstallationHints.InstallationHintsTextBlock.Inlines.FirstInline.TextDecorations = null;
+
+            SetPageName("MaintenanceHeader");
+        }
+        #endregion
+
         #region Initialization
         public override void Initialize()
         {

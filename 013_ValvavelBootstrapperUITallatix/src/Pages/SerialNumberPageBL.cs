@@ -173,7 +173,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
         /// </summary>
         internal static DateTime GetUpdateGuaranteeEnddate(string licensePath)
         {
-            int tallatixProductId = HelperClass.GetTallatixProductId();
+            string tallatixProductId = HelperClass.GetTallatixProductId();
 
             object obj = LicenseHandler.GetUpdateGuaranteeEndTime(licensePath, tallatixProductId);
             DateTime result = DateTime.MinValue;

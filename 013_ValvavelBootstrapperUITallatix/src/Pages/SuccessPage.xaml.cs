@@ -113,7 +113,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
                     {
                         // The folder is opened only if the original user can open it, so Explorer
                         // is not shown a path that user cannot reach.
-                        if (ConfigurationManager.OriginalUser.CanOpenFolder(DownloadPath.Text))
+                        if (OriginalUser.CanOpenFolder(DownloadPath.Text))
                         {
                             Engine.InstallationEngine.Log(LogLevel.Verbose, "Original user can open path. Therefore open layout folder: " + DownloadPath.Text);
                             System.Diagnostics.Process.Start("explorer.exe", DownloadPath.Text);
