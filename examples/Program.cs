@@ -10,8 +10,9 @@ namespace Valvavel.Examples
             {
                 case "diagnostics": return DiagnosticsExample.Run(args);
                 case "core": return CoreExample.Run(args);
+                case "presentation": return PresentationExample.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics|core");
+                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics|core|presentation");
                     return 2;
             }
         }

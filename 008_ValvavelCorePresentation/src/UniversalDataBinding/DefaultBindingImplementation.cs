@@ -172,7 +172,7 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
                 // model's dictionaries.
                 if(_model != null)
                 {
-					INotificationSupport runnableModelActions = ActionDictionary as INotificationSupport;
+					INotificationSupport runnableModelActions = _model as INotificationSupport;
                     if(runnableModelActions != null)
                         runnableModelActions.ExecuteRequest -= _command_Execute;
 
@@ -180,7 +180,7 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
 
                     BindingDictionary.Changed -= _bindings_Changed;
 
-                    runnableModelActions = ActionDictionary as INotificationSupport;
+                    runnableModelActions = _model as INotificationSupport;
                     if(runnableModelActions != null)
                         runnableModelActions.ExecuteRequest -= _command_Execute;
                 }
@@ -191,7 +191,7 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
                 // BindingDictionary throw until a model is set.
                 if(_model != null)
                 {
-					INotificationSupport runnableModelActions = ActionDictionary as INotificationSupport;
+					INotificationSupport runnableModelActions = _model as INotificationSupport;
                     if(runnableModelActions != null)
                         runnableModelActions.ExecuteRequest += _command_Execute;
 

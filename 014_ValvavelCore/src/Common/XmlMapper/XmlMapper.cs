@@ -597,6 +597,11 @@ namespace Valvavel.Core.Common.XmlMapper
 			{
 				// Try to find a valid Collection object and let the 'user' create a new instance
 				propertyValue = OnCollectionPropertyNull( objectContext, dataMember );
+				// The new collection gets the child node's items, as an existing one does.
+				if ( propertyValue != null )
+				{
+					FillDataMemberValue( objectContext, dataMember, propertyValue, childNode );
+				}
 			}
 			else
 			{

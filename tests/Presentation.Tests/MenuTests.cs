@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Valvavel.Core.Common;
+using Valvavel.Core.Components.Fragments;
+using Valvavel.Core.Presentation.Fragments;
+using Xunit;
+
+namespace Presentation.Tests
+{
+    /// <summary>The component the menu's Click events call through DynamicInvoke.</summary>
+    public class MenuCommands
+    {
+        public readonly List<string> Opened = new List<string>();
+        public void Open(string what) { Opened.Add(what); }
+    }
+
+    public class MenuTests
+    {
+        // Core's XmlMapper.CreateNewDataMemberValue creates a null collection property (ExtensionNamespaces.Namespaces,
+        // MenuExtension.MenuItems) but leaves it empty; with Core filling it (see the report) this test passes.
+        [Fact]
+        public void MenuExtender_ExtendsMainMenuAndToolStripFromTheFragmentsMenuItems()
+        {
+            Kernel kernel = new Kernel();
+            GuiFragmentsFacility.Register(kernel);
+            MenuCommands commands = new MenuCommands();
+            kernel.AddComponentInstance("menuCommands", commands);
+            kernel.GetService<IConfigReader>().RegisterFragments(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "fragments"));
+            MenuExtender extender = (MenuExtender)kernel["DynamicFragments.MenuExtender"];
+
+            MainMenu mainMenu = new MainMenu();
+            extender.ExtendMainMenu(mainMenu, (IMenuExtendable)kernel["DynamicFragments.WindowsFormsMenuExtender"]);
+            // Tools' higher priority puts it first among the top-level items; Save goes into Exit's slot;
+            // the trailing separator is removed.
+            Assert.Equal(new[] { "Tools", "File", "Help" }, mainMenu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
+            MenuItem file = mainMenu.MenuItems[1];
+            Assert.Equal(new[] { "Open", "-", "Save", "Exit" }, file.MenuItems.Cast<MenuItem>().Select(m => m.Text));
+            Assert.Equal(Shortcut.CtrlO, file.MenuItems[0].Shortcut);
+            file.MenuItems[0].PerformClick();
+
+            ToolStrip strip = new MenuStrip();
+            extender.ExtendMainMenu(strip, (IMenuExtendable)kernel["DynamicFragments.ToolStripMenuExtender"]);
+            ToolStripMenuItem stripFile = (ToolStripMenuItem)strip.Items[1];
+            Assert.Equal(new[] { "Open", null, "Save", "Exit" }, stripFile.DropDownItems.Cast<ToolStripItem>().Select(i => i is ToolStripSeparator ? null : i.Text));
+            Assert.Equal(Keys.Control | Keys.O, ((ToolStripMenuItem)stripFile.DropDownItems[0]).ShortcutKeys);
+            stripFile.DropDownItems[0].PerformClick();
+
+            Assert.Equal(new[] { "report.txt", "report.txt" }, commands.Opened);
+        }
+    }
+}
