@@ -11,8 +11,9 @@ namespace Valvavel.Examples
                 case "diagnostics": return DiagnosticsExample.Run(args);
                 case "core": return CoreExample.Run(args);
                 case "presentation": return PresentationExample.Run(args);
+                case "vectorgraphics": return VectorGraphicsExample.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics|core|presentation");
+                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics|core|presentation|vectorgraphics");
                     return 2;
             }
         }

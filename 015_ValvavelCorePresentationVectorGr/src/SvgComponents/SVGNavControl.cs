@@ -4,13 +4,10 @@ using System.Collections;
 using System.Windows.Forms;
 using System.IO;
 using System.Drawing;
-using Valvavel.Core.Presentation.VectorGraphics.Dom.Style;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements;
-using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ShapeElements;
-using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.TextElements;
 namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 {
 	public class SvgNavControl : System.Windows.Forms.Panel

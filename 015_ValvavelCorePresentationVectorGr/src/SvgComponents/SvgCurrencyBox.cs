@@ -7,7 +7,6 @@ using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements;
-using Valvavel.Core.Presentation.VectorGraphics.Events.Gdi;
 namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 {
     /// <summary>

@@ -7,7 +7,6 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents {
     using System.Drawing;
     using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi;
     using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements;
-    using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.EmbeddableElements;
     using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering;
 
     using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
@@ -38,7 +37,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents {
 
 		public SvgDropDownList() {
             this.DropDownStyle = ComboBoxStyle.DropDownList;
-            GdiRenderer renderer = new GdiRenderer();
+            this.m_Renderer = new GdiRenderer();
             this.m_InvariantNumberFormatInfo = new NumberFormatInfo();
             // One slot per ComboboxStates value; the state's integer value is used directly as the
             // index, so it must stay within 0..2.
@@ -177,7 +176,11 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents {
                 {
                     fontPointSize = 1;
                 }
-                this.Font = new Font(this.Font.FontFamily, fontPointSize, this.Font.Style, GraphicsUnit.Pixel);
+                // An equal font is not set again: Mono's combo box sets its bounds again on every
+                // font change, which would come back here without end.
+                Font font = new Font(this.Font.FontFamily, fontPointSize, this.Font.Style, GraphicsUnit.Pixel);
+                if (!font.Equals(this.Font))
+                    this.Font = font;
             }
         }
 

@@ -10,8 +10,6 @@ using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering;
-using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Coordinates;
-using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.PaintInfo;
 using System.Drawing.Design;
 using System.Drawing.Drawing2D;
 using Microsoft.Win32;

@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace Valvavel.Core.Presentation.VectorGraphics.Text
 {
-    public class StringUtil
+    public static class StringUtil
     {
         private static readonly NumberFormatInfo format = new NumberFormatInfo();
 
@@ -22,7 +22,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Text
             return false;
         }
 
-        public static float GetFloatValue(string stringValue, float defaultValue)
+        public static float GetFloatValue(this string stringValue, float defaultValue)
         {
             // The decimal point is fixed to "." so numbers parse the same under every culture.
             // Unparsable, empty or null input returns defaultValue.

@@ -72,7 +72,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 				(int)this.BoundingRect.Width,
 				(int)this.BoundingRect.Height);
 			// Offset of the element from the current view box origin. It maps the rectangle into
-			// the coordinates of the offscreen bitmap and back again.
+			// the coordinates of the offscreen bitmap.
 			int offsetX = (int)Math.Round(r.Left - gdiRenderer.CurrentViewBox.Left);
 			int offsetY = (int)Math.Round(r.Top - gdiRenderer.CurrentViewBox.Top);
 
@@ -126,7 +126,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 			// survives the copy.
 			bmp = bmp.Clone(RectImage, PixelFormat.Format32bppArgb);
 
-			r.Offset(offsetX, offsetY);
+			// r is already where the element lies on the canvas, so it is not shifted again.
 
             // Target pixels are mapped back through the inverse of the current transform, because
             // DrawImage applies that transform again. A singular transform leaves the rectangle as
@@ -726,7 +726,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 			SvgG sg = this as SvgG;
 			if (sg != null)
 			{
-				// For groups the view box transform and scale are added after the parent CTM.
+				// For groups the view box transform and scale are applied first, in the group's own space.
 				ctmParent = sg.GetViewBoxTransform();  // учесть ViewBox
 				if (sg.ScaleX != 1f || sg.ScaleY != 1f)
 				{
@@ -734,7 +734,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 				}
 				if (ctmParent != null && (!ctmParent.IsIdentity))
 				{
-					m.Multiply(ctmParent, MatrixOrder.Append);
+					m.Multiply(ctmParent, MatrixOrder.Prepend);
 				}
 			}
 			this._ctmTransformMatrix = m;

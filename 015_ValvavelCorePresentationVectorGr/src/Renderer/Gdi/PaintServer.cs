@@ -5,7 +5,6 @@ using System.Drawing.Text;
 using System.Xml;
 
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
-using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Attributes;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes;
 
 namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi {

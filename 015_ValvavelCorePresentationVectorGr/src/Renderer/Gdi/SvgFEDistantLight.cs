@@ -44,9 +44,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 
         protected override void GetLVector(int x, int y)
         {
-            _l[x, y].X = (float)(Math.Cos(_attributes.Azimuth) * Math.Cos(_attributes.Elevation));
-            _l[x, y].Y = (float)(Math.Sin(_attributes.Azimuth) * Math.Cos(_attributes.Elevation));
-            _l[x, y].Z = (float)Math.Sin(_attributes.Elevation);
+            // Azimuth and elevation are given in degrees.
+            double azimuth = _attributes.Azimuth * Math.PI / 180.0;
+            double elevation = _attributes.Elevation * Math.PI / 180.0;
+            _l[x, y].X = (float)(Math.Cos(azimuth) * Math.Cos(elevation));
+            _l[x, y].Y = (float)(Math.Sin(azimuth) * Math.Cos(elevation));
+            _l[x, y].Z = (float)Math.Sin(elevation);
             _l[x, y].Normalize();
         }
     }

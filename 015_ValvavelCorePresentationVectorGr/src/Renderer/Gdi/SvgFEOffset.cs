@@ -35,9 +35,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             {
                 resultBitmap = new Bitmap((int)resultRect.Width, (int)resultRect.Height, PixelFormat.Format32bppPArgb);
                 Graphics resultGraphics = Graphics.FromImage(resultBitmap);
-                // The shift is in result pixels from its origin, and the input's own rectangle is
-                // not used to place it.
-                resultGraphics.DrawImage(inBitmap, _attributes.Dx, _attributes.Dy);
+                // The input is placed where its own rectangle lies in the result, then shifted.
+                resultGraphics.DrawImage(inBitmap, _in1Rect.X - resultRect.X + _attributes.Dx, _in1Rect.Y - resultRect.Y + _attributes.Dy);
                 resultGraphics.Dispose();
             }
             return resultBitmap;

@@ -13,7 +13,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
     {
         private FESpotLightAttributes _attributes;
 
-        private SvgFESpotLight(String nodetype)
+        internal SvgFESpotLight(String nodetype)
             : base(nodetype)
         {
             _attributes = new FESpotLightAttributes();

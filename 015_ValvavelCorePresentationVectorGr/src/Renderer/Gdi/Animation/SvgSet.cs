@@ -39,6 +39,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Animation
 				// The target's value before the change is captured here so that a remove fill can
 				// put it back at end.
 				_attFrom[0] = _targetNode.DomNode.GetAttribute(Attributes.AnimationAttribute.AttributeName);
+				initialValue = _attFrom[0];
 			}
 		}
 

@@ -291,9 +291,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElemen
                 }
                 Matrix viewBoxMatrix = GetViewBoxTransform();
 
-                // Appending puts the view-box mapping after the existing transform, in the child
-                // coordinate system.
-                matrix.Multiply(viewBoxMatrix, MatrixOrder.Append);
+                // Prepending applies the view-box mapping first, in the child coordinate system.
+                matrix.Multiply(viewBoxMatrix, MatrixOrder.Prepend);
 
                 gWrapper.Transform = matrix;
 

@@ -3,7 +3,6 @@ using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Xml.Serialization;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
-using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Painting;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces;
 using Valvavel.Core.Presentation.VectorGraphics.Text;

@@ -223,7 +223,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 // The first write-back creates the element and appends it under pNode; later calls
                 // reuse DomNode.
                 DomNode = new SvgPolylineElement(string.Empty, "polyline", NameSpace, doc);
-                el.AppendChild(DomNode);
+                el.AppendChild((System.Xml.XmlNode)DomNode);
             }
             SvgPolylineElement pln = DomNode as SvgPolylineElement;
             if (pln != null)

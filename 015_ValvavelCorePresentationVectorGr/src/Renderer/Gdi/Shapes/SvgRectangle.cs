@@ -312,7 +312,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
             if (DomNode == null)
             {
                 DomNode = new SvgRectElement(string.Empty, "rect", NameSpace, doc);
-                el.AppendChild(DomNode);
+                el.AppendChild((System.Xml.XmlNode)DomNode);
             }
             SvgRectElement rectEl = DomNode as SvgRectElement;
             if (rectEl != null)

@@ -184,7 +184,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
         /// attributeObject is returned unchanged.
         /// </summary>
         public static IDrawingAttribute GetAttributes(IDrawingAttribute attributeObject, SvgStyleableElement el,
-            System.Drawing.Drawing2D.GraphicsPath gp)
+            System.Drawing.Drawing2D.GraphicsPath gp = null)
         {
             string s;
             if (attributeObject != null)
@@ -277,12 +277,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
                 {
                     GdiSvgPaint fill = new GdiSvgPaint(el, "fill", attributeObject);
                     attributeObject.FillPaintServer = fill;
+                    if (fill.FillColor != null) attributeObject.FillColor = fill.FillColor.GdiColor;
                 }
 
                 if (attributeObject.Stroke == null)
                 {
                     GdiSvgPaint stroke = new GdiSvgPaint(el, "stroke", attributeObject);
                     attributeObject.StrokePaintServer = stroke;
+                    if (stroke.FillColor != null) attributeObject.StrokeColor = stroke.FillColor.GdiColor;
                 }
 
                 // The current color is read only when a path is given. It expects the color paint

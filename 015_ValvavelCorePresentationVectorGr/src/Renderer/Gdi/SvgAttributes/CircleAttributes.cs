@@ -5,7 +5,6 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 	using System;
 	using System.Drawing.Drawing2D;
 
-	using Valvavel.Core.Presentation.VectorGraphics.Xml;
 	using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
 	using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes;
 	using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Css;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
-using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Interfaces;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces;
 
 namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes

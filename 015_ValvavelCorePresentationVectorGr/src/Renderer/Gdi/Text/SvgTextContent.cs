@@ -9,7 +9,6 @@ using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Font;
-using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Processing;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces;
 using Valvavel.Core.Presentation.VectorGraphics.Text;
