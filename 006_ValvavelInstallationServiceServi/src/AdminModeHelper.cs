@@ -1,5 +1,5 @@
 using Valvavel.InstallationService.Common;
-using Valvavel.InstallationService.Common.PathHelper;
+using static Valvavel.InstallationService.Common.PathHelper;
 using System;
 using System.IO;
 using System.Xml;

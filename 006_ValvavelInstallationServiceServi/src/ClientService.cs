@@ -141,6 +141,14 @@ namespace Valvavel.InstallationService.Service
             }
         }
 
+        // A client is known by its session: Mono's WCF hands out a new callback proxy per operation,
+        // and its proxies never report Equals.
+        private static bool IsSameSubscriber(IClientServiceCallback subscriber, IClientServiceCallback callback)
+        {
+            var sessionId = (callback as IContextChannel)?.SessionId;
+            return ReferenceEquals(subscriber, callback) || (sessionId != null && sessionId == (subscriber as IContextChannel)?.SessionId);
+        }
+
         private static void SetClientServerUpdateAsInstallable(Guid updateId)
         {
             FileSystemNotificationService.Instance.DisableFileSystemWatcher();
@@ -197,7 +205,7 @@ namespace Valvavel.InstallationService.Service
             try
             {
                 var callback = OperationContext.Current.GetCallbackChannel<IClientServiceCallback>();
-                if (((callback != null) && !_subscribers.Contains(callback)))
+                if (((callback != null) && !_subscribers.Any(subscriber => IsSameSubscriber(subscriber, callback))))
                 {
                     _subscribers.Add(callback);
                     Logger.Info(
@@ -221,9 +229,9 @@ namespace Valvavel.InstallationService.Service
             try
             {
                 var callback = OperationContext.Current.GetCallbackChannel<IClientServiceCallback>();
-                if (_subscribers.Contains(callback))
+                if (_subscribers.Any(subscriber => IsSameSubscriber(subscriber, callback)))
                 {
-                    _subscribers.Remove(callback);
+                    _subscribers.RemoveAll(subscriber => IsSameSubscriber(subscriber, callback));
                     Logger.Info(
                         $@"Removed subscribtion with session id '{OperationContext.Current.SessionId}'. Number of subsribers now is: '{_subscribers.Count}'");
                 }

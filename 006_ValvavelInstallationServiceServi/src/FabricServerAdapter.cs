@@ -61,9 +61,9 @@ namespace Valvavel.InstallationService.Service
                     // A failed parse leaves zero in the out value, so the ternary falls back to 5.
                     // A configured 0 makes no attempt and logs the exhaustion message; a negative
                     // value makes no attempt and logs nothing.
-                    var retryCount = int.TryParse(System.Configuration.ConfigurationManager.AppSettings["StartupFabricServerRetries"], out retryCount) ? retryCount : 5;
+                    var retryCount = int.TryParse(System.Configuration.ConfigurationManager.AppSettings["StartupFabricServerRetries"], out var configuredRetryCount) ? configuredRetryCount : 5;
                     // Defaults to 0, so retries follow each other with no pause.
-                    var retryDelayInMilliSeconds = int.TryParse(System.Configuration.ConfigurationManager.AppSettings["StartupFabricServerDelayInMilliSeconds"], out retryDelayInMilliSeconds) ? retryDelayInMilliSeconds : 0;
+                    var retryDelayInMilliSeconds = int.TryParse(System.Configuration.ConfigurationManager.AppSettings["StartupFabricServerDelayInMilliSeconds"], out var configuredDelay) ? configuredDelay : 0;
                     while (retryCount > 0)
                     {
                         var result = StartupFabricServer(server);

@@ -17,7 +17,7 @@ namespace Valvavel.InstallationService.Service
             {
                 return true;
             }
-            return Updates.Any(failedUpdate => failedUpdate.Update.Equals(update) && failedUpdate.RetriesCount >= 3);
+            return Updates.Any(failedUpdate => failedUpdate.Update.Equals(update) && failedUpdate.RetriesCount < 3);
         }
 
         public static void AddFailingUpdate(IUpdate update)

@@ -13,7 +13,8 @@ namespace Valvavel.InstallationService.Service
     using Valvavel.InstallationService.Common.BundleInstaller;
     using NLog;
     using Security.WinTrust;
-    using WixToolset.Dtf.WindowsInstaller;
+    using Microsoft.Deployment.WindowsInstaller;
+    using ActionResult = Valvavel.InstallationService.Common.ActionResult;
 
     /// <summary>
     /// Installer der einzelnen Updates
@@ -430,7 +431,7 @@ namespace Valvavel.InstallationService.Service
                          PathHelper.NetsetupLogger.Info($"LocalAdress '{channel.LocalAddress}', SessionId '{channel.SessionId}' State {channel.State}");
                      }
 
-                     var state = callback.State;
+                     var state = ((ICommunicationObject)callback).State;
                      if (state == CommunicationState.Opened)
                      {
                          var action = progress.Action ?? string.Empty;
@@ -485,7 +486,7 @@ namespace Valvavel.InstallationService.Service
                             PathHelper.NetsetupLogger.Info($"SendResultToSubscribers LocalAdress '{channel.LocalAddress}', SessionId '{channel.SessionId}', State '{channel.State}'");
                         }
 
-                        var state = callback.State;
+                        var state = ((ICommunicationObject)callback).State;
                         if (state == CommunicationState.Opened)
                         {
                             callback.SendInstallationResult(new InstallationResult { Error = result.Error, Result = result.Result, Update = (Update)result.Update, Exitcode = result.Exitcode });

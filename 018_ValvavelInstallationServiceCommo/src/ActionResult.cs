@@ -17,12 +17,12 @@ namespace Valvavel.InstallationService.Common
         /// The installation was run successfully.
         /// </summary>
         [EnumMember]
-        Successful = 1,
+        Ok = 1,
         /// <summary>
         /// The installation was successfull, but a restart is necessary
         /// </summary>
         [EnumMember]
-        SuccessfulRestartRequired = 2,
+        RebootRequiered = 2,
         /// <summary>
         /// The installation was canceled
         /// </summary>
@@ -37,7 +37,7 @@ namespace Valvavel.InstallationService.Common
         /// The installation step was skipped because a process was already running
         /// </summary>
         [EnumMember]
-        SkippedBecauseRunningProcess = 5,
+        ProcessRunning = 5,
 
         /// <summary>
         /// already installed (because of a MultipleSetup)
@@ -49,5 +49,20 @@ namespace Valvavel.InstallationService.Common
         /// </summary>
         [EnumMember]
         AdminModeActive = 7,
+        /// <summary>
+        /// The installation was not run because the update failed too often
+        /// </summary>
+        [EnumMember]
+        Unnecessary = 8,
+        /// <summary>
+        /// The update was skipped because it changes the installed major version
+        /// </summary>
+        [EnumMember]
+        MajorSkipped = 9,
+        /// <summary>
+        /// The update must be installed by the administrator (managed admin mode)
+        /// </summary>
+        [EnumMember]
+        UpdateNotInstallableByClient = 10,
     }
 }

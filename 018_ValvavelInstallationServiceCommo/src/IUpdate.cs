@@ -75,7 +75,18 @@ namespace Valvavel.InstallationService.Common
         string MessageBeforeLongRunningUpdate
         {
             get;
+            set;
         }
+
+        /// <summary>
+        /// The message as read from the xml file (attribute messagebeforelongrunningupdate).
+        /// </summary>
+        string MessageBeforeLongRunningUpdateInternal { get; }
+
+        /// <summary>
+        /// Once this version is installed the message before the long running update is not shown.
+        /// </summary>
+        Version LongRunningUpdateVersion { get; }
 
         /// <summary>
         /// Gets the setup type.

@@ -12,9 +12,9 @@ namespace Valvavel.InstallationService.Common
         [EnumMember]
         Msi = 0,
         [EnumMember]
-        Msp = 1,
+        MspPatch = 1,
         [EnumMember]
-        WixBundle = 2
+        Bundle = 2
     }
 
 }

@@ -48,6 +48,16 @@ namespace Valvavel.InstallationService.Common
         /// Update installation failed
         /// </summary>
         [EnumMember]
-        InstallationFailed = 7
+        InstallationFailed = 7,
+        /// <summary>
+        /// Update was skipped (major version change, running process, admin mode)
+        /// </summary>
+        [EnumMember]
+        Skipped = 8,
+        /// <summary>
+        /// Update failed too often and is not processed again
+        /// </summary>
+        [EnumMember]
+        UnprocessableUpdateDetected = 9
     }
 }

@@ -16,7 +16,7 @@ using System.Xml.Serialization;
 using Directory = System.IO.Directory;
 using File = System.IO.File;
 using TextReader = System.IO.TextReader;
-using WixToolset.Dtf.WindowsInstaller;
+using Microsoft.Deployment.WindowsInstaller;
 using System.Runtime.Serialization;
 
 namespace Valvavel.InstallationService.Common
@@ -38,6 +38,7 @@ namespace Valvavel.InstallationService.Common
         private static string? _lastHostNameType;
         private static int _lastClientPortNumber = -1;
         private static int _lastServerPortNumber = -1;
+        private static int _lastREPortNumber = -1;
 
         public static int LastClientPortNumber
         {
@@ -58,7 +59,29 @@ namespace Valvavel.InstallationService.Common
             get { return string.IsNullOrEmpty(_lastHostNameType) ? (_lastHostNameType = InitializeHostNameType()) : _lastHostNameType; }
         }
 
-        public static int LastREPortNumber { get; set; }
+        public static int LastREPortNumber
+        {
+            // Read from the settings file where ServiceHostTcpBinding writes the port it serves on.
+            get { return _lastREPortNumber == -1 ? (_lastREPortNumber = InitializeLastPortNumber(server: false, isREServiceHost: true)) : _lastREPortNumber; }
+            set { _lastREPortNumber = value; }
+        }
+
+        /// <summary>
+        /// Forgets the port numbers read so far; the next access reads the settings file again.
+        /// </summary>
+        public static void ResetPortNumbers()
+        {
+            _lastClientPortNumber = -1;
+            _lastServerPortNumber = -1;
+        }
+
+        /// <summary>
+        /// Writes a line to the service log (the netsetup logger).
+        /// </summary>
+        public static void WriteToLog(string message)
+        {
+            NetsetupLogger.Info(message);
+        }
 
         /// <summary>
         /// Keys pair a company name with the client/server flag; the client/server entry exists
@@ -603,12 +626,10 @@ namespace Valvavel.InstallationService.Common
             }
         }
 
-        private static int InitializeLastPortNumber(bool server)
+        private static int InitializeLastPortNumber(bool server, bool isREServiceHost = false)
         {
             var doc = new XmlDocument();
-            // Only non-"re" ports are read here; the "re" port attributes are written but never
-            // loaded by this class.
-            string attributeKey = GetPortAttribute(server, isREServiceHost: false);
+            string attributeKey = GetPortAttribute(server, isREServiceHost);
             try
             {
                 if (File.Exists(ClientSettingsFile))
@@ -792,7 +813,7 @@ namespace Valvavel.InstallationService.Common
 
     internal static class XmlHelper
     {
-        internal static void SaveXml<T>(CollectionBase updates, string fileName)
+        internal static void SaveXml<T>(T updates, string fileName) where T : CollectionBase
         {
             if (updates == null)
                 throw new ArgumentNullException(nameof(updates));
