@@ -20,9 +20,9 @@ namespace Valvavel.Core.Persistence
         protected BaseEntityPager(IPagingParameters parameters, int pageSize)
         {
             // Cloned so paging never changes the caller's parameters; the caller's original Skip
-            // is kept as the base offset.
+            // is kept as the base offset (an unset Skip of -1 counts as 0).
             _clonedParameters = (IPagingParameters) parameters.Clone();
-            _offset = parameters.Skip;
+            _offset = parameters.Skip < 0 ? 0 : parameters.Skip;
             _pageSize = pageSize;
         }
 

@@ -8,7 +8,7 @@ namespace Valvavel.Core.Persistence
 {
     internal static class DisposeDiagnostic
     {
-        public static void ReportForgottenDispose<T>(T objectInstance, IRuntimeId runtimeId, ReportType reportType)
+        public static void ReportForgottenDispose<T>(T objectInstance, IRuntimeId runtimeId, ReportType reportType = ReportType.Default)
         {
             try
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
-using VALVAVEL.Core.Persistence.v3._0.HandleBasedApi;
 
 namespace Valvavel.Core.Persistence
 {

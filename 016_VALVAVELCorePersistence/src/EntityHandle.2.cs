@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Text;
-using VALVAVEL.Core.Persistence.v3._0.HandleBasedApi;
 
 namespace Valvavel.Core.Persistence
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
-using VALVAVEL.Core.Persistence.v3._0.HandleBasedApi;
 
 namespace Valvavel.Core.Persistence
 {

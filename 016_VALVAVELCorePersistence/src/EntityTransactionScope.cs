@@ -159,12 +159,12 @@ namespace Valvavel.Core.Persistence
                 // is given no parent manager, so it does not attach to the outer unit.
                 _enlistedEntityTransaction = new EntityTransaction(completeMode, EntityTransaction.Current, true);
                 VolatileTransactionManager enlistedTransactionManager = entityTransactionScopeSideline ? null : VolatileTransactionManager.Current;
-                _enlistedEntityTransaction.EnlistVolatile(new VolatileTransactionManager(_enlistedEntityTransaction, enlistedTransactionManager, true), EnlistmentOptions.None);
+                _enlistedEntityTransaction.EnlistVolatile(new VolatileTransactionManager(_enlistedEntityTransaction, enlistedTransactionManager, true), Transactions.EnlistmentOptions.None);
 
             }
 
             _entityTransaction = new EntityTransaction(completeMode, EntityTransaction.Current);
-            _entityTransaction.EnlistVolatile(new VolatileTransactionManager(_entityTransaction, VolatileTransactionManager.Current), EnlistmentOptions.None);
+            _entityTransaction.EnlistVolatile(new VolatileTransactionManager(_entityTransaction, VolatileTransactionManager.Current), Transactions.EnlistmentOptions.None);
 
 
             // With Immediate the system transaction is created now, and the scope is registered
@@ -209,7 +209,7 @@ namespace Valvavel.Core.Persistence
 
                     // Taken before completion, because after the system scope is disposed the
                     // ambient transaction is gone and cannot be logged.
-                    TransactionInformation tranInfo = null; 
+                    System.Transactions.TransactionInformation tranInfo = null; 
                     try
                     {
                         if (_log.IsDebugEnabled)
@@ -597,7 +597,7 @@ namespace Valvavel.Core.Persistence
                     // trace transactioninfo
                     if (_log.IsDebugEnabled)
                     {
-                        TransactionInformation transactionInformation = Transaction.Current.TransactionInformation;
+                        System.Transactions.TransactionInformation transactionInformation = Transaction.Current.TransactionInformation;
 
                         if (transactionInformation != null)
                         {

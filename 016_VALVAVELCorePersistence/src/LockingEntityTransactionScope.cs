@@ -462,7 +462,7 @@ namespace Valvavel.Core.Persistence
 
 			// go over all mappings that reference another class and have the CascadeLocks = true flag set.
 
-			foreach (IRelationConfiguration relationConfiguration in entityConfiguration.Relations)
+			foreach (IRelationConfiguration relationConfiguration in entityConfiguration.RelationList)
 			{
 				if (relationConfiguration.CascadeLocks)
 				{

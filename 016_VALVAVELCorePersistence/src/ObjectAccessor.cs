@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using Valvavel.Core.Persistence.Configuration;
-using Valvavel.Core.Persistence.Configuration.Logging;
 using VALVAVEL.Core.Persistence.v3._0.Resources;
 
 namespace Valvavel.Core.Persistence

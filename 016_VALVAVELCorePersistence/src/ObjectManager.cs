@@ -1,6 +1,5 @@
 using System;
 using Valvavel.Core.Persistence.Runtime;
-using Valvavel.Core.Persistence.Utility;
 
 namespace Valvavel.Core.Persistence {
 

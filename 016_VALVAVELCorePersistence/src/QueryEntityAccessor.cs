@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Valvavel.Core.Persistence.Configuration.Logging;
 using Valvavel.Core.Persistence.Runtime;
 using Valvavel.Core.Persistence.SqlQuery;
 

@@ -41,7 +41,7 @@ namespace Valvavel.Core.Persistence
 
             // Walks every relation configured for the entity's runtime type. The cast requires
             // Context to be a Runtime.EntityContext.
-            foreach (Valvavel.Core.Persistence.Configuration.IRelationConfiguration rel in ((Runtime.EntityContext)entity.Context).GetEntityConfiguration(my).Relations)
+            foreach (Valvavel.Core.Persistence.Configuration.IRelationConfiguration rel in ((Runtime.EntityContext)entity.Context).GetEntityConfiguration(my).RelationList)
             {
                 LoadRelation(entity, my, rel.Name);
             }

@@ -108,7 +108,7 @@ namespace Valvavel.Core.Persistence.Runtime
 {
 public enum ColumnAliasMode
 {
-	None = 0, UseAlias = 1
+	None = 0, ColumnName = 1, GenericQuery = 2
 }
 
 /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the maker's service-fabric library (Haufe.ServiceModel.Core / .Runtime), which can't
+// Stand-in for the maker's service-fabric library, which can't
 // be had. A plain host: the server holds its admin endpoint (a TCP listener on localhost) and hosts
 // no applications; the client connects to that endpoint and reports the host name type it was given.
 using System;

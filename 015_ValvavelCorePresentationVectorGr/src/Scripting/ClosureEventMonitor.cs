@@ -4,6 +4,7 @@ using System.Collections;
 
 using Microsoft.JScript;
 using Microsoft.JScript.Vsa;
+using Closure = Microsoft.JScript.Closure;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Events;
 
 

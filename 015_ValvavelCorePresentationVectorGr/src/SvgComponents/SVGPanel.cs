@@ -1429,7 +1429,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             SvgG grNode = _renderer.FindRenderingNode(groupId) as SvgG;
             if (grNode != null)
             {
-                grNode.Attributes.Visibility = (show) ? VisibilityEnum.Show : VisibilityEnum.Hidden;
+                grNode.Attributes.Visibility = (show) ? VisibilityEnum.Visible : VisibilityEnum.Hidden;
                 grNode.Invalidate();
                 DrawPart(grNode);
             }

@@ -10,7 +10,6 @@ using System.Security.Permissions;
 using System.Threading;
 using System.Transactions;
 using System.Collections.ObjectModel;
-using Common;
 
 using Valvavel.Core.Common.Diagnostics;
 using Valvavel.Core.Persistence.Configuration;

@@ -149,7 +149,7 @@ namespace Valvavel.Core.Persistence.Runtime
             g = dynamicMethod.GetILGenerator();
             g.Emit(OpCodes.Ldarg_0);
             g.Emit(OpCodes.Ldarg_1);
-            g.Emit(OpCodes.Call, typeof(IEntityDataHandler).GetMethod("set_Data"));
+            g.Emit(OpCodes.Callvirt, typeof(IEntityDataHandler).GetMethod("set_Data"));
             g.Emit(OpCodes.Ret);
             _entityDataFieldSetter =
                 (IEntityDataFieldSetter)dynamicMethod.CreateDelegate(typeof(IEntityDataFieldSetter));

@@ -11,7 +11,6 @@ namespace Valvavel.Core.Persistence.Runtime
     using VALVAVEL.Core.Diagnostics.LoggingV4;
 
     using Valvavel.Core.Persistence.Configuration;
-    using Valvavel.Core.Persistence.Runtime.PostActions;
     using Valvavel.Core.Persistence.SqlQuery;
     using Valvavel.Core.Persistence.Utilities;
 
@@ -248,7 +247,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
             // Now delete entity self, because we can't handle external entities, if entity has zero
             // related entities after .DeleteRelatedEntities(). Entity.Handle needs to exists.
-            InternalDelete(entity.Handle);
+            InternalDelete((IEntityHandle<T>)entity.Handle);
 
             // Add current entity to list.
             alreadyDeletedEntities.Add(entity);
@@ -1280,7 +1279,7 @@ namespace Valvavel.Core.Persistence.Runtime
                                         {
                                             object originalValue = VolatileTransactionManager.Current.GetOriginalPropertyValue(entity, property.Property);
                                             DataRow schemaRow = GetSchemaRowForField(tableMappingConfiguration.TableName, property.Column);
-                                            object inEntity = entityDataAccessor.Get(entity, schemaRow, null);
+                                            object inEntity = entityDataAccessor.Get(entity, schemaRow, dbProvider);
                                             object inDatabase = dr[property.Column];
 
                                             bool hasChanged = false;
@@ -1771,7 +1770,7 @@ namespace Valvavel.Core.Persistence.Runtime
                     throw new InvalidEntityConfigurationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Missing foreign key for indirect table relation; Entity - '{0}'; relatedEntity - '{1}'", parentEntity, typeof(TRelated)));
                 }
 
-                whereClause.Terms.AddCompare(SqlExpression.Field(indirectTableForeignKey, FromTerm.Table(relationConfiguration.IndirectionTable.Name)), CompareOperator.Equal, new FieldInfo(typeof(TRelated), relationConfiguration.ForeignKeys[i]));
+                ((WhereTermCollection)whereClause.Terms).AddCompare(SqlExpression.Field(indirectTableForeignKey, FromTerm.Table(relationConfiguration.IndirectionTable.Name)), CompareOperator.Equal, new FieldInfo(typeof(TRelated), relationConfiguration.ForeignKeys[i]));
             }
 
             for (int localCounter = 0; localCounter < relationConfiguration.LocalKeys.Count; localCounter++)
@@ -1789,7 +1788,7 @@ namespace Valvavel.Core.Persistence.Runtime
                 }
 
                 var localValue = TypeHelper.GetProperty(parentEntity.GetType(), localKey).GetValue(parentEntity, null);
-                whereClause.Terms.AddCompare(SqlExpression.Field(indirectionTableLocalKey, FromTerm.Table(relationConfiguration.IndirectionTable.Name)), CompareOperator.Equal, localValue);
+                ((WhereTermCollection)whereClause.Terms).AddCompare(SqlExpression.Field(indirectionTableLocalKey, FromTerm.Table(relationConfiguration.IndirectionTable.Name)), CompareOperator.Equal, localValue);
             }
 
             // The related table is joined to the indirection table on the terms built above.

@@ -236,7 +236,7 @@ namespace Valvavel.Core.Persistence.Runtime
                 }
                 else
                 {
-                    TransactionInformation transactionInformation = ambientTransaction.TransactionInformation;
+                    System.Transactions.TransactionInformation transactionInformation = ambientTransaction.TransactionInformation;
                     _log.Debug(CultureInfo.InvariantCulture, "EntityTransactionScope InstanceId: '{0}'; " +
                         "Transaction Enlistment: CreationTime: '{1}'; " +
                         "Status: '{2}'; " +

@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Collections.Generic;
 
-using Valvavel.Core.Runtime;
 
 namespace Valvavel.Core.Persistence.Runtime
 {

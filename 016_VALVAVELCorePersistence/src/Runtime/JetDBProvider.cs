@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Valvavel.Core.Runtime;
 
 namespace Valvavel.Core.Persistence.Runtime
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Valvavel.Core.Common.Dynamics;
-using Valvavel.Core.Persistence.Datasources;
 using Valvavel.Core.Common;
 using System.Text;
 

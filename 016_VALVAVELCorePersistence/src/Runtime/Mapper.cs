@@ -146,7 +146,7 @@ namespace Valvavel.Core.Persistence.Runtime
 		/// <param name="isGenericQueryEntity">True if the entity is a generic query entity.</param>
 		/// <returns>Returns a SQL rendering object.</returns>
 		/// <exception cref="ObjectDisposedException">Thrown when the object is disposed.</exception>
-		protected ISqlRenderer GetSqlRenderer(bool isGenericQueryEntity)
+		protected ISqlRenderer GetSqlRenderer(bool isGenericQueryEntity = false)
 		{
 			CheckIfObjectIsDisposed();
 			return DatabaseProvider.GetSqlRenderer(Context, isGenericQueryEntity ? ColumnAliasMode.GenericQuery : ColumnAliasMode.ColumnName);

@@ -234,7 +234,7 @@ namespace Valvavel.Core.Persistence.Runtime
             EmitGetFieldCode(GenerateGetterOnlyProperty(dataClass, propertyName, propertyType), fieldToGet);
         }
 
-        private static void EmitSetFieldCode(MethodBuilder propertySetMethod, FieldInfo fieldToSet)
+        private static void EmitSetFieldCode(MethodBuilder propertySetMethod, System.Reflection.FieldInfo fieldToSet)
         {//        this.Id = value;
             ILGenerator ilGenerator = propertySetMethod.GetILGenerator();
             ilGenerator.Emit(OpCodes.Ldarg_0); // load this on stack
@@ -243,7 +243,7 @@ namespace Valvavel.Core.Persistence.Runtime
             ilGenerator.Emit(OpCodes.Ret);
         }
 
-        protected static void EmitGetFieldCode(MethodBuilder propertyGetMethod, FieldInfo fieldToGet)
+        protected static void EmitGetFieldCode(MethodBuilder propertyGetMethod, System.Reflection.FieldInfo fieldToGet)
         {
             ILGenerator ilGenerator = propertyGetMethod.GetILGenerator();
             ilGenerator.Emit(OpCodes.Ldarg_0); // load this on stack

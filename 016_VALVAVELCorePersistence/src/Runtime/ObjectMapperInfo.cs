@@ -2,7 +2,6 @@ using System.Runtime.Remoting.Messaging;
 
 using Valvavel.Core.Persistence;
 using Valvavel.Core.Persistence.Configuration;
-using Valvavel.Core.Persistence.Mapping;
 using VALVAVEL.Core.Persistence.v3._0.Resources;
 
 namespace Valvavel.Core.Persistence.Runtime

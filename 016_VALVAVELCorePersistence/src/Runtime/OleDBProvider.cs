@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
-using VALVAVEL.Core.Diagnostics.TracingV4;
 
 
 namespace Valvavel.Core.Persistence.Runtime

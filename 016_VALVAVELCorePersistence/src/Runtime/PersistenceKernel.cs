@@ -87,6 +87,10 @@ namespace Valvavel.Core.Persistence.Runtime
                 new[] {typeof(IContextManager)},
                 typeof(EntityContextManager),
                 LifestyleType.Singleton);
+            _kernel.AddComponent(typeof(InProcessLockManager).Name,
+                new[] {typeof(ILockManager)},
+                typeof(InProcessLockManager),
+                LifestyleType.Singleton);
             _kernel.AddComponent(typeof(TypeConverterManager).Name,
                 new[] {typeof(ITypeConverterManager)},
                 typeof(TypeConverterManager),
@@ -98,7 +102,7 @@ namespace Valvavel.Core.Persistence.Runtime
             // When the default realm already holds a kernel, it becomes the parent, but its
             // registrations are not inherited; otherwise a standalone kernel is created.
             var componentRegister = Realm.Default.TryGetKernel<IKernel>(out var parentKernel)
-                ? new Kernel(parentKernel, InheritanceType.DoNotInheritAllRegistrations)
+                ? new Kernel(parentKernel, InheritanceType.LiveWhereRequested)
                 : new Kernel();
             return componentRegister;
         }

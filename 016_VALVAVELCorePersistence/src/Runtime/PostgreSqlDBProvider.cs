@@ -11,7 +11,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using VALVAVEL.Core.Diagnostics.LoggingV4;
-using VALVAVEL.Core.Diagnostics.TracingV4;
 using Valvavel.Core.Persistence.Configuration;
 using Valvavel.Core.Persistence.Properties;
 

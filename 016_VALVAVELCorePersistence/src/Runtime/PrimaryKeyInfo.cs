@@ -1,5 +1,4 @@
 using System;
-using VALVAVEL.Core.Diagnostics.TracingV4;
 
 namespace Valvavel.Core.Persistence.Runtime
 {

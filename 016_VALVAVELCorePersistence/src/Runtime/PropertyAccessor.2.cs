@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using VALVAVEL.Core.Diagnostics.LoggingV4;
-using VALVAVEL.Core.Diagnostics.TracingV4;
 using VALVAVEL.Core.Persistence.v3._0.Resources;
 
 namespace Valvavel.Core.Persistence.Runtime

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using VALVAVEL.Core.Diagnostics.TracingV4;
 
 namespace Valvavel.Core.Persistence.Runtime
 {

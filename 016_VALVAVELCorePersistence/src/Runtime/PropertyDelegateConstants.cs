@@ -1,4 +1,3 @@
-using VALVAVEL.Core.Diagnostics.TracingV4;
 
 namespace Valvavel.Core.Persistence.Runtime
 {

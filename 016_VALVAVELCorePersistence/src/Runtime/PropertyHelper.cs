@@ -1,4 +1,3 @@
-using VALVAVEL.Core.Diagnostics.TracingV4;
 using System.Globalization;
 
 namespace Valvavel.Core.Persistence.Runtime

@@ -14,7 +14,6 @@ using Valvavel.Core.Persistence.Utilities;
 
 using VALVAVEL.Core.Diagnostics.LoggingV4;
 
-using Sap.Data.SQLAnywhere;
 
 namespace Valvavel.Core.Persistence.Runtime
 {

@@ -89,7 +89,7 @@ namespace Valvavel.Core.Persistence.Runtime
 			il.Emit(OpCodes.Ldarg_1);
 			// Calls IQueryEntityDataHandler.Data's setter with the entity as the target. Every
 			// query entity must implement that interface, or the call fails at run time.
-			il.Emit(OpCodes.Call, typeof(IQueryEntityDataHandler).GetMethod("set_Data"));
+			il.Emit(OpCodes.Callvirt, typeof(IQueryEntityDataHandler).GetMethod("set_Data"));
 
 			il.Emit(OpCodes.Ret);
 

@@ -88,7 +88,7 @@ namespace Valvavel.Core.Persistence.Runtime
             {
                 // WITH CUBE is rejected here with an InvalidQueryException. WITH ROLLUP is still
                 // appended.
-                throw new InvalidQueryException(ExceptionResources.MySQLWithCube);
+                throw new Exceptions.InvalidQueryException(ExceptionResources.MySQLWithCube);
             }
 
             if (query.GroupByWithRollup)

@@ -41,7 +41,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
 		protected override void OnSetSchemaInfo(DbParameter parameter, DataRow schemaInfo)
 		{
-			((SqlParameter)parameter).SqlDbType = (SqlDbType)schemaInfo[SchemaTableColumn.ProviderType];
+			((System.Data.SqlClient.SqlParameter)parameter).SqlDbType = (SqlDbType)schemaInfo[SchemaTableColumn.ProviderType];
 			base.OnSetSchemaInfo(parameter, schemaInfo);
 		}
 

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Diagnostics.CodeAnalysis;
 
-using VALVAVEL.Core.Resources;
 
 namespace Valvavel.Core.Persistence.Runtime
 {

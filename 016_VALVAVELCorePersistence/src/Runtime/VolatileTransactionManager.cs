@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading;
 using VALVAVEL.Core.Diagnostics.LoggingV4;
 using Valvavel.Core.Persistence.Configuration;
-using Valvavel.Core.Persistence.Expressions;
 using Valvavel.Core.Persistence.Transactions;
 using VALVAVEL.Core.Persistence.v3._0.Resources;
 
@@ -51,7 +50,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
 		#region Constructor
 
-		internal VolatileTransactionManager(EntityTransaction entityTransaction, VolatileTransactionManager parentVolatileTransactionManager, bool isRoot)
+		internal VolatileTransactionManager(EntityTransaction entityTransaction, VolatileTransactionManager parentVolatileTransactionManager, bool isRoot = false)
 		{
 			_log.Debug("Creating new VolatileTransactionManager Id = '{0}'; IsRoot: '{1}';", RuntimeId, isRoot);
 
@@ -367,7 +366,7 @@ namespace Valvavel.Core.Persistence.Runtime
 			// Saves and deletes run only in normal complete mode; in other modes the enlistment is
 			// still reported prepared. Saves run before deletes, and saving skips entities already
 			// marked for deletion.
-			if (_entityTransaction.CompleteMode == TransactionCompleteMode.Normal)
+			if (_entityTransaction.CompleteMode == CompleteMode.SaveOnDispose)
 			{
 				SaveEntitiesToDatabase();
 				DeleteEntitiesInDatabase();
@@ -896,7 +895,7 @@ namespace Valvavel.Core.Persistence.Runtime
 			}
 			else
 			{
-				FieldInfo fieldInfo = type.GetField(propertyName);
+				System.Reflection.FieldInfo fieldInfo = type.GetField(propertyName);
 				if (fieldInfo != null)
 					fieldInfo.SetValue(entity, topElementOnStack);
 			}

@@ -34,11 +34,11 @@ namespace Valvavel.Core.Persistence.SqlQuery
         {
             if (TableName == null)
             {
-                throw new InvalidQueryException(ExceptionResources.QueryTableNameIsEmpty);
+                throw new Exceptions.InvalidQueryException(ExceptionResources.QueryTableNameIsEmpty);
             }
             if (_terms.Count == 0)
             {
-                throw new InvalidQueryException(ExceptionResources.QueryTermsCollectionIsEmpty);
+                throw new Exceptions.InvalidQueryException(ExceptionResources.QueryTermsCollectionIsEmpty);
             }
         }
 

@@ -49,7 +49,7 @@ namespace Valvavel.Core.Persistence.Transactions
 
         private bool _childEntityTransactionRolledback;
 
-        public EntityTransaction(CompleteMode completeMode, EntityTransaction parentEntityTransaction, bool isRoot)
+        public EntityTransaction(CompleteMode completeMode, EntityTransaction parentEntityTransaction, bool isRoot = false)
         {
             _log.Debug("Creating new EntityTransaction; Id = '{0}'; IsRoot: '{1}';", RuntimeId.Value, isRoot);
             _completeMode = completeMode;

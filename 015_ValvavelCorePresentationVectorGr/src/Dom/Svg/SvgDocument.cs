@@ -11,7 +11,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
     /// references (#id and file#id) and passes DOM changes on to the elements' change handlers
     /// unless it is Static.
     /// </summary>
-    public class SvgDocument : XmlDocument, ISvgDocument
+    public class SvgDocument : Css.CssXmlDocument, ISvgDocument
     {
         public const string SvgNamespace = "http://www.w3.org/2000/svg";
         public const string XLinkNamespace = "http://www.w3.org/1999/xlink";
@@ -21,6 +21,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
         private Rendering.RenderingNode _graphicsTreeRoot;
         private XmlNamespaceManager _namespaceManager;
         private string _url = string.Empty;
+        private Smil.TimeContainer _documentTime = new Smil.TimeContainer();
 
         public SvgDocument(SvgWindow window)
         {
@@ -57,9 +58,26 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
             get { return _window; }
         }
 
+        public Views.IAbstractView DefaultView
+        {
+            get { return _window; }
+        }
+
         public string Url
         {
             get { return _url; }
+        }
+
+        /// <summary>Where the document came from: references in it resolve against this.</summary>
+        public override string BaseURI
+        {
+            get { return _url; }
+        }
+
+        /// <summary>The document's clock; its animations run on it.</summary>
+        public Smil.TimeContainer DocumentTime
+        {
+            get { return _documentTime; }
         }
 
         public XmlNamespaceManager NamespaceManager
@@ -89,12 +107,27 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
             get { return this.GetElementsByTagName("font-face", SvgNamespace).Count; }
         }
 
-        /// <summary>Loads an SVG file; an empty name loads nothing (the document stays empty).</summary>
+        /// <summary>
+        /// Loads an SVG file, or a document from a web address; an empty name loads nothing (the
+        /// document stays empty).
+        /// </summary>
         public override void Load(string filename)
         {
             if (string.IsNullOrEmpty(filename))
             {
                 return;
+            }
+            Uri uri;
+            if (Uri.TryCreate(filename, UriKind.Absolute, out uri))
+            {
+                if (!uri.IsFile)
+                {
+                    System.Net.WebResponse response = new Net.ExtendedHttpWebRequestCreator().Create(uri).GetResponse();
+                    Load(response.GetResponseStream());
+                    _url = uri.AbsoluteUri;
+                    return;
+                }
+                filename = uri.LocalPath;
             }
             _url = new Uri(Path.GetFullPath(filename)).AbsoluteUri;
             bool oldStatic = _static;
@@ -141,6 +174,11 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
             settings.XmlResolver = null;
             settings.CloseInput = true;
             return XmlReader.Create(stream, settings);
+        }
+
+        public override XmlAttribute CreateAttribute(string prefix, string localName, string namespaceURI)
+        {
+            return new Attribute(prefix, localName, namespaceURI, this);
         }
 
         public override XmlElement CreateElement(string prefix, string localName, string namespaceURI)

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using Valvavel.Core.Presentation.VectorGraphics.Dom;
+using Valvavel.Core.Presentation.VectorGraphics.Dom.Events;
 
 namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
 {
@@ -13,7 +14,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
         SvgDocument OwnerDocument { get; }
     }
 
-    public interface ISvgDocument
+    public interface ISvgDocument : Views.IDocumentView
     {
         SvgSvgElement RootElement { get; }
     }
@@ -22,10 +23,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
     /// Base of every SVG element. The rendering nodes listen to attributeChangeHandler and
     /// elementChangeHandler, which SvgDocument raises.
     /// </summary>
-    public class SvgElement : XmlElement, ISvgElement, IXmlElement
+    public class SvgElement : XmlElement, ISvgElement, IXmlElement, IEventTargetSupport
     {
         public event NodeChangeHandler attributeChangeHandler;
         public event NodeChangeHandler elementChangeHandler;
+
+        private EventTarget _eventTarget;
 
         public SvgElement(string prefix, string localname, string ns, SvgDocument doc)
             : base(prefix, localname, ns, doc)
@@ -41,6 +44,45 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
         {
             get { return GetAttribute("id"); }
             set { SetAttribute("id", value); }
+        }
+
+        /// <summary>The element's instance in a use element's tree; the DOM keeps none of its own.</summary>
+        public ISvgElement ElementInstance
+        {
+            get { return null; }
+        }
+
+        public EventTarget EventTarget
+        {
+            get { return _eventTarget ?? (_eventTarget = new EventTarget(this)); }
+        }
+
+        public void AddEventListener(string type, EventListener listener, bool useCapture)
+        {
+            EventTarget.AddEventListener(type, listener, useCapture);
+        }
+
+        public void RemoveEventListener(string type, EventListener listener, bool useCapture)
+        {
+            EventTarget.RemoveEventListener(type, listener, useCapture);
+        }
+
+        public bool DispatchEvent(IEvent evt)
+        {
+            return EventTarget.DispatchEvent(evt);
+        }
+
+        /// <summary>
+        /// Keeps the element's part of the raster: its node and the nodes below it draw from the
+        /// picture they last drew until the element changes.
+        /// </summary>
+        public void CacheRenderingRegion(Rendering.ISvgRenderer renderer)
+        {
+            Renderer.Gdi.GdiRenderer gdiRenderer = renderer as Renderer.Gdi.GdiRenderer;
+            if (gdiRenderer != null)
+            {
+                gdiRenderer.Render(gdiRenderer.FindRenderingNode(this));
+            }
         }
 
         internal void OnAttributeChange(XmlNode src, XmlNodeChangedEventArgs args)

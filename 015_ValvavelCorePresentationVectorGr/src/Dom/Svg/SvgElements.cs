@@ -86,9 +86,74 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
         }
     }
 
-    public class SvgSvgElement : SvgTransformableElement
+    public interface ISvgSvgElement
     {
+        float CurrentScale { get; set; }
+        int SuspendRedraw(int maxWaitMilliseconds);
+        void UnsuspendRedraw(int suspendHandleId);
+    }
+
+    public class SvgSvgElement : SvgTransformableElement, ISvgSvgElement, Events.IEventTarget
+    {
+        private float _currentScale = 1;
+        private int _suspendHandle;
+        private System.Collections.Generic.List<int> _suspended = new System.Collections.Generic.List<int>();
+
         public SvgSvgElement(string prefix, string localname, string ns, SvgDocument doc) : base(prefix, localname, ns, doc) { }
+
+        /// <summary>The zoom of the whole drawing; the root rendering node scales by it.</summary>
+        public float CurrentScale
+        {
+            get { return _currentScale; }
+            set
+            {
+                _currentScale = value;
+                Renderer.Gdi.ContainerElements.SvgG root = OwnerDocument.GraphicsTreeRoot as Renderer.Gdi.ContainerElements.SvgG;
+                if (root != null)
+                {
+                    root.ScaleX = root.ScaleY = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Holds redraws back until UnsuspendRedraw is called with the id given back, or until
+        /// maxWaitMilliseconds pass; the DOM changes made meanwhile show in one redraw.
+        /// </summary>
+        public int SuspendRedraw(int maxWaitMilliseconds)
+        {
+            int id;
+            lock (_suspended)
+            {
+                id = ++_suspendHandle;
+                _suspended.Add(id);
+            }
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer(delegate { UnsuspendRedraw(id); timer.Dispose(); }, null, maxWaitMilliseconds, System.Threading.Timeout.Infinite);
+            return id;
+        }
+
+        public bool RedrawSuspended
+        {
+            get { lock (_suspended) { return _suspended.Count > 0; } }
+        }
+
+        /// <summary>Once no suspension is left, the document is drawn again.</summary>
+        public void UnsuspendRedraw(int suspendHandleId)
+        {
+            lock (_suspended)
+            {
+                if (!_suspended.Remove(suspendHandleId) || _suspended.Count > 0)
+                {
+                    return;
+                }
+            }
+            SvgDocument doc = OwnerDocument;
+            if (doc.GraphicsTreeRoot != null && doc.Window != null && doc.Window.Renderer != null)
+            {
+                doc.Window.Renderer.Render(doc.GraphicsTreeRoot);
+            }
+        }
     }
 
     public class SvgGElement : SvgTransformableElement
@@ -117,6 +182,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
         public ISvgAnimatedString Href
         {
             get { return _uriReference.Href; }
+        }
+
+        /// <summary>The element the use element draws.</summary>
+        public SvgElement ReferencedElement
+        {
+            get { return _uriReference.ReferencedNode as SvgElement; }
         }
     }
 

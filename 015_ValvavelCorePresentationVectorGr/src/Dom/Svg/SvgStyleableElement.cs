@@ -61,9 +61,34 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
             return _computedStyle;
         }
 
+        /// <summary>True unless the element or one above it is hidden or not displayed.</summary>
+        public bool SvgVisible
+        {
+            get
+            {
+                for (SvgStyleableElement el = this; el != null; el = el.ParentNode as SvgStyleableElement)
+                {
+                    if (el.GetPropertyValue("display") == "none")
+                    {
+                        return false;
+                    }
+                }
+                return GetPropertyValue("visibility") == "visible";
+            }
+        }
+
+        /// <summary>
+        /// The cascade: the style attribute, the document's style sheets, the presentation
+        /// attribute, the user's style sheet, the user agent's; then inheritance.
+        /// </summary>
         public string GetPropertyValue(string name)
         {
+            Css.CssXmlDocument cssDocument = OwnerDocument;
             string value = Style.GetPropertyValue(name);
+            if (value.Length == 0 && cssDocument != null)
+            {
+                value = cssDocument.GetCascadedValue(this, name, Css.CssStyleSheetType.Author);
+            }
             if (value.Length > 0 && value != "inherit")
             {
                 return value;
@@ -72,6 +97,18 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
             {
                 value = GetAttribute(name).Trim();
                 if (value != "inherit")
+                {
+                    return value;
+                }
+            }
+            if (value.Length == 0 && cssDocument != null)
+            {
+                value = cssDocument.GetCascadedValue(this, name, Css.CssStyleSheetType.User);
+                if (value.Length == 0)
+                {
+                    value = cssDocument.GetCascadedValue(this, name, Css.CssStyleSheetType.UserAgent);
+                }
+                if (value.Length > 0 && value != "inherit")
                 {
                     return value;
                 }

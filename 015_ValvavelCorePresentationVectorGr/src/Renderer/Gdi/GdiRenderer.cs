@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Windows.Forms;
 using System.Xml;
+using Valvavel.Core.Presentation.VectorGraphics.Dom.Events;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg;
 using Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering;
 using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements;
@@ -13,6 +15,9 @@ using Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text;
 
 namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 {
+    /// <summary>Told after the renderer has drawn: the rectangle that changed (Empty: all).</summary>
+    public delegate void RenderEvent(RectangleF updatedRect);
+
     /// <summary>
     /// Renders a rendering tree with GDI+ onto a bitmap (RasterImage) that covers CurrentViewBox.
     /// BuildTreeFromDOM makes the tree from a document; each node keeps listening to its element.
@@ -27,6 +32,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
         private SvgWindow _window;
         private GraphicsAnimationServer _animationServer;
         private readonly Dictionary<ISvgElement, RenderingNode> _nodeMap = new Dictionary<ISvgElement, RenderingNode>();
+        private RenderingNode _rootNode;
+        private RectangleF _invalidRect = RectangleF.Empty;
+        private RenderEvent _onRender;
+        private IEventTarget _mouseOverTarget;
+        private IEventTarget _mouseDownTarget;
+        private IEventTarget _focusTarget;
 
         public GdiRenderer()
         {
@@ -35,11 +46,32 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
         public Bitmap RasterImage
         {
             get { return _rasterImage; }
+            set { _rasterImage = value; }
         }
 
         public GraphicsWrapper GraphicsWrapper
         {
             get { return _graphicsWrapper; }
+            set { _graphicsWrapper = value; }
+        }
+
+        /// <summary>Called after each (outermost) rendering, so the raster can be shown.</summary>
+        public RenderEvent OnRender
+        {
+            get { return _onRender; }
+            set { _onRender = value; }
+        }
+
+        /// <summary>The part of the canvas marked as changed since the last rendering.</summary>
+        public RectangleF InvalidRect
+        {
+            get { return _invalidRect; }
+            set { _invalidRect = value; }
+        }
+
+        public void InvalidateRect(RectangleF rect)
+        {
+            _invalidRect = _invalidRect.IsEmpty ? rect : RectangleF.Union(_invalidRect, rect);
         }
 
         /// <summary>The part of the canvas (in pixels) that RasterImage shows.</summary>
@@ -163,6 +195,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             LinkNode(root, rootElement);
             BuildTree(rootElement, root);
             document.GraphicsTreeRoot = root;
+            _rootNode = root;
             if (_currentViewBox.IsEmpty)
             {
                 SvgG svg = root as SvgG;
@@ -218,9 +251,203 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             return null;
         }
 
+        /// <summary>The node of the element with that id.</summary>
+        public RenderingNode FindRenderingNode(string id)
+        {
+            foreach (KeyValuePair<ISvgElement, RenderingNode> entry in _nodeMap)
+            {
+                if (entry.Key.Id == id)
+                {
+                    return entry.Value;
+                }
+            }
+            return null;
+        }
+
         public void ClearMap()
         {
             _nodeMap.Clear();
+            _rootNode = null;
+            _mouseOverTarget = _mouseDownTarget = _focusTarget = null;
+        }
+
+        /// <summary>
+        /// Takes a tree that was built before (or read back from a serialized form) as the one
+        /// this renderer draws: its nodes that still have their elements are found by them again.
+        /// </summary>
+        public void BindDesirializedTree(RenderingNode root)
+        {
+            ClearMap();
+            _rootNode = root;
+            Bind(root);
+        }
+
+        private void Bind(RenderingNode node)
+        {
+            if (node == null)
+            {
+                return;
+            }
+            if (node.DomNode != null)
+            {
+                _nodeMap[node.DomNode] = node;
+            }
+            foreach (RenderingNode child in node.ChildNodesList)
+            {
+                Bind(child);
+            }
+        }
+
+        /// <summary>The nodes below startNode (the whole tree when null) whose elements carry an embedded control (inherits).</summary>
+        public void FindRenderingNodesWithControl(RenderingNode startNode, List<RenderingNode> outList)
+        {
+            RenderingNode node = startNode ?? _rootNode;
+            if (node == null)
+            {
+                return;
+            }
+            XmlElement element = node.DomNode as XmlElement;
+            if (element != null && element.HasAttribute("inherits"))
+            {
+                outList.Add(node);
+            }
+            foreach (RenderingNode child in node.ChildNodesList)
+            {
+                FindRenderingNodesWithControl(child, outList);
+            }
+        }
+
+        /// <summary>Writes the attributes of the rendering nodes back into their elements.</summary>
+        public void UpdateDOMTree(ISvgDocument document, RenderingNode root)
+        {
+            if (root != null && root.DomNode != null)
+            {
+                root.UpdateDomElement(root.DomNode);
+            }
+        }
+
+        /// <summary>The topmost shown node under the point (x, y) of the raster, or null.</summary>
+        public RenderingNode HitTest(int x, int y)
+        {
+            PointF point = new PointF(x + _currentViewBox.X, y + _currentViewBox.Y);
+            return HitTest(_rootNode, point);
+        }
+
+        private static RenderingNode HitTest(RenderingNode node, PointF point)
+        {
+            if (node == null || node is SvgDefs || (node is GraphicsNode && !((GraphicsNode)node).IsVisible))
+            {
+                return null;
+            }
+            if (node is SvgG)
+            {
+                for (int i = node.ChildNodesList.Count - 1; i >= 0; i--)
+                {
+                    RenderingNode hit = HitTest(node.ChildNodesList[i], point);
+                    if (hit != null)
+                    {
+                        return hit;
+                    }
+                }
+                return null;
+            }
+            GraphicsNode graphicsNode = node as GraphicsNode;
+            if (graphicsNode == null || node is ISvgCommonAnimation)
+            {
+                return null;
+            }
+            if (!(node is SvgTextContent))
+            {
+                GraphicsPath path = graphicsNode.GetGraphicsPath();
+                if (path != null)
+                {
+                    using (GraphicsPath canvasPath = (GraphicsPath)path.Clone())
+                    {
+                        canvasPath.Transform(graphicsNode.GetCTMTransform());
+                        return canvasPath.IsVisible(point) ? node : null;
+                    }
+                }
+            }
+            return node.BoundingRect.Contains(point) ? node : null;
+        }
+
+        /// <summary>
+        /// Passes a mouse action on the control to the element under the mouse as DOM events:
+        /// mousemove (with mouseover and mouseout when the element changes), mousedown, mouseup
+        /// (and click when it is the element the button went down on), activate and focus
+        /// (focusin, focusout).
+        /// </summary>
+        public void OnMouseEvent(string type, MouseEventArgs e)
+        {
+            RenderingNode hit = HitTest(e.X, e.Y);
+            IEventTarget target = hit == null ? null : hit.DomNode as IEventTarget;
+            switch (type)
+            {
+                case "mousemove":
+                    if (target != _mouseOverTarget)
+                    {
+                        if (_mouseOverTarget != null)
+                        {
+                            _mouseOverTarget.DispatchEvent(CreateMouseEvent(EventType.MouseOut, e, target));
+                        }
+                        if (target != null)
+                        {
+                            target.DispatchEvent(CreateMouseEvent(EventType.MouseOver, e, _mouseOverTarget));
+                        }
+                        _mouseOverTarget = target;
+                    }
+                    if (target != null)
+                    {
+                        target.DispatchEvent(CreateMouseEvent(EventType.MouseMove, e, null));
+                    }
+                    break;
+                case "mousedown":
+                    _mouseDownTarget = target;
+                    if (target != null)
+                    {
+                        target.DispatchEvent(CreateMouseEvent(EventType.MouseDown, e, null));
+                    }
+                    break;
+                case "mouseup":
+                    if (target != null)
+                    {
+                        target.DispatchEvent(CreateMouseEvent(EventType.MouseUp, e, null));
+                        if (target == _mouseDownTarget)
+                        {
+                            target.DispatchEvent(CreateMouseEvent(EventType.Click, e, null));
+                        }
+                    }
+                    _mouseDownTarget = null;
+                    break;
+                case "activate":
+                    if (target != null)
+                    {
+                        target.DispatchEvent(new Event("activate", true, true));
+                    }
+                    break;
+                case "focus":
+                    if (target != _focusTarget)
+                    {
+                        if (_focusTarget != null)
+                        {
+                            _focusTarget.DispatchEvent(new Event("focusout", true, false));
+                        }
+                        if (target != null)
+                        {
+                            target.DispatchEvent(new Event("focusin", true, false));
+                        }
+                        _focusTarget = target;
+                    }
+                    break;
+            }
+        }
+
+        private MouseEvent CreateMouseEvent(EventType type, MouseEventArgs e, IEventTarget relatedTarget)
+        {
+            ushort button = (ushort)(e.Button == MouseButtons.Middle ? 1 : e.Button == MouseButtons.Right ? 2 : 0);
+            return new MouseEvent(type, true, true, _window, e.Clicks, e.X, e.Y, e.X, e.Y,
+                (Control.ModifierKeys & Keys.Control) != 0, (Control.ModifierKeys & Keys.Shift) != 0,
+                (Control.ModifierKeys & Keys.Alt) != 0, false, button, relatedTarget, false);
         }
 
         /// <summary>
@@ -249,6 +476,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             finally
             {
                 _renderDepth--;
+            }
+            if (_renderDepth == 0 && _onRender != null)
+            {
+                SvgSvgElement root = node.DomNode as SvgSvgElement;
+                if (root == null || !root.RedrawSuspended)
+                {
+                    _onRender(_invalidRect);
+                }
             }
         }
 

@@ -35,6 +35,24 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             _graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
         }
 
+        private GraphicsWrapper(Graphics graphics)
+        {
+            _graphics = graphics;
+            _graphics.SmoothingMode = SmoothingMode.AntiAlias;
+            _graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
+        }
+
+        /// <summary>Draws on a device context; the wrapper owns the Graphics it makes.</summary>
+        public static GraphicsWrapper FromHdc(IntPtr hdc, bool isStatic)
+        {
+            return new GraphicsWrapper(Graphics.FromHdc(hdc));
+        }
+
+        public void Clear(Color color)
+        {
+            _graphics.Clear(color);
+        }
+
         public Graphics Graphics
         {
             get { return _graphics; }
