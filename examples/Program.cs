@@ -12,8 +12,9 @@ namespace Valvavel.Examples
                 case "core": return CoreExample.Run(args);
                 case "presentation": return PresentationExample.Run(args);
                 case "vectorgraphics": return VectorGraphicsExample.Run(args);
+                case "persistence": return PersistenceExample.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics|core|presentation|vectorgraphics");
+                    Console.Error.WriteLine("usage: Valvavel.Examples.exe diagnostics|core|presentation|vectorgraphics|persistence");
                     return 2;
             }
         }

@@ -29,6 +29,11 @@ namespace Valvavel.Core.Common
         LiveWhereRequested,
 
         /// <summary>
+        /// The wrapping kernel does not inherit the registrations of its parent.
+        /// </summary>
+        DoNotInheritAllRegistrations,
+
+        /// <summary>
         /// No inheritance type given; the same as <see cref="Valvavel.Core.Common.InheritanceType.Default"/>.
         /// </summary>
         None = Default

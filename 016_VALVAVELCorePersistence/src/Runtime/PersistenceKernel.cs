@@ -102,7 +102,7 @@ namespace Valvavel.Core.Persistence.Runtime
             // When the default realm already holds a kernel, it becomes the parent, but its
             // registrations are not inherited; otherwise a standalone kernel is created.
             var componentRegister = Realm.Default.TryGetKernel<IKernel>(out var parentKernel)
-                ? new Kernel(parentKernel, InheritanceType.LiveWhereRequested)
+                ? new Kernel(parentKernel, InheritanceType.DoNotInheritAllRegistrations)
                 : new Kernel();
             return componentRegister;
         }
