@@ -70,6 +70,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
             // Start-program and download-path state is refreshed each time the page becomes
             // visible or hidden, not once at construction.
             IsVisibleChanged += SuccessPageIsVisibleChanged;
+            this.InstallationModel.InstallationEngine.PropertyChanged += InstallationEnginePropertyChanged;
         }
 
         void SetPageName(String nameKey)
