@@ -82,13 +82,23 @@ namespace Persistence.Tests
             }
         }
 
-        public static object Scalar(EntityContext context, string sql)
+        /// <summary>
+        /// Runs a query with an optional parameter (name as the SQL names it) and returns its first value.
+        /// </summary>
+        public static object Scalar(EntityContext context, string sql, string parameterName = null, object value = null)
         {
             var provider = (DatabaseProvider)context.GetProviderInstance(null);
             using (new DatabaseConnectionScope(provider))
             using (IDbCommand command = provider.NewCommand())
             {
                 command.CommandText = sql;
+                if (parameterName != null)
+                {
+                    IDbDataParameter parameter = command.CreateParameter();
+                    parameter.ParameterName = parameterName;
+                    parameter.Value = value;
+                    command.Parameters.Add(parameter);
+                }
                 return command.ExecuteScalar();
             }
         }

@@ -150,7 +150,7 @@ namespace Persistence.Tests
                 };
 
                 Assert.Equal(2, new ActionAccessor<OrderActions>().Execute(OrderActions.Reprice, parameters));
-                Assert.Equal(30m, Convert.ToDecimal(Databases.Scalar(context, "select sum(amount) from orders where customer_id = " + anna.Id)));
+                Assert.Equal(30m, Convert.ToDecimal(Databases.Scalar(context, "select sum(amount) from orders where customer_id = @customer", "@customer", anna.Id)));
             }
         }
 

@@ -10,6 +10,20 @@ using Xunit;
 namespace Persistence.Tests
 {
     /// <summary>
+    /// An entity mapped to two tables (persistence/Entities/Contact.xml); only rendered.
+    /// </summary>
+    public class Contact : IEntity
+    {
+        public static readonly IFieldInfo Name = new FieldInfo(typeof(Contact), "Name");
+        public static readonly IFieldInfo City = new FieldInfo(typeof(Contact), "City");
+
+        public IEntityData Data { get; set; }
+        public IEntityHandle Handle { get { return null; } }
+        public IEntityContext Context { get { return null; } }
+        public System.Collections.Generic.IDictionary<IRelationInfo, IRelatedEntityCollection> RelatedEntitiesCache { get { return null; } }
+    }
+
+    /// <summary>
     /// Queries rendered by each provider's renderer into its dialect.
     /// </summary>
     public class SqlRenderingTests
@@ -134,6 +148,18 @@ namespace Persistence.Tests
             Assert.Equal("select [customer].[id] as [CUSTOMER_ID] from [customer] where ([customer].[name] = 'O''Neil' or [customer].[id] in (1, 2))"
                 + " union all select case when [orders].[amount] > 100 then 'big' else 'small' end as [size] from [orders]",
                 Renderer("SqlServer").RenderUnion(union));
+        }
+
+        [Fact]
+        public void An_entity_of_two_tables_joins_its_further_table_on_the_key()
+        {
+            var query = new SelectQuery<Contact>();
+            query.Columns.Add(Contact.Name);
+            query.Columns.Add(Contact.City);
+            query.WherePhrase.Terms.AddCompare(Contact.City, CompareOperator.Equal, "Bonn");
+            Assert.Equal("select [contact].[name] as [CONTACT_NAME], [contact_address].[city] as [CONTACT_CITY] from [contact]"
+                + " inner join [contact_address] on [contact].[id] = [contact_address].[contact_id] where [contact_address].[city] = 'Bonn'",
+                Renderer("SqlServer").RenderSelect(query));
         }
 
         [Fact]
