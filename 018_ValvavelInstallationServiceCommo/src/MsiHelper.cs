@@ -140,7 +140,8 @@ namespace Valvavel.InstallationService.Common
         }
 
         /// <summary>
-        /// A Tallatix bundle (Burn engine) is running when another Tallatix setup process runs.
+        /// A bundle (Burn engine) of these products is running when another process whose name starts
+        /// with Constants.TallatixDirectoryName runs.
         /// </summary>
         public static bool IsAnyTallatixBurnInstallationRunning()
         {

@@ -93,9 +93,11 @@ namespace InstallationService.Tests
             _fixture.SetInstalledProducts(installedVersion == null ? new string[0] : new[] { Installed(code, installedVersion) });
             using (var sleep = waitForExit == "sleep" ? Process.Start("sleep", "30") : null)
             using (var done = new ManualResetEventSlim())
+            using (var progress = new ManualResetEventSlim())
             using (var client = new InstallationServiceClient(_fixture.Port))
             {
                 InstallationCompleteEventArgs result = null;
+                client.InstallationProgress += (s, e) => progress.Set();
                 EventHandler<InstallationCompleteEventArgs> onResult = (s, e) =>
                 {
                     result = e;
@@ -115,6 +117,7 @@ namespace InstallationService.Tests
                 if (expected == ActionResult.Failed)
                 {
                     Assert.Contains("Signatur ungültig", result.Error.Message);
+                    Assert.True(progress.Wait(5000));
                     Assert.Equal(UpdateState.InstallationFailed, client.GetInstallationState(updateId).Status);
                 }
                 client.UnsubscribeNotifications();
