@@ -47,6 +47,7 @@ namespace Core.Tests
         [InlineData("2.5.0.0", "2.1.0.0", UpdateCompatibilitySetting.OnlyConsiderMajor, "")]
         [InlineData("1.0.0.0", "1.0.7.0", UpdateCompatibilitySetting.UseRevisionBackwardCompatibility, "1.1")]
         [InlineData("1.0.0.0", "1.0.5.0", UpdateCompatibilitySetting.UseMajorVersionBackwardCompatibility, "1.1")]
+        [InlineData("1.0.0.0", "2.0.5.0", UpdateCompatibilitySetting.UseRevisionBackwardCompatibility, "1.1 2.0")]
         public void CompatibilitySettingsChooseWhichStepsRun(string from, string to, UpdateCompatibilitySetting setting, string expected)
         {
             var steps = new Steps();
@@ -65,6 +66,7 @@ namespace Core.Tests
             var manager = new UpdateManager();
             Assert.Throws<InvalidOperationException>(() => manager.EnsureVersion(provider, V("0.9.0.0"), V("1.1.0.0"), UpdateCompatibilitySetting.Exact));
             Assert.Throws<InvalidOperationException>(() => manager.EnsureVersion(provider, V("3.0.0.0"), V("2.1.0.0"), UpdateCompatibilitySetting.Exact));
+            Assert.Throws<InvalidOperationException>(() => manager.EnsureVersion(provider, V("0.9.0.0"), V("2.1.0.0"), UpdateCompatibilitySetting.UseMajorVersionBackwardCompatibility));
             Assert.Throws<OperationCanceledException>(() => manager.EnsureVersion(provider, V("1.0.0.0"), V("2.0.0.0"), UpdateCompatibilitySetting.Exact,
                 (s, e) => e.Cancel = e.Processed == 2));
             Assert.Equal(new[] { "1.1" }, steps.Done);

@@ -18,8 +18,6 @@ namespace Presentation.Tests
 
     public class MenuTests
     {
-        // Core's XmlMapper.CreateNewDataMemberValue creates a null collection property (ExtensionNamespaces.Namespaces,
-        // MenuExtension.MenuItems) but leaves it empty; with Core filling it (see the report) this test passes.
         [Fact]
         public void MenuExtender_ExtendsMainMenuAndToolStripFromTheFragmentsMenuItems()
         {

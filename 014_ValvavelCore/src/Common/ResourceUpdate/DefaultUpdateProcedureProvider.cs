@@ -171,14 +171,15 @@ namespace Valvavel.Core.Common.ResourceUpdate
                 ResourceVersion targetVersion,
                 UpdateCompatibilitySetting compatibilitySetting)
         {
-            return InternalGetUpdateScripts(currentVersion, targetVersion, compatibilitySetting);
+            return InternalGetUpdateScripts(currentVersion, targetVersion, compatibilitySetting, new List<ResourceVersion>());
         }
 
         private List<UpdateScriptInfo>
             InternalGetUpdateScripts(
                 ResourceVersion databaseVersion,
                 ResourceVersion targetVersion,
-                UpdateCompatibilitySetting compatibilitySetting)
+                UpdateCompatibilitySetting compatibilitySetting,
+                List<ResourceVersion> soughtVersions)
         {
             List<UpdateScriptInfo>                  possibleScriptsThatTargetsTargerVersion;
 
@@ -208,6 +209,7 @@ namespace Valvavel.Core.Common.ResourceUpdate
             List<List<UpdateScriptInfo>>            possibleMatchingScriptSequences;
 
             possibleMatchingScriptSequences = new List<List<UpdateScriptInfo>>();
+            soughtVersions.Add(targetVersion);
 
             // No exact match was found => look for update scripts that allows us to get the database to a state close enough to
             // the current database version to allow us to apply the found update scripts to get the datatabase into the proper version.
@@ -226,13 +228,18 @@ namespace Valvavel.Core.Common.ResourceUpdate
             {
                 ICollection<UpdateScriptInfo>       matchingSequence;
 
+                // a source version already sought further up would lead back into the same search
+                if(soughtVersions.Contains(scriptInfoTargetingTargetVersion.SourceVersion))
+                    continue;
+
                 //  can we find an update script that allows us to apply on the source version of the
                 //  update script we are processing ?
                 matchingSequence =
                     InternalGetUpdateScripts(
                         databaseVersion,
                         scriptInfoTargetingTargetVersion.SourceVersion,
-                        compatibilitySetting);
+                        compatibilitySetting,
+                        soughtVersions);
 
                 // The found sequence of update scripts do indeed results in ending up with a sourceVersion,
                 // which allows us to use the currently checked update script.
@@ -247,6 +254,7 @@ namespace Valvavel.Core.Common.ResourceUpdate
                     possibleMatchingScriptSequences.Add(fullSequence);
                 }
             }
+            soughtVersions.RemoveAt(soughtVersions.Count - 1);
 
             // Did we succeed in finding a sequence that gets us to the target version ?
             if(possibleMatchingScriptSequences.Count == 0)
