@@ -1318,6 +1318,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                     bboxRect = graphNode.BoundingRect;
                 Graphics gr = Graphics.FromImage(_renderer.RasterImage);
                 GdiRenderer partRenderer = new GdiRenderer();
+                partRenderer.BackColor = BackColor;
                 partRenderer.CurrentViewBox = bboxRect;
                 Bitmap part = partRenderer.RenderNoSourceCopy(graphNode, bboxRect);
                 bboxRect.Offset(shiftX, shiftY);
@@ -1503,15 +1504,15 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             FileInfo userCssFile = new FileInfo(applicationPath + "\\" + UserCssFileName);
             if (userAgentCssFile.Exists)
             {
-                doc.SetUserAgentStyleSheet(new Uri("file:/" + userAgentCssFile.FullName).AbsoluteUri);
+                doc.SetUserAgentStyleSheet(new Uri(userAgentCssFile.FullName).AbsoluteUri);
             }
             if (_currentUserStyle != "")
             {
-                doc.SetUserStyleSheet(new Uri("file:/" + _currentUserStyle).AbsoluteUri);
+                doc.SetUserStyleSheet(new Uri(Path.GetFullPath(_currentUserStyle)).AbsoluteUri);
             }
             else if (userCssFile.Exists)
             {
-                doc.SetUserStyleSheet(new Uri("file:/" + userCssFile.FullName).AbsoluteUri);
+                doc.SetUserStyleSheet(new Uri(userCssFile.FullName).AbsoluteUri);
             }
         }
 
@@ -1577,6 +1578,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                             _controls.Add(embCtrl.Name, embCtrl);
 
                             base.Controls.Add(embCtrl);
+                            HookEmbeddedControl(embCtrl);
                         }
                     }
                     else
@@ -1610,6 +1612,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                         _controls.Add(embCtrl.Name, embCtrl);
 
                         base.Controls.Add(embCtrl);
+                        HookEmbeddedControl(embCtrl);
                     }
                 }
             }
@@ -1656,6 +1659,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                             _controls.Add(embCtrl.Name, embCtrl);
 
                             base.Controls.Add(embCtrl);
+                            HookEmbeddedControl(embCtrl);
                         }
                     }
                     else
@@ -1689,6 +1693,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                         _controls.Add(embCtrl.Name, embCtrl);
 
                         base.Controls.Add(embCtrl);
+                        HookEmbeddedControl(embCtrl);
                     }
                 }
             }
@@ -1770,6 +1775,17 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
         #endregion
 
         #region Private Methods
+        /// <summary>An embedded control's mouse actions go on to its element as DOM events.</summary>
+        private void HookEmbeddedControl(Control embCtrl)
+        {
+            embCtrl.MouseEnter += OnEmbControlMouseEnter;
+            embCtrl.MouseLeave += OnEmbControlMouseLeave;
+            embCtrl.MouseMove += OnEmbControlMouseMove;
+            embCtrl.MouseDown += OnEmbControlMouseDown;
+            embCtrl.MouseUp += OnEmbControlMouseUp;
+            embCtrl.MouseClick += OnEmbControlMouseClick;
+        }
+
         private void ClearControls()
         {
             Controls.Clear();

@@ -3,6 +3,27 @@ using System.Collections.Generic;
 
 namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Css
 {
+    public interface ICssValue
+    {
+        string CssText { get; }
+    }
+
+    /// <summary>A property's value as written.</summary>
+    public class CssValue : ICssValue
+    {
+        private readonly string _cssText;
+
+        public CssValue(string cssText)
+        {
+            _cssText = cssText;
+        }
+
+        public string CssText
+        {
+            get { return _cssText; }
+        }
+    }
+
     public interface ICssStyleDeclaration
     {
         string GetPropertyValue(string propertyName);

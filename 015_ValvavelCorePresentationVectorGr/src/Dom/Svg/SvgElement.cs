@@ -72,10 +72,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
             return EventTarget.DispatchEvent(evt);
         }
 
-        /// <summary>
-        /// Keeps the element's part of the raster: its node and the nodes below it draw from the
-        /// picture they last drew until the element changes.
-        /// </summary>
+        /// <summary>Renders the element's node onto the renderer's raster, which then holds its current picture.</summary>
         public void CacheRenderingRegion(Rendering.ISvgRenderer renderer)
         {
             Renderer.Gdi.GdiRenderer gdiRenderer = renderer as Renderer.Gdi.GdiRenderer;

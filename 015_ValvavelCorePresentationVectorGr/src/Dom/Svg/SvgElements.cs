@@ -395,9 +395,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
         }
     }
 
-    public class SvgFontElement : SvgStyleableElement
+    public class SvgFontElement : SvgStyleableElement, ISvgExternalResourcesRequired
     {
         public SvgFontElement(string prefix, string localname, string ns, SvgDocument doc) : base(prefix, localname, ns, doc) { }
+
+        public SvgAnimatedBoolean ExternalResourcesRequired
+        {
+            get { return new SvgAnimatedBoolean(GetAttribute("externalResourcesRequired") == "true"); }
+        }
     }
 
     public class SvgFontFaceElement : SvgElement

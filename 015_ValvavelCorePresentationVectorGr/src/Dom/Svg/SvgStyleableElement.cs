@@ -10,7 +10,19 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
     /// presentation attribute of that name, then (for inherited properties) from the parent, and
     /// last from the property's initial value.
     /// </summary>
-    public class SvgStyleableElement : SvgElement
+    public interface ISvgStylable
+    {
+        ISvgAnimatedString ClassName { get; }
+        ICssStyleDeclaration Style { get; }
+        ICssValue GetPresentationAttribute(string name);
+    }
+
+    public interface ISvgExternalResourcesRequired
+    {
+        SvgAnimatedBoolean ExternalResourcesRequired { get; }
+    }
+
+    public class SvgStyleableElement : SvgElement, ISvgStylable
     {
         /// <summary>Properties that inherit, with their initial values.</summary>
         private static readonly Dictionary<string, string> _inherited = new Dictionary<string, string>
@@ -50,6 +62,18 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg
         public ICssStyleDeclaration Style
         {
             get { return new CssStyleDeclaration(GetAttribute("style")); }
+        }
+
+        /// <summary>The element's class attribute.</summary>
+        public ISvgAnimatedString ClassName
+        {
+            get { return new SvgAnimatedString(this, "class", null); }
+        }
+
+        /// <summary>The value of the presentation attribute of that name, or null when it is not set.</summary>
+        public ICssValue GetPresentationAttribute(string name)
+        {
+            return HasAttribute(name) ? new CssValue(GetAttribute(name).Trim()) : null;
         }
 
         public ICssStyleDeclaration GetComputedStyle(string pseudoElt)

@@ -31,7 +31,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
         private bool _processing = false;
         private List<RenderingNode> _animatedElementList;
         private List<ISvgCommonAnimation> _animationElementList;
-        private List<int>[] _dependencies;
+        private List<int>[] _dependencies = new List<int>[0];
         private float[][] _prevValues;
         private bool[] _active;
         private double[] _prevSD;
