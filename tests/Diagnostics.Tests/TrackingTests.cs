@@ -85,5 +85,20 @@ namespace Diagnostics.Tests
             Assert.Empty(new RemoteTestParameters(""));
             Assert.Throws<ArgumentOutOfRangeException>(() => new RemoteTestParameters { { "l", 5L } }.ToString());
         }
+
+        [Fact]
+        public void RemoteTestParametersReadTheirNumbersInAnyCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(0.125, new RemoteTestParameters(new RemoteTestParameters { { "ratio", 0.125 } }.ToString())["ratio"]);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }

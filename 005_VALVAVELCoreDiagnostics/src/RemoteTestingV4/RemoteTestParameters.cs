@@ -84,9 +84,9 @@ namespace VALVAVEL.Core.Diagnostics.RemoteTestingV4
                 object newValue;
                 switch (type)
                 {
-                    case "int": newValue = Convert.ToInt32(value);
+                    case "int": newValue = Convert.ToInt32(value, CultureInfo.InvariantCulture);
                         break;
-                    case "double": newValue = Convert.ToDouble(value);
+                    case "double": newValue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                         break;
                     // Only the exact text "true" gives true; anything else, including "True",
                     // gives false.
