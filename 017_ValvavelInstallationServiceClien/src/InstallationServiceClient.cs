@@ -286,14 +286,6 @@ namespace Valvavel.InstallationService.Client
 
         #endregion
 
-        /// <summary>
-        /// True when the service answers.
-        /// </summary>
-        public bool TestConnection()
-        {
-            return Call(s => s.TestConnectionInstallService());
-        }
-
         public void Dispose()
         {
             Timer timer;

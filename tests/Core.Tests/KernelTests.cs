@@ -62,7 +62,7 @@ namespace Core.Tests
             Assert.Equal(5, kernel.DynamicInvoke("counter", "add", 2, 3));
             Assert.Equal(12, kernel.DynamicInvoke("counter", "Add", 3, 4));
             Assert.Same(kernel, kernel.GetService<IKernel>("MosaicoKernel"));
-            Assert.Throws<ComponentNotFoundException>(() => kernel["nothing"]);
+            Assert.Throws<Castle.MicroKernel.ComponentNotFoundException>(() => kernel["nothing"]);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace InstallationService.Tests
                 Assert.True(_fixture.WaitForLog("Service started at port " + port));
                 using (var client = new InstallationServiceClient(port))
                 {
-                    Assert.True(client.TestConnection());
+                    Assert.False(client.IsInstallationRunning());
                 }
             }
             finally
@@ -40,7 +40,7 @@ namespace InstallationService.Tests
             }
             using (var client = new InstallationServiceClient(port))
             {
-                Assert.Throws<InstallServiceClientConnectionException>(() => client.TestConnection());
+                Assert.Throws<InstallServiceClientConnectionException>(() => client.IsInstallationRunning());
             }
         }
 
