@@ -10,6 +10,46 @@ using Xunit;
 namespace Persistence.Tests
 {
     /// <summary>
+    /// An entity with a nullable property (persistence/Entities/Book.xml).
+    /// </summary>
+    public class Book : IEntity, IEntityDataHandler
+    {
+        public interface IData : IEntityData
+        {
+            int Id { get; set; }
+            int? Pages { get; set; }
+        }
+
+        private readonly IEntityContext _context;
+
+        protected Book(IEntityContext context)
+        {
+            _context = context;
+        }
+
+        public IEntityData Data { get; set; }
+        public IEntityHandle Handle { get { return ((IEntityHandleProvider)Data).Handle; } }
+        public IEntityContext Context { get { return _context; } }
+        public IDictionary<IRelationInfo, IRelatedEntityCollection> RelatedEntitiesCache { get; } = new Dictionary<IRelationInfo, IRelatedEntityCollection>();
+
+        public int Id
+        {
+            get { return ((IData)Data).Id; }
+        }
+
+        public int? Pages
+        {
+            get { return ((IData)Data).Pages; }
+            set { ((IData)Data).Pages = value; }
+        }
+
+        private IEntityManager<Book> Manager
+        {
+            get { return PersistenceKernel.Instance.GetService<IEntityManagerFactory>().GetManager<Book>(_context); }
+        }
+    }
+
+    /// <summary>
     /// Entities through EntityAccessor on PostgreSQL and SQLite.
     /// </summary>
     public class EntityTests
@@ -246,6 +286,22 @@ namespace Persistence.Tests
                 {
                     Assert.True(again.IsLocked(customer));
                 }
+            }
+        }
+
+        [Fact]
+        public void A_nullable_property_saves_and_loads_a_value_and_null_on_a_nullable_SQLite_column()
+        {
+            EntityContext context = Databases.Get("SQLite");
+            Databases.Execute(context, "CREATE TABLE IF NOT EXISTS book (id INTEGER NOT NULL PRIMARY KEY, pages INTEGER); DELETE FROM book");
+            var books = new EntityAccessor<Book>(context);
+            using (new EntityContextScope(context))
+            {
+                Book book = null;
+                Save(context, () => { book = books.New(); book.Pages = 112; });
+                Assert.Equal(112, new EntityAccessor<Book>(context).LoadEntities().Single().Pages);
+                Save(context, () => book.Pages = null);
+                Assert.Null(new EntityAccessor<Book>(context).LoadEntities().Single().Pages);
             }
         }
     }

@@ -20,7 +20,7 @@ namespace Valvavel.Core.Persistence.Runtime
         {
             _entityType = entityType;
             _propertyType = Nullable.GetUnderlyingType(propertyType) ?? propertyType;
-            _columnType = columnType;
+            _columnType = Nullable.GetUnderlyingType(columnType) ?? columnType;
             _propertyName = propertyName;
         }
 
@@ -75,7 +75,7 @@ namespace Valvavel.Core.Persistence.Runtime
         public NullableEnumPropertyColumnConverter(Type entityType, Type columnType, Type propertyType, string propertyName)
         {
             _entityType = entityType;
-            _columnType = columnType;
+            _columnType = Nullable.GetUnderlyingType(columnType) ?? columnType;
             _enumType = Nullable.GetUnderlyingType(propertyType) ?? propertyType;
             _propertyName = propertyName;
         }

@@ -88,19 +88,9 @@ namespace Valvavel.Core.Persistence.SqlQuery
             return new WhereTerm { _type = WhereTermType.In, _expr1 = expr, _values = values };
         }
 
-        public static WhereTerm CreateNotIn(SqlExpression expr, ISqlConstantCollection values)
-        {
-            return new WhereTerm { _type = WhereTermType.NotIn, _expr1 = expr, _values = values };
-        }
-
         public static WhereTerm CreateIn(SqlExpression expr, ISelectQuery subQuery)
         {
             return new WhereTerm { _type = WhereTermType.InSubQuery, _expr1 = expr, _subQuery = subQuery };
-        }
-
-        public static WhereTerm CreateNotIn(SqlExpression expr, ISelectQuery subQuery)
-        {
-            return new WhereTerm { _type = WhereTermType.NotInSubQuery, _expr1 = expr, _subQuery = subQuery };
         }
 
         public static WhereTerm CreateIsNull(SqlExpression expr)
@@ -111,16 +101,6 @@ namespace Valvavel.Core.Persistence.SqlQuery
         public static WhereTerm CreateIsNotNull(SqlExpression expr)
         {
             return new WhereTerm { _type = WhereTermType.IsNotNull, _expr1 = expr };
-        }
-
-        public static WhereTerm CreateExists(ISelectQuery subQuery)
-        {
-            return new WhereTerm { _type = WhereTermType.Exists, _subQuery = subQuery };
-        }
-
-        public static WhereTerm CreateNotExists(ISelectQuery subQuery)
-        {
-            return new WhereTerm { _type = WhereTermType.NotExists, _subQuery = subQuery };
         }
     }
 }
