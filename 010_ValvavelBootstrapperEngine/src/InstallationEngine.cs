@@ -306,9 +306,12 @@ namespace Valvavel.Bootstrapper.Engine
             Start(LaunchAction.Layout);
         }
 
+        /// <summary>
+        /// Installs this bundle over the older one, which Burn removes as the bundle it upgrades.
+        /// </summary>
         public void StartUpdate()
         {
-            Start(LaunchAction.UpdateReplace);
+            Start(LaunchAction.Install);
         }
 
         /// <summary>

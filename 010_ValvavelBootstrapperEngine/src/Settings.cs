@@ -159,11 +159,11 @@ namespace Valvavel.Bootstrapper.Engine
         }
 
         /// <summary>
-        /// Adds a value that is not there yet; throws for a name already set.
+        /// Sets the value whether or not the name is already set.
         /// </summary>
         public void AddSettingValue(string name, object value)
         {
-            _variables.Add(name, value);
+            _variables[name] = value;
         }
 
         /// <summary>

@@ -43,6 +43,11 @@ namespace Valvavel.Bootstrapper.UI.Common
 
             IsSameProductMajorInstalled = GetSameProductMajorInstalled(installationModel.InstallationEngine);
 
+            if (installationMode == InstallationMode.Blocked || installationMode == InstallationMode.BlockedAddOn)
+            {
+                AddProblem(problems, stringResource, ScoutType.Block, "ScoutInstallationBlocked");
+            }
+
             CheckOSVersion(problems, stringResource);
             CheckNetFramework(problems, stringResource);
             CheckHardware(problems, stringResource, GetSystemSettings());

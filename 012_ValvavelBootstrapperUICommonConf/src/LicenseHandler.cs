@@ -162,7 +162,7 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
         {
             try
             {
-                return GetInstalledVersionLicenseBits(_licenseManagerInstalledVersion ?? new LicenseManagerInstalledVersionWrapper(), path, id);
+                return GetInstalledVersionLicenseBits(new LicenseManagerInstalledVersionWrapper(), path, id);
             }
             catch (Exception e)
             {

@@ -99,7 +99,6 @@ namespace SetupEngine.Tests
         [Theory]
         [InlineData(LaunchAction.Uninstall)]
         [InlineData(LaunchAction.Repair)]
-        [InlineData(LaunchAction.UpdateReplace)]
         public void MaintenanceActions_RunThroughPlanAndApply(LaunchAction action)
         {
             using (var host = new BundleHost())
@@ -111,8 +110,7 @@ namespace SetupEngine.Tests
                 Assert.Equal("Success", host.Run(engine =>
                 {
                     if (action == LaunchAction.Uninstall) engine.StartUninstall();
-                    else if (action == LaunchAction.Repair) engine.StartRepair();
-                    else engine.StartUpdate();
+                    else engine.StartRepair();
                 }));
                 Assert.Equal(action, host.Engine.CurrentAction);
 
@@ -122,6 +120,28 @@ namespace SetupEngine.Tests
                 // the permanent prerequisite stays
                 Assert.Equal(PackageState.Present, host.Engine.PackageStates["NetFx48"]);
                 Assert.Equal(action == LaunchAction.Uninstall ? InstallationMode.Installation : InstallationMode.Maintenance, host.Engine.InstallationMode);
+            }
+        }
+
+        [Fact]
+        public void Update_InstallsThePackagesAndRemovesTheOlderBundle()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "setupengine-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            new XElement("Machine", new XElement("Bundle", new XAttribute("Id", "{11111111-2222-3333-4444-555555555555}"), new XAttribute("UpgradeCode", UpgradeCode), new XAttribute("Version", "23.4.0.0")))
+                .Save(Path.Combine(folder, "machine.xml"));
+
+            using (var host = new BundleHost(folder: folder))
+            {
+                host.Detect();
+                Assert.Equal(InstallationMode.Update, host.Engine.InstallationMode);
+
+                Assert.Equal("Success", host.Run(engine => engine.StartUpdate()));
+
+                host.Detect();
+                Assert.All(host.Engine.PackageStates.Values, state => Assert.Equal(PackageState.Present, state));
+                Assert.Empty(host.Engine.RelatedBundles);
+                Assert.Equal(InstallationMode.Maintenance, host.Engine.InstallationMode);
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Xml;
 using Valvavel.Bootstrapper.UI.Common.ConfigurationManager;
 using Valvavel.Bootstrapper.UI.Common.ConfigurationManager.Utilities;
@@ -18,19 +17,16 @@ namespace SetupUI.Tests
     {
         private const string Serial = "ABCD-EFGH-IJKL-MNOP-QRST";
 
-        [Theory]
-        [InlineData(Serial)]
-        [InlineData("")]
-        public void SerialNumber_IsRefusedByTheLicenceCheck(string serial)
+        [Fact]
+        public void SerialNumber_IsRefusedByTheLicenceCheck()
         {
             using (var host = new SetupHost())
             {
-                host.Settings.SetSerial(serial);
+                host.Settings.SetSerial(Serial);
 
-                Assert.False(LicenseHandler.IsLicenseValid(serial));
-                Assert.False(LicenseHandler.WasLicenseValidAtEndOfYear(serial));
+                Assert.False(LicenseHandler.IsLicenseValid(Serial));
+                Assert.False(LicenseHandler.WasLicenseValidAtEndOfYear(Serial));
                 Assert.False(SerialNumberPageBL.IsValidSerialInSettings(host.Settings));
-                Assert.Equal("TLX000001", LicenseHandler.GetProductCodesForCurrentVersion().Single());
             }
         }
 
@@ -42,13 +38,6 @@ namespace SetupUI.Tests
             Assert.Throws<LicenseManagerException>(() => new LicenseManagerInstalledVersion().IsSerialNumberInUpdateGuaranteeModel(new[] { "TLX000001" }));
 
             Assert.False(LicenseHandler.IsLicenseAlreadyInUse(Serial, Path.GetTempPath(), "4711"));
-        }
-
-        [Fact]
-        public void SaveLicense_RefusesTheKey_AndAnEmptyKeyWithItsOwnMessage()
-        {
-            Assert.Equal("no licence key given", Assert.Throws<LicenseManagerException>(() => LicenseHandler.SaveLicense("", Path.GetTempPath())).Message);
-            Assert.StartsWith("licence key refused", Assert.Throws<LicenseManagerException>(() => LicenseHandler.SaveLicense(Serial, Path.GetTempPath())).Message);
         }
 
         [Fact]

@@ -53,7 +53,8 @@ namespace SetupUI.Tests
                         }
                     }
 
-                    using (var host = new SetupHost())
+                    // MODE is already set on the command line; the remembered value replaces it.
+                    using (var host = new SetupHost("MODE=1"))
                     {
                         var bundleInfo = new RememberPropertyPatternStrategy.BundleInfo(Guid.NewGuid(), upgradeCode);
                         var strategy = new RememberPropertyPatternStrategy(bundleInfo, host.Settings);

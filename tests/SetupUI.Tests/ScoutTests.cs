@@ -39,6 +39,24 @@ namespace SetupUI.Tests
         }
 
         [Theory]
+        [InlineData(InstallationMode.Blocked)]
+        [InlineData(InstallationMode.BlockedAddOn)]
+        public void CheckScout_ReportsTheBlockOfABlockedSetupFirst(InstallationMode mode)
+        {
+            using (var host = new SetupHost())
+            {
+                var model = new InstallationModel(host.Engine, host.Settings);
+
+                CheckState state = SystemCheck.CheckScout(out List<ScoutProblem> problems, model.StringResource, mode,
+                    false, BundleTag.Standard, host.Settings, model, string.Empty);
+
+                Assert.Equal(CheckState.Error, state);
+                Assert.Equal(ScoutType.Block, problems[0].ScoutType);
+                Assert.Equal(model.StringResource["ScoutInstallationBlocked"], problems[0].ErrorMessage);
+            }
+        }
+
+        [Theory]
         [InlineData("23.9.0.0", true)]
         [InlineData("24.0.0.0", false)]
         public void CheckScout_BlocksAnOlderProductLineUpToItsMaximum(string classicVersion, bool blocked)

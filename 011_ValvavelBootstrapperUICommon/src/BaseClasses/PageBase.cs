@@ -36,6 +36,11 @@ namespace Valvavel.Bootstrapper.UI.Common.BaseClasses
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        protected PageBase(ViewModel viewModel, InstallationModel installationModel, Settings settings)
+            : this(viewModel, installationModel, settings, null)
+        {
+        }
+
         protected PageBase(ViewModel viewModel, InstallationModel installationModel, Settings settings, StateMachine stateMachine)
             : this(viewModel, installationModel, settings, stateMachine, false)
         {
@@ -88,6 +93,10 @@ namespace Valvavel.Bootstrapper.UI.Common.BaseClasses
         /// Called once after all pages exist, so a page can ask the state machine for its neighbours.
         /// </summary>
         public virtual void Initialize()
+        {
+        }
+
+        public virtual void Initialize(StateMachine stateMachine)
         {
         }
 
