@@ -67,11 +67,6 @@ namespace Microsoft.JScript
         {
             _engine.Jint.SetValue(name, value);
         }
-
-        public object GetMemberValue(string name)
-        {
-            return _engine.Jint.GetValue(name).ToObject();
-        }
     }
 
     public class Eval

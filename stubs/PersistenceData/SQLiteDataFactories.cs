@@ -1,7 +1,7 @@
 // Stand-in for the maker's own ADO.NET data providers registered under the invariant names
 // "Valvavel.Persistence.Data.SQLite" (LxSQLiteDBProvider) and "Valvavel.Persistence.Data.Btrieve"
 // (BtrieveDBProvider), which are not served. Both providers speak the SQLite dialect (they derive
-// from SQLiteDBProvider), so these factories hand every object on to the SQLite provider
+// from SQLiteDBProvider), so these factories hand connections and data adapters on to the SQLite provider
 // registered under "System.Data.SQLite" (Mono.Data.Sqlite here): the data lives in the SQLite
 // file the connection string names. No Btrieve engine is involved.
 using System.Data.Common;
@@ -18,11 +18,7 @@ namespace Valvavel.Stubs.PersistenceData
         }
 
         public override DbConnection CreateConnection() { return Sqlite.CreateConnection(); }
-        public override DbCommand CreateCommand() { return Sqlite.CreateCommand(); }
-        public override DbParameter CreateParameter() { return Sqlite.CreateParameter(); }
-        public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return Sqlite.CreateConnectionStringBuilder(); }
         public override DbDataAdapter CreateDataAdapter() { return Sqlite.CreateDataAdapter(); }
-        public override DbCommandBuilder CreateCommandBuilder() { return Sqlite.CreateCommandBuilder(); }
     }
 
     /// <summary>Registered as "Valvavel.Persistence.Data.SQLite".</summary>

@@ -61,7 +61,7 @@ namespace Haufe.Components.PropertyStore
             {
                 var name = (string)element.Attribute("Name");
                 if (!string.IsNullOrEmpty(name))
-                    _properties[name] = new Property(name, (string)element.Attribute("Value"));
+                    _properties[name] = new Property((string)element.Attribute("Value"));
             }
         }
 
@@ -77,13 +77,10 @@ namespace Haufe.Components.PropertyStore
     {
         private readonly PropertyValue _value;
 
-        internal Property(string name, string value)
+        internal Property(string value)
         {
-            Name = name;
             _value = new PropertyValue(value);
         }
-
-        public string Name { get; }
 
         public PropertyValue GetValue()
         {

@@ -18,7 +18,6 @@ namespace Sap.Data.SQLAnywhere
         public override DbConnection CreateConnection() { return new SAConnection(); }
         public override DbCommand CreateCommand() { return new SACommand(); }
         public override DbParameter CreateParameter() { return new SAParameter(); }
-        public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new DbConnectionStringBuilder(); }
     }
 
     public sealed class SAException : DbException

@@ -12,10 +12,7 @@ namespace Haufe.ServiceModel.Core
     /// <summary>How host names are written into endpoint addresses.</summary>
     public enum HostNameType
     {
-        Localhost = 0,
-        MachineName = 1,
-        FullyQualifiedDomainName = 2,
-        IpAddress = 3
+        Localhost = 0
     }
 
     /// <summary>Thrown when the admin port is taken.</summary>
@@ -30,12 +27,7 @@ namespace Haufe.ServiceModel.Core
     {
         public ApplicationDescription(string location, string name)
         {
-            Location = location;
-            Name = name;
         }
-
-        public string Location { get; }
-        public string Name { get; }
     }
 }
 
