@@ -88,7 +88,6 @@ namespace Valvavel.Stubs.Burn
             _variables["WixBundleOriginalSource"] = bundleFile ?? string.Empty;
             _variables["WixBundleLog"] = logFile ?? string.Empty;
             _variables["CommonAppDataFolder"] = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar;
-            _variables["TempFolder"] = Path.GetTempPath();
             _variables["ServicePackLevel"] = 0L;
             foreach (var variable in manifest.Elements(Ns + "Variable"))
             {
@@ -122,11 +121,6 @@ namespace Valvavel.Stubs.Burn
         }
 
         #region Host side
-
-        /// <summary>
-        /// The exit code the bootstrapper application passed to Quit, null until then.
-        /// </summary>
-        public int? ExitCode { get; private set; }
 
         /// <summary>
         /// Creates the bootstrapper application through BootstrapperCore's own factory, which
@@ -168,27 +162,6 @@ namespace Valvavel.Stubs.Burn
 
         #region Variables, log, strings
 
-        public void GetPackageCount(out int packageCount)
-        {
-            packageCount = _packages.Count;
-        }
-
-        public int GetVariableNumeric(string name, out long value)
-        {
-            value = 0;
-            object stored;
-            if (!TryGetVariable(name, out stored))
-            {
-                return ENotFound;
-            }
-            if (stored is long)
-            {
-                value = (long)stored;
-                return 0;
-            }
-            return long.TryParse(Convert.ToString(stored, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? 0 : unchecked((int)0x80070057);
-        }
-
         public int GetVariableString(string name, IntPtr value, ref int valueLength)
         {
             object stored;
@@ -197,23 +170,6 @@ namespace Valvavel.Stubs.Burn
                 return ENotFound;
             }
             return CopyString(Convert.ToString(stored, CultureInfo.InvariantCulture) ?? string.Empty, value, ref valueLength);
-        }
-
-        public int GetVariableVersion(string name, out long value)
-        {
-            value = 0;
-            object stored;
-            if (!TryGetVariable(name, out stored))
-            {
-                return ENotFound;
-            }
-            Version version = stored as Version;
-            if (version == null && !Version.TryParse(Convert.ToString(stored, CultureInfo.InvariantCulture), out version))
-            {
-                return unchecked((int)0x80070057);
-            }
-            value = VersionToLong(version);
-            return 0;
         }
 
         private static long VersionToLong(Version version)
@@ -249,24 +205,6 @@ namespace Valvavel.Stubs.Burn
                 object stored;
                 return TryGetVariable(inner, out stored) ? Convert.ToString(stored, CultureInfo.InvariantCulture) : string.Empty;
             });
-        }
-
-        public int EscapeString(string input, StringBuilder value, ref int valueLength)
-        {
-            string result = Regex.Replace(input ?? string.Empty, @"[\[\]\{\}]", match => "[\\" + match.Value + "]");
-            if (valueLength <= result.Length)
-            {
-                valueLength = result.Length;
-                return EMoreData;
-            }
-            value.Clear().Append(result);
-            valueLength = result.Length;
-            return 0;
-        }
-
-        public void EvaluateCondition(string condition, out bool value)
-        {
-            throw new NotSupportedException("The Burn stand-in evaluates no conditions.");
         }
 
         public void Log(LogLevel level, string message)
@@ -329,6 +267,31 @@ namespace Valvavel.Stubs.Burn
 
         #region Not used by the setup
 
+        public void GetPackageCount(out int packageCount)
+        {
+            throw new NotSupportedException("The Burn stand-in counts its packages in DetectBegin only.");
+        }
+
+        public int GetVariableNumeric(string name, out long value)
+        {
+            throw new NotSupportedException("The Burn stand-in reads variables as strings only.");
+        }
+
+        public int GetVariableVersion(string name, out long value)
+        {
+            throw new NotSupportedException("The Burn stand-in reads variables as strings only.");
+        }
+
+        public int EscapeString(string input, StringBuilder value, ref int valueLength)
+        {
+            throw new NotSupportedException("The Burn stand-in escapes no strings.");
+        }
+
+        public void EvaluateCondition(string condition, out bool value)
+        {
+            throw new NotSupportedException("The Burn stand-in evaluates no conditions.");
+        }
+
         public void SendEmbeddedError(int errorCode, string message, int uiHint, out int result)
         {
             throw new NotSupportedException("The Burn stand-in runs no embedded bundles.");
@@ -376,7 +339,6 @@ namespace Valvavel.Stubs.Burn
         public void Quit(int exitCode)
         {
             Log(LogLevel.Standard, "Quit with exit code " + exitCode);
-            ExitCode = exitCode;
         }
 
         public void Detect(IntPtr hwndParent)
