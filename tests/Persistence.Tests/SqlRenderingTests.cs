@@ -96,7 +96,7 @@ namespace Persistence.Tests
             var insert = new InsertQuery("orders");
             insert.Terms.Add(new UpdateTerm("article", SqlExpression.Parameter("article", "Pen")));
             insert.Terms.Add(new UpdateTerm("amount", SqlExpression.Parameter("amount", 2.5m)));
-            var command = new FakeCommand();
+            var command = new Sap.Data.SQLAnywhere.SACommand();
 
             var context = TestContext.Create("Insert" + provider, provider, "Data Source=x");
             IDatabaseProvider database = context.GetProviderInstance(null);
@@ -122,7 +122,7 @@ namespace Persistence.Tests
             IDatabaseProvider database = context.GetProviderInstance(null);
             ISqlRenderer renderer = database.GetSqlRenderer(context, ColumnAliasMode.None);
 
-            Assert.Equal("update \"customer\" set \"name\" = @name where \"name\" = @name_1", renderer.RenderUpdate(update, new FakeCommand(), database));
+            Assert.Equal("update \"customer\" set \"name\" = @name where \"name\" = @name_1", renderer.RenderUpdate(update, new Sap.Data.SQLAnywhere.SACommand(), database));
             Assert.Equal("delete from \"customer\" where \"id\" between 1 and 9 and \"name\" is null", renderer.RenderDelete(delete));
         }
 

@@ -639,14 +639,7 @@ namespace Valvavel.Core.Persistence.Runtime
             {
                 if (!first) builder.Append(", ");
                 first = false;
-                if (term.FldInfo != null)
-                {
-                    AppendFieldInfo(builder, term.FldInfo);
-                }
-                else
-                {
-                    AppendField(builder, term.Field, (FromTerm)term.Table);
-                }
+                AppendTermField(builder, term.FldInfo, term.Field, term.Table);
             }
         }
 
@@ -665,15 +658,20 @@ namespace Valvavel.Core.Persistence.Runtime
             {
                 if (!first) builder.Append(", ");
                 first = false;
-                if (term.FldInfo != null)
-                {
-                    AppendFieldInfo(builder, term.FldInfo);
-                }
-                else
-                {
-                    AppendField(builder, term.Field, (FromTerm)term.Table);
-                }
+                AppendTermField(builder, term.FldInfo, term.Field, term.Table);
                 builder.Append(term.Direction == OrderByDirection.Descending ? " desc" : " asc");
+            }
+        }
+
+        private void AppendTermField(StringBuilder builder, IFieldInfo fieldInfo, string field, IFromTerm table)
+        {
+            if (fieldInfo != null)
+            {
+                AppendFieldInfo(builder, fieldInfo);
+            }
+            else
+            {
+                AppendField(builder, field, (FromTerm)table);
             }
         }
 
