@@ -312,9 +312,9 @@ namespace Valvavel.Core.Atoms
 		/// type is not possible this exception is thrown.</exception>
 		protected override TReturn ConvertTo<TReturn>()
 		{
-			// The converter is looked up from the stored value, not typeof(T), so a null reference
-			// value gives the default object converter.
-			TypeConverter converter = TypeDescriptor.GetConverter(ValueT);
+			// The converter is looked up from the stored value, not typeof(T); a null reference
+			// value falls back to the converter for typeof(T).
+			TypeConverter converter = ValueT != null ? TypeDescriptor.GetConverter(ValueT) : TypeDescriptor.GetConverter(typeof(T));
 
 			if (converter != null)
 			{
