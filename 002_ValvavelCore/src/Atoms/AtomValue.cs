@@ -1507,7 +1507,7 @@ namespace Valvavel.Core.Atoms
 		/// <summary>
 		/// Computes the hash code for this instance.
 		/// </summary>
-		/// <returns>The hash code of the value and the key of this instance.</returns>
+		/// <returns>The hash code of the value of this instance.</returns>
 		public override int GetHashCode()
 		{
 			return CreateHashCode();
@@ -1553,13 +1553,13 @@ namespace Valvavel.Core.Atoms
 		}
 
 		/// <summary>
-		/// Creates the hash code out of the value and the key.
+		/// Creates the hash code out of the value.
 		/// </summary>
 		/// <returns>The hash code of this instance.</returns>
 		protected int CreateHashCode()
 		{
-			// The key is part of the hash but not part of Equals; two equal values with different
-			// keys get different hashes, which breaks use as dictionary keys.
+			// The key is not part of the hash, matching Equals; two equal values with different
+			// keys get the same hash.
 			bool keyIsEmpty = string.IsNullOrEmpty(Key);
 
 			// Reading Value throws in state NotSet, so hashing a reset value also throws.
@@ -1567,7 +1567,7 @@ namespace Valvavel.Core.Atoms
 			{
 				if (!keyIsEmpty)
 				{
-					return Key.GetHashCode();
+					return 0;
 				}
 
 				// A null value with no key hashes to 0, so all such values share one bucket.
@@ -1576,8 +1576,8 @@ namespace Valvavel.Core.Atoms
 
 			if (!keyIsEmpty)
 			{
-				// Example: key hash 7 and value hash 3 combine by XOR to 4.
-				return Value.GetHashCode() ^ Key.GetHashCode();
+				// The key does not change the hash of the value.
+				return Value.GetHashCode();
 			}
 
 			return Value.GetHashCode();
