@@ -120,14 +120,13 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                         }
 
                         // Matching ignores case. A resource whose name equals the namespace
-                        // exactly is skipped.
-                        if (resource.StartsWith(_defaultNamespace, StringComparison.InvariantCultureIgnoreCase) && resource.Length != defaultNamespaceLength)
+                        // exactly, or whose name continues the namespace without a dot, is skipped.
+                        if (resource.StartsWith(_defaultNamespace, StringComparison.InvariantCultureIgnoreCase) && resource.Length != defaultNamespaceLength && resource[defaultNamespaceLength] == '.')
                         {
                             int index = resource.IndexOf(".", defaultNamespaceLength);
                             // When the dot comes straight after the prefix, the prefix and the dot
                             // are stripped, for example "My.App.Data.xml" under "My.App" gives
-                            // "Data.xml". Otherwise everything up to the next dot is dropped, for
-                            // example "My.AppX.Data.xml" gives "Data.xml".
+                            // "Data.xml". Names such as "My.AppX.Data.xml" do not reach this point.
                             if (defaultNamespaceLength == index)
                             {
                                 _resourceNames.Add(resource.Substring(defaultNamespaceLength + 1));
@@ -195,8 +194,8 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                     foreach (string resourceName in _resourceNames)
                     {
                         string[] resources = resourceName.Split('.');
-                        // A name without a dot is a file only and produces no folder.
-                        if (resources.Length > 1)
+                        // A name with at most one dot, such as "a.xsd", is a file only and produces no folder.
+                        if (resources.Length > 2)
                         {
                             string resource = resources[0];
 
@@ -301,15 +300,15 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             if (manifestResourceNames.Length != 0)
             {
                 string firstManifestResourceName = manifestResourceNames[0];
-                if (!firstManifestResourceName.StartsWith(defaultNamespaceGuess, true, CultureInfo.InvariantCulture))
+                if (!firstManifestResourceName.StartsWith(defaultNamespaceGuess, true, CultureInfo.InvariantCulture) && firstManifestResourceName.IndexOf('.') >= 0)
                 {
                     // When the first resource does not start with the assembly name, the text
                     // before its first dot is used, for example "Other.Data.xml" gives "Other". A
-                    // resource with no dot in its name makes Substring throw.
+                    // resource with no dot in its name keeps the assembly name.
                     defaultNamespaceGuess = firstManifestResourceName.Substring(0, firstManifestResourceName.IndexOf('.'));
                     _log.Warn(Valvavel.Core.v4.Properties.Resources.GuessedDefaultNamespaceForAssembly01, assembly.FullName, defaultNamespaceGuess);
                 }
-                else if (firstManifestResourceName.StartsWith(defaultNamespaceGuess) && firstManifestResourceName[defaultNamespaceGuess.Length] != '.')
+                else if (firstManifestResourceName.StartsWith(defaultNamespaceGuess) && firstManifestResourceName.IndexOf('.', defaultNamespaceGuess.Length) > defaultNamespaceGuess.Length)
                 {
                     defaultNamespaceGuess = firstManifestResourceName.Substring(0, firstManifestResourceName.IndexOf('.', defaultNamespaceGuess.Length + 1));
                     _log.Warn(Valvavel.Core.v4.Properties.Resources.GuessedDefaultNamespaceForAssembly01, assembly.FullName, defaultNamespaceGuess);
