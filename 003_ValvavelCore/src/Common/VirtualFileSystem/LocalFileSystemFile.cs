@@ -68,9 +68,8 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 				return false;
 			}
 
-			// Compares the FileInfo objects and the base Name and FullName, so the result depends
-			// on how FileInfo defines equality.
-			return _file.Equals(file._file) && base.Equals(other);
+			// Compares the full paths of the FileInfo objects and the base Name and FullName.
+			return String.Equals(_file.FullName, file._file.FullName) && base.Equals(other);
 		}
 
 		/// <summary>
