@@ -106,9 +106,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 				return false;
 			}
 
-			// _stream is null until Open, and calling Equals on it then throws; two MemoryFiles
+			// _stream is null until Open, so the streams are compared by reference; two MemoryFiles
 			// are equal only if they share one stream object.
-			return _disposed.Equals(memoryFile._disposed) && base.Equals(other) && _stream.Equals(memoryFile._stream);
+			return _disposed.Equals(memoryFile._disposed) && base.Equals(other) && ReferenceEquals(_stream, memoryFile._stream);
 		}
 
 		/// <summary>
