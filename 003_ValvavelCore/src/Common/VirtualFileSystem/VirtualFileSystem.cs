@@ -246,7 +246,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             // leading separator would be lost.
             bool isAbsolutePath = IsAbsolutePath(path);
             // A path made only of separators, "." or ".." leaves the stack empty, and
-            // BuildFinalPath then throws ArgumentException.
+            // BuildFinalPath then gives the root or an empty relative path.
             Stack<string> pathStack = new Stack<string>();
             BuildStack(pathStack, path, FolderSeparator);
             return BuildFinalPath(pathStack, isAbsolutePath);
@@ -374,7 +374,6 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         /// <param name="isAbsolutePath">if set to <c>true</c> [is absolute path].</param>
         /// <returns>System.String.</returns>
         /// <exception cref="ArgumentNullException"><paramref name="pathStack"/> is null.</exception>
-        /// <exception cref="ArgumentException">The <paramref name="pathStack"/> is empty.</exception>
         private static string BuildFinalPath(Stack<string> pathStack, bool isAbsolutePath)
         {
             if (pathStack == null)
@@ -383,7 +382,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             }
             if (pathStack.Count == 0)
             {
-                throw new ArgumentException("At least one element must exists in the pathStack");
+                return isAbsolutePath ? FolderSeparator.ToString() : string.Empty;
             }
             try
             {
@@ -547,12 +546,12 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             }
             else
             {
-                // For "/f.txt" the folder part is empty, and TryGetFolder throws on an empty name.
+                // For "/f.txt" the folder part is empty and the file is looked up in the root.
                 string folderName = name.Substring(0, pos);
                 string fileName = name.Substring(pos + 1);
 
-                IVirtualFolder folder;
-                if (TryGetFolder(folderName, out folder))
+                IVirtualFolder folder = _rootFolder;
+                if (folderName.Length == 0 || TryGetFolder(folderName, out folder))
                 {
                     if (folder.TryGetFile(fileName, out file))
                     {
