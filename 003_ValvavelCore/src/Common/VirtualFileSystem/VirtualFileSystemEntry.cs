@@ -139,9 +139,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 				return true;
 			}
 
-			// A derived object's GetType never equals the open base type, so for subclasses this
-			// line returns false; every shown subclass overrides Equals(object).
-			return (!(obj.GetType() != typeof(VirtualFileSystemEntry<T>))) && (Equals(obj));
+			// An object that is not a T is never equal; otherwise the value comparison of
+			// Equals(T) decides.
+			return (obj is T) && (Equals((T) obj));
 		}
 
 		/// <summary>
