@@ -481,10 +481,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                 throw new ArgumentNullException("folder");
             }
             // Expired caches are dropped first so that stale cached entries do not count against
-            // the folder check below. The check reads _folders directly, while local files do not
-            // block a mount here.
+            // the check below. Local folders and local files both block a mount here.
             InvalidateCache();
-            if (IsMounted || _folders.Count != 0)
+            if (!IsMountAllowed)
             {
                 throw new VirtualFileSystemException(Resources.MountOfVirtualFolderNotAllowedReason0, Resources.FolderAlreadyMounted);
             }
@@ -514,7 +513,15 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             // it.
             _files.Remove(file);
             _fileDictionary.Remove(name);
-            file.Remove();
+            // Only files owned by this folder raise Removing; linked files are just unlinked.
+            if (ReferenceEquals(file.ParentFolder, this))
+            {
+                file.Remove();
+            }
+            else
+            {
+                file.Removing -= file_Removing;
+            }
         }
 
         /// <summary>
@@ -542,12 +549,16 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             _folders.Remove(folder);
             _folderDictionary.Remove(name);
 
-            // Only VirtualFolder instances are told they are being removed. Linked folders of
-            // other types just disappear from this listing.
+            // Only VirtualFolder instances owned by this folder are told they are being removed.
+            // Linked folders just disappear from this listing.
             var vFolder = folder as VirtualFolder;
-            if (vFolder != null)
+            if (vFolder != null && ReferenceEquals(vFolder.ParentFolder, this))
             {
                 vFolder.Remove();
+            }
+            else
+            {
+                folder.Removing -= folder_Removing;
             }
         }
 
@@ -783,8 +794,11 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 
         private static string BuildRemainingPath(string[] pathElements)
         {
-            // Element 0 is dropped, so the caller must have at least two elements. ["a","b","c"]
-            // gives "b/c", and ["a",""] gives "".
+            // Element 0 is dropped. ["a","b","c"] gives "b/c", and ["a",""] or ["a"] gives "".
+            if (pathElements.Length < 2)
+            {
+                return string.Empty;
+            }
             var builtPath = new StringBuilder(pathElements[1]);
             for (int i = 2; i < pathElements.Length; i++)
             {
