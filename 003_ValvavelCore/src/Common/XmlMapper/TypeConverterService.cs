@@ -11,8 +11,8 @@ namespace Valvavel.Core.Common.XmlMapper {
 	public class TypeConverterService : ITypeConverterService {
 
 		/// <summary>
-		/// These lists are static and shared by all instances and threads; every call to
-		/// GetTypeConverterCollection clears and refills the same list.
+		/// These lists are static and shared by all instances and threads; GetTypeConverterCollection
+		/// builds a separate list on each call.
 		/// </summary>
 		private static List<TypeConverter> _dataMemberTypeConverterList = new List<TypeConverter>();
 		private static ReadOnlyCollection<TypeConverter> _dataMemberTypeConverterCollection = new ReadOnlyCollection<TypeConverter>(_dataMemberTypeConverterList);
@@ -80,28 +80,27 @@ namespace Valvavel.Core.Common.XmlMapper {
 			if (dataMember == null) {
 				throw new ArgumentNullException("dataMember");
 			}
-			// The returned collection is a view of this shared list, so a later call changes what
-			// an earlier caller holds.
-			DataMemberTypeConverterList.Clear();
+			// The returned collection is a view of a list owned by this call only.
+			List<TypeConverter> converterList = new List<TypeConverter>();
 			// Get the special converter
 			TypeConverter converter = GetSpecialTypeConverter(dataMember.DataMemberType);
 			// Get the converter for the type
 			if (converter != null) {
-				DataMemberTypeConverterList.Add(converter);
+				converterList.Add(converter);
 			}
 			converter = dataMember.Converter;
 			// Get the converter for the type
 			if (converter != null) {
-				DataMemberTypeConverterList.Add(converter);
+				converterList.Add(converter);
 			}
 			// This converter is added even when a special or member converter was found, so a type
 			// with a special converter can appear twice in the list.
 			converter = GetTypeConverter(dataMember.DataMemberType);
 			// Get the converter for the type
 			if (converter != null) {
-				DataMemberTypeConverterList.Add(converter);
+				converterList.Add(converter);
 			}
-			return DataMemberTypeConverterCollection;
+			return new ReadOnlyCollection<TypeConverter>(converterList);
 		}
 
 		/// <summary>	
