@@ -510,10 +510,10 @@ namespace Valvavel.Core.Common.XmlMapper
 			}
 
             XmlElement nodeElement = node as XmlElement;
-            // Only a constructor element that is the very first child node is skipped here; a
+            // Only a constructor element that is the first element child is skipped here; a
             // constructor node in any other position falls through and is parsed as an ordinary
             // element.
-            if (nodeElement != null && nodeElement.ParentNode.ChildNodes[0] == nodeElement && IsConstructorNode(nodeElement))
+            if (nodeElement != null && IsConstructorNode(nodeElement) && GetConstructorNode((XmlElement)nodeElement.ParentNode) == nodeElement)
 			{
                 _log.Debug("Node '{0}' should be skipped because it is constructor node.", node.Name);
                 return ParseMethod.Skip;
