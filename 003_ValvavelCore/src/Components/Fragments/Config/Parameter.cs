@@ -76,7 +76,7 @@ namespace Valvavel.Core.Components.Fragments.Config
         }
         // The value is read as text via ToString and parsed in the invariant culture, so "1.5"
         // reads the same on every machine.
-        _value = converter.ConvertFromInvariantString(_value.ToString());
+        _value = _value == null ? null : converter.ConvertFromInvariantString(_value.ToString());
         _casted = true;
       }
 		}
