@@ -109,6 +109,24 @@ namespace Diagnostics.Tests
         }
 
         [Fact]
+        public void TimerConditionWithoutAConfigurationFileKeepsTheMessage()
+        {
+            Configure("<logger name=\"Young\" writeTo=\"t\"><filters><when condition=\"timer(3600)\" action=\"Ignore\"/></filters></logger>", Target("t"));
+            NLog.LogManager.LogFactory.SetCandidateConfigFilePaths(new[] { Path.Combine(_dir, "none.config") });
+            TimerFilter.Reset();
+            try
+            {
+                LogManager.GetLogger("Young").Info("kept");
+                Assert.Equal(new[] { "Info|Young|kept" }, Lines("t"));
+            }
+            finally
+            {
+                NLog.LogManager.LogFactory.ResetCandidateConfigFilePath();
+                TimerFilter.Reset();
+            }
+        }
+
+        [Fact]
         public void ColoredConsoleTargetWritesToTheChosenStream()
         {
             var error = new StringWriter();

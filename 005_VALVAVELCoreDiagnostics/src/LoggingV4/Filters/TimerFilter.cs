@@ -19,7 +19,8 @@ namespace VALVAVEL.Core.Diagnostics.LoggingV4.Filters
             // True once more than `secounds` seconds have passed since the settings file was last
             // written. For example, a file written at 10:00:00 makes timer(30) true from just
             // after 10:00:30.
-            return DateTime.Now > GetFileLastWriteTime().AddSeconds(secounds);
+            DateTime lastWrite = GetFileLastWriteTime();
+            return lastWrite != DateTime.MaxValue && DateTime.Now > lastWrite.AddSeconds(secounds);
         }
 
         public static void Reset()
