@@ -15,6 +15,7 @@ namespace Valvavel.InstallationService.Service
     {
         private const string LogAttribute = "SERVICE";
         private ServiceFabricServer _environment;
+        private FabricServerAdapter _serverAdapter;
         private readonly string _identifier;
         private readonly int _clientPort;
         private readonly int _serverPort;
@@ -24,8 +25,8 @@ namespace Valvavel.InstallationService.Service
         {
             _clientPort = PathHelper.LastClientPortNumber;
             _serverPort = PathHelper.LastServerPortNumber;
-            // The "N" format gives the GUID without hyphens. One identifier per adapter, so the
-            // client and the server start, and every retry, reuse the same name.
+            // The "N" format gives the GUID without hyphens. One identifier per adapter, so
+            // every retry reuses the same name.
             _identifier = "G" + Guid.NewGuid().ToString("N") + "_InstallationService";
         }
 
@@ -37,11 +38,12 @@ namespace Valvavel.InstallationService.Service
         internal void StartServices()
         {
             // The client instance always starts. The server instance starts as well on a server
-            // installation, on its own task, sharing _environment and _port.
+            // installation, on its own task and its own adapter, with its own server and port.
             StartService(false);
             if (Common.ConfigurationManager.ServerInstallation)
             {
-                StartService(Common.ConfigurationManager.ServerInstallation);
+                _serverAdapter = new FabricServerAdapter();
+                _serverAdapter.StartService(Common.ConfigurationManager.ServerInstallation);
             }
         }
 
@@ -201,6 +203,10 @@ namespace Valvavel.InstallationService.Service
             if (disposing && _environment != null)
             {
                 _environment.Dispose();
+            }
+            if (disposing && _serverAdapter != null)
+            {
+                _serverAdapter.Dispose();
             }
         }
     }
