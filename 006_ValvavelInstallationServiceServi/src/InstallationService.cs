@@ -489,7 +489,15 @@ namespace Valvavel.InstallationService.Service
                         var state = ((ICommunicationObject)callback).State;
                         if (state == CommunicationState.Opened)
                         {
-                            callback.SendInstallationResult(new InstallationResult { Error = result.Error, Result = result.Result, Update = (Update)result.Update, Exitcode = result.Exitcode });
+                            try
+                            {
+                                callback.SendInstallationResult(new InstallationResult { Error = result.Error, Result = result.Result, Update = (Update)result.Update, Exitcode = result.Exitcode });
+                            }
+                            catch (Exception)
+                            {
+                                PathHelper.NetsetupLogger.Info("The client is not reachable most probably because not properly closed. The client subscription will be removed. The client can resubscribe again if it is needed.");
+                                ClientService.Subscribers.Remove(callback);
+                            }
                         }
                         else
                         {
