@@ -87,7 +87,7 @@ namespace Valvavel.InstallationService.Service
                     {
                         if (_reServiceHost != null)
                         {
-                            _reServiceHost.Close();
+                            _reServiceHost.Abort();
                         }
                         port++;
                     }
