@@ -47,5 +47,19 @@ namespace Presentation.Tests
 
             Assert.Equal(new[] { "report.txt", "report.txt" }, commands.Opened);
         }
+
+        [Fact]
+        public void PrettyFormat_RemovesTheLeadingSeparatorAndKeepsTheHiddenItem()
+        {
+            MainMenu mainMenu = new MainMenu();
+            MenuItem file = mainMenu.MenuItems.Add("File");
+            file.MenuItems.Add("-");
+            file.MenuItems.Add(new MenuItem("Recent") { Visible = false });
+            file.MenuItems.Add("-");
+            file.MenuItems.Add("Open");
+
+            new MenuExtender(new Kernel()).PrettyFormat(new WindowsFormsMenuExtender(), mainMenu);
+            Assert.Equal(new[] { "Recent", "Open" }, file.MenuItems.Cast<MenuItem>().Select(m => m.Text));
+        }
     }
 }

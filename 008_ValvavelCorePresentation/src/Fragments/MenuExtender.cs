@@ -133,14 +133,14 @@ namespace Valvavel.Core.Presentation.Fragments
                 }
             }
 
-            // The first visible entry is removed if it is a separator. The index comes from the
-            // snapshot taken before the backward pass, so it is only correct if nothing before it
-            // was removed.
-            for (int i = 0; i < items.Length; i++)
+            // The first visible entry is removed if it is a separator. The children are read again
+            // after the backward pass, so the index matches the current menu.
+            object[] remaining = callback.GetChildHandles(menuHandle);
+            for (int i = 0; i < remaining.Length; i++)
             {
-                if (callback.IsVisible(items[i]))
+                if (callback.IsVisible(remaining[i]))
                 {
-                    if (!callback.IsSeperator(items[i]))
+                    if (!callback.IsSeperator(remaining[i]))
                     {
                         break;
                     }
@@ -221,8 +221,10 @@ namespace Valvavel.Core.Presentation.Fragments
                 else
                 {
                     object oldMenuHandle = FindSlot(callback, menuHandle, iPath);
-                    // Throws if no item carries that tag, since a null handle is not accepted;
-                    // this is not a KeyNotFoundException and so is not retried.
+                    // If no item carries that tag yet, a KeyNotFoundException lets ExtendMainMenu
+                    // retry this item in a later pass.
+                    if (oldMenuHandle == null)
+                        throw new KeyNotFoundException("Menu slot not found");
                     tsiIdx = callback.GetIndex(oldMenuHandle);
                 }
             }
