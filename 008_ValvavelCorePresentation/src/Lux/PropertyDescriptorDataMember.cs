@@ -57,7 +57,8 @@ namespace Valvavel.Core.Presentation.Lux
 
         public object[] GetAttributes(Type attributeType, bool inherit)
         {
-            return new object[] { this._descriptor.Attributes[attributeType] };
+            Attribute attribute = this._descriptor.Attributes[attributeType];
+            return attribute == null ? new object[0] : new object[] { attribute };
         }
 
         public object GetValue(object instance)
