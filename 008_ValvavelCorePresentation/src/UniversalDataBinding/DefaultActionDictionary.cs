@@ -224,7 +224,15 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
         /// </exception>
         public void Clear()
         {
+            List<IUIAction> removed = new List<IUIAction>(_container.Values);
             _container.Clear();
+            foreach(IUIAction value in removed)
+            {
+                if(value == null)
+                    continue;
+                value.Changed -= _action_Changed;
+                ExecuteChanged(new ActionChangedEventArgs(value, false));
+            }
         }
 
         /// <summary>
