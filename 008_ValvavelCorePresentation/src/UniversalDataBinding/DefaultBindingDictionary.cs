@@ -207,7 +207,10 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
 	    /// </exception>
         public void Clear()
         {
+            List<IBinding> removed = new List<IBinding>(_container.Values);
             _container.Clear();
+            foreach(IBinding binding in removed)
+                ExecuteChanged(new BindingsChangedEventArgs(binding, true));
         }
 
 	    /// <summary>
