@@ -135,6 +135,48 @@ namespace Presentation.Tests
         }
 
         [Fact]
+        public void SubPropertyBinding_KeepsFollowingTheModelAfterAChangeFoundOnPaint()
+        {
+            Form form = new Form();
+            Button save = new Button();
+            form.Controls.Add(save);
+            DefaultModelBase model = new DefaultModelBase();
+            model.BindingDictionary.Add(new DefaultBinding("Customer", new Customer { Border = 3 }));
+            DefaultBindingImplementation runtime = new DefaultBindingImplementation(false, null, null);
+            runtime.Model = model;
+            runtime.ParentForm = form;
+            runtime.PerformWinFormDataBinding(save, "FlatAppearance.BorderSize=Customer.Border");
+            form.Show();
+            Assert.Equal(3, save.FlatAppearance.BorderSize);
+
+            save.FlatAppearance.BorderSize = 5;
+            form.Refresh();                                                  // the form's Paint finds the change
+            model.BindingDictionary["Customer"] = new DefaultBinding("Customer", new Customer { Border = 7 });
+            Assert.Equal(7, save.FlatAppearance.BorderSize);
+            form.Close();
+        }
+
+        [Fact]
+        public void DisposedDataBindingComponent_LetsTheModelChangeAfterwards()
+        {
+            Form form = new Form();
+            TextBox name = new TextBox();
+            form.Controls.Add(name);
+            DefaultModelBase model = new DefaultModelBase();
+            model.BindingDictionary.Add(new DefaultBinding("Customer", new Customer { Name = "Ann" }));
+            DataBindingComponent binding = new DataBindingComponent();
+            binding.SetLuxDataBinding(name, "Text=Customer.Name");
+            binding.ModelProvider = new ModelProvider { Model = model };
+            Assert.Equal("Ann", name.Text);
+
+            binding.Dispose();                                               // the screen is closed, the model lives on
+            model.ActionDictionary.Add(new CountingAction("Save"));
+            model.BindingDictionary["Customer"] = new DefaultBinding("Customer", new Customer { Name = "Bo" });
+            Assert.Equal(1, model.ActionDictionary.Count);
+            form.Close();
+        }
+
+        [Fact]
         public void Runtime_WithoutModel_ThrowsTheModelMessage()
         {
             DefaultBindingImplementation runtime = new DefaultBindingImplementation(false, null, null);

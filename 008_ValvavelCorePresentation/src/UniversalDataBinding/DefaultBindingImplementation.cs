@@ -220,7 +220,14 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             // binding assigned to that component
             if(bindingSpec == null || bindingSpec.Length == 0)
             {
-                // Removing an unknown component is a no-op. Only the map entry is dropped here.
+                // Removing an unknown component is a no-op. A known entry has its action handlers
+                // removed and is disposed before the map entry is dropped.
+                ComponentBindingEntry removedEntry = GetBindingEntry(component);
+                if(removedEntry != null)
+                {
+                    removedEntry.RemoveActionAssign();
+                    removedEntry.Dispose();
+                }
                 BindingEntries.Remove(component);
                 return;
             }
@@ -627,6 +634,9 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             {
                 if(disposing)
                 {
+                    Model = null;
+                    NotificationDictionary = null;
+
                     foreach(KeyValuePair<Component, ComponentBindingEntry> bindingEntry in _bindingEntries)
                     {
                         // Action handlers are removed from the components before each entry is
