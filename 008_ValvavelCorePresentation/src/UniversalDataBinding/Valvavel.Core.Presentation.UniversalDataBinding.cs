@@ -130,6 +130,7 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
         private IPropertyExtendersContainer _propertyExtendersContainer;
         private static char _propertyDelimenter = '.';
         private IList<NodeBinding> _componentNodeBinding;
+        private IDictionary<string, NodeBinding> _controlNodeBindings;
         private bool _disposed;
         private BindingActionTool _bindingActionTool;
 
@@ -154,19 +155,23 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             // Parsing has to come after _component and _propertyExtendersContainer are assigned.
             // It looks up property and event names on the component and extender names in the
             // container.
+            _bindingKeyValueList = new List<KeyValuePair<string, string>>();
+            _eventsKeyValueList = new List<KeyValuePair<string, string>>();
+            _bindingSubPropertiesKeyValueList = new List<KeyValuePair<string, string>>();
             ParseLuxBindingProperty();
             _customBindings = new Dictionary<string, PropertyExtenderBinding>();
             _componentBindings = new Dictionary<string, ComponentBindingWrapper>();
             _controlSubPropertyBindings = new Dictionary<string, ControlBindingSubPropertyWrapper>();
             _componentSubPropertyBindings = new Dictionary<string, ComponentBindingSubPropertyWrapper>();
             _componentNodeBinding = new List<NodeBinding>();
+            _controlNodeBindings = new Dictionary<string, NodeBinding>();
             _bindingActionTool = new BindingActionTool();
         }
 
         private void ParseLuxBindingProperty()
         {
             // A null or empty descriptor leaves the three lists as they were; on a fresh entry
-            // they stay null.
+            // they stay empty.
             if (_luxDataBindingValue == null || _luxDataBindingValue.Length == 0)
             {
                 return;
@@ -342,16 +347,14 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             {
                 return;
             }
-            IBinding binding;
             string dictionaryKey = GetDictionaryKey(bindingName);
-            bindingDictionary.TryGetValue(dictionaryKey, out binding);
             Control control = _component as Control;
             string bindingPropertyName = GetPropertyName(bindingName);
-            string bindingPropertyPath = "";
-            object bindingParentObject = null;
+            string bindingPropertyPath = GetBindingPropertyPath(bindingName);
+            object bindingParentObject = BindingDictionaryWrapper.CreateWrapper(bindingDictionary).FindBindingObject(GetParentBindingObjectName(bindingName));
             if (control != null && serviceComponents.ContainsKey(propertyName))
             {
-                PerformReBindingViaIPropertyExtender(control, serviceComponents[propertyName] as IExtenderProvider, binding, propertyName, bindingPropertyName);
+                PerformReBindingViaIPropertyExtender(control, serviceComponents[propertyName] as IExtenderProvider, BindingDictionaryWrapper.CreateWrapper(bindingDictionary).FindBindingObject(dictionaryKey), propertyName, bindingPropertyName);
                 return;
             }
             if (control != null)
@@ -371,6 +374,12 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             // Extender bindings are rebuilt from scratch, so one for a property no longer in the
             // descriptor does not survive.
             _customBindings.Clear();
+            foreach (NodeBinding oldBinding in _componentNodeBinding)
+            {
+                oldBinding.Dispose();
+            }
+            _componentNodeBinding.Clear();
+            _controlNodeBindings.Clear();
             foreach (KeyValuePair<string, string> bindingProperty in BindingProperties)
             {
                 string dictionaryKey = GetDictionaryKey(bindingProperty.Value);
@@ -565,8 +574,16 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
         {
             try
             {
+                NodeBinding previous;
+                if (_controlNodeBindings.TryGetValue(propertyName, out previous))
+                {
+                    _componentNodeBinding.Remove(previous);
+                    _controlNodeBindings.Remove(propertyName);
+                    previous.Dispose();
+                }
                 NodeBinding nodeBinding = new NodeBinding(control, propertyName, bindingPropertyPath, bindingParentObject);
                 _componentNodeBinding.Add(nodeBinding);
+                _controlNodeBindings[propertyName] = nodeBinding;
             }
             catch (Exception)
             {
@@ -757,6 +774,7 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
         private object _latestBindingSubPropertyValue;
         private string _propertyName;
         private bool _eventFire;
+        private System.Windows.Forms.Control _parentForm;
         private static char _propertyDelimenter = '.';
         private static readonly object _eventBindingSubPropertyChanged = new object();
 
@@ -808,11 +826,11 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             if (!object.Equals(_latestBindingSubPropertyValue, BindingSubProperty))
             {
                 _latestBindingSubPropertyValue = BindingSubProperty;
-                // Once this flag is set, the setter ignores every incoming value, and nothing in
-                // this class sets it back to false. From then on, writes through
-                // BindingSubProperty leave the component unchanged.
+                // While this flag is set, the setter ignores incoming values, so the change
+                // event does not write the value back into the component.
                 EventFire = true;
                 OnBindingSubPropertyChanged(EventArgs.Empty);
+                EventFire = false;
             }
         }
 
@@ -838,12 +856,17 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
         }
 
         /// <summary>
-        /// Each call subscribes another Paint handler, and nothing in this class removes it.
+        /// Keeps one Paint handler, on the latest form given; Dispose removes it.
         /// </summary>
         public void AddEventToParentForm(System.Windows.Forms.Control parentForm)
         {
             if (parentForm != null)
             {
+                if (_parentForm != null)
+                {
+                    _parentForm.Paint -= new PaintEventHandler(OnPaintParentForm);
+                }
+                _parentForm = parentForm;
                 parentForm.Paint += new PaintEventHandler(OnPaintParentForm);
             }
         }
@@ -932,6 +955,11 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && _parentForm != null)
+            {
+                _parentForm.Paint -= new PaintEventHandler(OnPaintParentForm);
+                _parentForm = null;
+            }
             base.Dispose(disposing);
         }
     }
