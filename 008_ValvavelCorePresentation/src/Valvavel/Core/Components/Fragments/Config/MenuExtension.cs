@@ -40,8 +40,10 @@ namespace Valvavel.Core.Components.Fragments.Config
                     return 0;
                 return this.ContainingFragment.DescriptionFileUrl.CompareTo(other.ContainingFragment.DescriptionFileUrl);
             }
-            // Used when either side has no description file; the ordering then follows creation
-            // order.
+            // Extensions with a description file come before those without one; extensions without
+            // one follow creation order.
+            if (!string.IsNullOrEmpty(this.ContainingFragment.DescriptionFileUrl) != !string.IsNullOrEmpty(other.ContainingFragment.DescriptionFileUrl))
+                return string.IsNullOrEmpty(this.ContainingFragment.DescriptionFileUrl) ? 1 : -1;
             return this.HashCode.CompareTo(other.HashCode);
         }
 
