@@ -265,8 +265,7 @@ namespace Valvavel.Bootstrapper.Engine
                 InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Can't get data drive information to determine free space. (Path: '" + dataDrive + "')");
             }
 
-            // Drives count as shared when their volume labels match, not their roots, so two
-            // different drives with the same or empty label are treated as one.
+            // Drives count as shared when their roots match, not their volume labels.
             if (installingDrive != null && dataDirDrive != null)
             {
                 // each drive on its own unless found to be shared below
@@ -274,10 +273,10 @@ namespace Valvavel.Bootstrapper.Engine
                 result.RequiredInstallSpace = installDriveRequiredSize;
                 result.RequiredSystemSpace = systemDriveRequiredSize;
 
-                if (installingDrive.VolumeLabel.Equals(dataDirDrive.VolumeLabel, StringComparison.OrdinalIgnoreCase))
+                if (installingDrive.Name.Equals(dataDirDrive.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     // datadir and installdir on the same drive
-                    if (systemDrive != null && installingDrive.VolumeLabel.Equals(systemDrive.VolumeLabel, StringComparison.OrdinalIgnoreCase))
+                    if (systemDrive != null && installingDrive.Name.Equals(systemDrive.Name, StringComparison.OrdinalIgnoreCase))
                     {
                         // all three on the same drive
                         InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Install drive, data drive and system drive are identical");
@@ -299,7 +298,7 @@ namespace Valvavel.Bootstrapper.Engine
                 {
                     // The install and data checks each start from the running system total, so
                     // when both match the system drive, all three sizes add up on it.
-                    if (installingDrive.VolumeLabel.Equals(systemDrive.VolumeLabel, StringComparison.OrdinalIgnoreCase))
+                    if (installingDrive.Name.Equals(systemDrive.Name, StringComparison.OrdinalIgnoreCase))
                     {
                         // installdir and systemdir on the same drive
                         InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Install drive and system drive are identical");
@@ -307,7 +306,7 @@ namespace Valvavel.Bootstrapper.Engine
                         result.RequiredSystemSpace = result.RequiredInstallSpace = systemDriveRequiredSize;
                         result.RequiredDataSpace = dataDriveRequiredSize;
                     }
-                    if (dataDirDrive.VolumeLabel.Equals(systemDrive.VolumeLabel, StringComparison.OrdinalIgnoreCase))
+                    if (dataDirDrive.Name.Equals(systemDrive.Name, StringComparison.OrdinalIgnoreCase))
                     {
                         // datadir and systemdir on the same drive
                         InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Data drive and system drive are identical");
@@ -333,8 +332,8 @@ namespace Valvavel.Bootstrapper.Engine
                 return result;
             }
 
-            // When the install or data drive is unknown, only the system drive need is checked,
-            // and the outcome is put into EnoughInstallSpace.
+            // When the install or data drive is unknown, the system drive need is checked, plus the
+            // need of a known install drive, and the outcome is put into EnoughInstallSpace.
             if (systemDrive != null)
             {
                 InstallationEngine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, "Check required size for system drive");
@@ -342,6 +341,19 @@ namespace Valvavel.Bootstrapper.Engine
                 result.RequiredSystemSpace = systemDriveRequiredSize;
                 result.EnoughInstallSpace = result.RequiredSystemSpace < systemDrive.AvailableFreeSpace;
                 result.DriveTypeForSystem = systemDrive.DriveType;
+
+                if (installingDrive != null && !installingDrive.Name.Equals(systemDrive.Name, StringComparison.OrdinalIgnoreCase))
+                {
+                    result.RequiredInstallSpace = installDriveRequiredSize;
+                    result.EnoughInstallSpace = result.EnoughInstallSpace && installDriveRequiredSize < installingDrive.AvailableFreeSpace;
+                    result.DriveTypeForInstall = installingDrive.DriveType;
+                }
+                else if (installingDrive != null)
+                {
+                    // install drive is the system drive: both needs add up on it
+                    result.RequiredSystemSpace = result.RequiredInstallSpace = systemDriveRequiredSize + installDriveRequiredSize;
+                    result.EnoughInstallSpace = result.RequiredSystemSpace < systemDrive.AvailableFreeSpace;
+                }
 
                 return result;
             }
