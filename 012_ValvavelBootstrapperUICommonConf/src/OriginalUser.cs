@@ -60,16 +60,16 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
         {
             try
             {
-                // Comparisons are lowercase, matching case-insensitive Windows paths. This is a
-                // plain prefix test, so a sibling folder such as "anna2" also matches a user
-                // "anna".
+                // Comparisons are lowercase, matching case-insensitive Windows paths. The user
+                // folder is matched as a whole path segment, so a sibling folder such as "anna2"
+                // does not match a user "anna".
                 string userprofileParentFolder = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)).ToString().ToLower();
 
                 if (downloadFolder.ToLower().StartsWith(userprofileParentFolder))
                 {
                     if (TryGetUserName(out string userName))
                     {
-                        return (downloadFolder.ToLower().StartsWith(userprofileParentFolder + "\\" + userName.ToLower()));  // = userfolder or subfolder
+                        return ((downloadFolder.ToLower().TrimEnd('\\') + "\\").StartsWith(userprofileParentFolder + "\\" + userName.ToLower() + "\\"));  // = userfolder or subfolder
                     }
                     else
                     {
