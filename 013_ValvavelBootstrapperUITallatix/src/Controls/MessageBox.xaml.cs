@@ -62,7 +62,13 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Controls
     private void CancelButtonClick(object sender, RoutedEventArgs e)
     {
 
-      DialogResult = false;
+      try
+      {
+        DialogResult = false;
+      }
+      catch (InvalidOperationException)
+      {
+      }
       Close();
     }
   }
