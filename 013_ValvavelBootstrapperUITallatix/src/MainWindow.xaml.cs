@@ -448,7 +448,15 @@ namespace Valvavel.Bootstrapper.UI.Tallatix
       if (Directory.Exists(netsetupPath) && !netsetupPath.StartsWith(@"\\"))
       {
         InstallationEngine.Log(LogLevel.Standard, "Delete netsetup folder");
-        Directory.Delete(netsetupPath, true);
+        RemoveWritePotection(netsetupPath);
+        try
+        {
+          Directory.Delete(netsetupPath, true);
+        }
+        catch (Exception ex)
+        {
+          InstallationEngine.Log(LogLevel.Error, "Error in delete netsetup: " + ex.Message);
+        }
       }
     }
 
