@@ -29,7 +29,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
             LeftButtonText = StringResource["Back"];
             // Set again below when viewModel is not null; this assignment only stands when
             // viewModel is null.
-            LeftButtonCommand = ViewModel.PreviousCommand;
+            LeftButtonCommand = ViewModel?.PreviousCommand;
 
             RightButtonEnabled = true;
             RightButtonVisible = Visibility.Visible;
