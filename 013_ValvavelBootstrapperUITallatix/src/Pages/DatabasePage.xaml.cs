@@ -508,13 +508,19 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
         /// <param name="e">The <see cref="System.Windows.Controls.SelectionChangedEventArgs"/> instance containing the event data.</param>
         private void DatabaseSelectorSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Replacing the item collection clears the selection and raises this event with no
+            // selected entry; the new selection raises it again.
+            if (SelectedDatabase == null)
+            {
+                return;
+            }
             // Changing to an existing instance clears the earlier test result, so a new test is
             // needed before moving on.
             if (SelectedDatabase.Exists)
             {
                 IsConnectionTested = false;
             }
-            // This reads SelectedDatabase without a null check. It depends on the two-way binding
+            // This reads SelectedDatabase after the null check above. It depends on the two-way binding
             // having already set the new item when SelectionChanged fires.
             string message = String.Format("Database changed to '{0}'", SelectedDatabase.DatabaseServer);
             InstallationEngine.Log(LogLevel.Standard, message);
@@ -671,10 +677,9 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
                 }
             }
 
-            // The fallback entry is added only when no registry key exists at all. If keys exist
-            // but no instance passes HasDatabase, the collection stays empty, and
-            // GetFirstInstanceWithDatabase then throws on index 0; the catch below swallows that.
-            if (!instancesFound)
+            // The fallback entry is added when no registry key exists at all, or when keys exist
+            // but no instance passes HasDatabase, so the collection is never empty.
+            if (!instancesFound || collection.Count == 0)
             {
                 // The fallback uses the stored InstanceName with Exists false, which marks an
                 // instance still to be installed.
