@@ -62,10 +62,11 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
                 RightButtonVisible = Visibility.Visible;
                 RightButtonEnabled = true;
                 RightButtonText = StringResource["Continue"];
-                // The right button starts out with the update command, which matches an
-                // UpdateCheckBox that is checked by default; UpdateCheckBoxClick switches it
-                // afterwards.
-                RightButtonCommand = ViewModel.UpdateCommand;
+                // The right button command follows the current state of the UpdateCheckBox;
+                // UpdateCheckBoxClick switches it afterwards.
+                RightButtonCommand = UpdateCheckBox.IsChecked.GetValueOrDefault(false)
+                    ? ViewModel.UpdateCommand
+                    : ViewModel.NextCommand;
 
             }
         }
