@@ -378,6 +378,9 @@ namespace Valvavel.Bootstrapper.UI.Tallatix
         {
             Log(LogLevel.Standard, "detecting properties in registry...");
 
+            if (IsInvalidate())
+                return;
+
             if (_bundleInfo.IsAlreadyInstalled)
             {
                 Log(LogLevel.Standard, "previous installation found. Loading properties...");

@@ -76,5 +76,53 @@ namespace SetupUI.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// With SkipRemember=1 the strategy is off: detect leaves the settings of this run as they
+        /// are, although a previous bundle remembered other values.
+        /// </summary>
+        [Fact]
+        public void Properties_AreNotRestoredWhenRememberIsSkipped()
+        {
+            Guid upgradeCode = Guid.NewGuid();
+            Guid firstBundle = Guid.NewGuid();
+            string firstKey = Uninstall + firstBundle.ToString("B");
+            using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            {
+                try
+                {
+                    using (var key = hklm.CreateSubKey(firstKey))
+                    {
+                        key.SetValue("BundleUpgradeCode", new[] { upgradeCode.ToString("B") }, RegistryValueKind.MultiString);
+                    }
+
+                    using (var host = new SetupHost())
+                    {
+                        var strategy = new RememberPropertyPatternStrategy(new RememberPropertyPatternStrategy.BundleInfo(firstBundle, Guid.NewGuid()), host.Settings);
+                        strategy.Register(host.Engine);
+                        host.Settings.SetSettingValue("MODE", "2");
+                        host.Settings.SetSettingValue("COMPANYNAME", "Muster GmbH");
+
+                        strategy.InstallationSuccess(this, new ExecuteCompleteEventArgs(0));
+                    }
+
+                    using (var host = new SetupHost("MODE=1 SkipRemember=1"))
+                    {
+                        var strategy = new RememberPropertyPatternStrategy(new RememberPropertyPatternStrategy.BundleInfo(Guid.NewGuid(), upgradeCode), host.Settings);
+                        strategy.Register(host.Engine);
+
+                        host.Detect();
+
+                        Assert.True(strategy.IsInvalidate());
+                        Assert.Equal("1", host.Settings.GetSettingValue("MODE"));
+                        Assert.Null(host.Settings.GetSettingValue("COMPANYNAME"));
+                    }
+                }
+                finally
+                {
+                    hklm.DeleteSubKeyTree(firstKey, false);
+                }
+            }
+        }
     }
 }
