@@ -34,6 +34,21 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void ChildrenOfAnAtomThatGetsAValueLaterStayInTheTree()
+        {
+            IAtom root = AtomKernel.Instance.GetService<IAtom>();
+            root["Server/Port"] = 80;
+            root["Server"] = "main";
+            var removed = new List<string>();
+            root.AtomRemoved += (s, e) => removed.Add(e.Atom.Key);
+
+            Assert.True(root.Remove("Server/Port"));
+            Assert.False(root.ContainsKey("Server/Port"));
+            Assert.Equal(new[] { "Port" }, removed);
+            Assert.Equal("main", (string)root["Server"]);
+        }
+
+        [Fact]
         public void IniFileAtomsAreReadAndEveryChangeIsWrittenBack()
         {
             string file = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N") + ".ini");

@@ -14,7 +14,7 @@ namespace Valvavel.Core.Atoms
 	[DebuggerDisplay("Key = {Key}; HasValue = {HasValue}; Value = {Value.GetValueOrDefault()}; Atoms.Count = {Atoms.Keys.Count}")]
 	public abstract class Atom : IAtom
 	{
-		private readonly Atom _parent;
+		private Atom _parent;
 		private readonly EventDictionary<String, IAtom> _atoms = new EventDictionary<string, IAtom>();
 
 		protected Atom(Atom parent)
@@ -408,8 +408,14 @@ namespace Valvavel.Core.Atoms
 					var newAtom = AtomTypeHelper.CreateGenericAtom(value.ValueType, key, value, parent);
 					var copyAtoms = new KeyValuePair<String, IAtom>[atom.Atoms.Count];
 					atom.Atoms.CopyTo(copyAtoms, 0);
+					var newParentAtom = newAtom as Atom;
 					foreach (var copyAtom in copyAtoms)
+					{
 						newAtom.Atoms.Add(copyAtom);
+						var childAtom = copyAtom.Value as Atom;
+						if (childAtom != null && newParentAtom != null)
+							childAtom._parent = newParentAtom;
+					}
 					// The swap goes through Remove then Add on the parent, so listeners see a
 					// removal and an addition besides the value-change events.
 					parent.Atoms.Remove(key);
