@@ -117,14 +117,17 @@ namespace Valvavel.Core.Atoms
             // no key, matching how WriteAtoms skips the root.
             IAtom root = AtomKernel.Instance.GetService<IAtom>(); // will be like an atom root;
             IAtom current = root;
-            while (reader.Read())
+            bool advanced = false;
+            while (advanced || reader.Read())
             {
+                advanced = false;
                 if (reader.NodeType == XmlNodeType.Element)
                 {
                     // A "value" element fills the current atom. Any other element becomes a new
                     // child and the new current atom.
                     if (reader.Name == _tagNameValue)
                     {
+                        advanced = !reader.IsEmptyElement;
                         AssignValueToAtom(current, reader);
                     }
                     else
