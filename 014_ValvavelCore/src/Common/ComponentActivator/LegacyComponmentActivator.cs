@@ -122,12 +122,12 @@ namespace Valvavel.Core.Common.ComponentActivator
                     }
                     else
                     {
-                        throw new NotSupportedException();
+                        instance = Activator.CreateInstance(implementation, arguments);
                     }
                 }
                 catch (Exception ex)
                 {
-                    // Any failure while constructing, including the exception thrown just above,
+                    // Any failure while constructing
                     // is rethrown wrapped with the implementation name and the model.
                     throw new ComponentActivatorException($"ComponentActivator: could not instantiate {Model.Implementation.FullName}", ex, Model);
                 }
