@@ -66,6 +66,20 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void AChildKernelFindsItsParentsComponentsAndReportsUnknownOnesAsMissing()
+        {
+            var parent = new Kernel();
+            var child = new Kernel();
+            parent.AddComponent("greeter", typeof(IGreeter), typeof(Greeter));
+            parent.AddChildKernel(child);
+
+            Assert.NotNull(child.GetHandler("greeter"));
+            Assert.Null(child.GetHandler("nothing"));
+            Assert.Null(child.GetHandler(typeof(ICalculator)));
+            Assert.Throws<Castle.MicroKernel.ComponentNotFoundException>(() => child.Resolve<IGreeter>("nothing"));
+        }
+
+        [Fact]
         public void FragmentsAreReadInDependencyOrderAndTheirComponentsLoadOnFirstUse()
         {
             var kernel = new Kernel();

@@ -429,7 +429,7 @@ namespace Valvavel.Core.Common
          if (handler == null && Parent != null)
          {
             handler = Parent.GetHandler(key);
-            ComponentModel component = handler.ComponentModel;
+            ComponentModel component = handler != null ? handler.ComponentModel : null;
          }
 
          return handler;
@@ -460,7 +460,7 @@ namespace Valvavel.Core.Common
          if (handler == null && Parent != null)
          {
             handler = Parent.GetHandler(service);
-            ComponentModel component = handler.ComponentModel;
+            ComponentModel component = handler != null ? handler.ComponentModel : null;
          }
 
          return handler;
@@ -539,6 +539,17 @@ namespace Valvavel.Core.Common
                _log.Warn("Ignoring exception from DynamicInvokeAsync of {0}.{1} with {2} parameters threw exception {3}", componentName, methodName, parameters.Length, ex);
                // nothing to do. The logger logs the exception itself
                // but this is a async call so only the logger can log it
+            }
+            finally
+            {
+               try
+               {
+                  ReleaseComponent(component);
+               }
+               catch (Exception x)
+               {
+                  _log.Warn(String.Format(CultureInfo.InvariantCulture, "Exception upon release of component {0}:{1}", componentName, component.GetHashCode()), new object[] { x });
+               }
             }
 
          });
