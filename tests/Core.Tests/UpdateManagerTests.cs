@@ -42,7 +42,8 @@ namespace Core.Tests
 
         [Theory]
         [InlineData("2.1.0.0", "2.1.0.0", UpdateCompatibilitySetting.Exact, "")]
-        [InlineData("2.0.0.0", "2.0.5.0", UpdateCompatibilitySetting.AcceptHigherVersion, "")]
+        [InlineData("2.0.0.0", "2.1.0.0", UpdateCompatibilitySetting.AcceptHigherVersion, "2.1")]
+        [InlineData("3.0.0.0", "2.1.0.0", UpdateCompatibilitySetting.AcceptHigherVersion, "")]
         [InlineData("3.0.0.0", "2.0.0.0", UpdateCompatibilitySetting.AcceptHigherVersion | UpdateCompatibilitySetting.OnlyConsiderMajor, "")]
         [InlineData("2.5.0.0", "2.1.0.0", UpdateCompatibilitySetting.OnlyConsiderMajor, "")]
         [InlineData("1.0.0.0", "1.0.7.0", UpdateCompatibilitySetting.UseRevisionBackwardCompatibility, "1.1")]

@@ -79,14 +79,14 @@ namespace Valvavel.Core.Common.ResourceUpdate
                 }
                 else
                 {
-                    // Without OnlyConsiderMajor, a matching major returns at once even when minor,
-                    // build or revision differ, so 2.1 against 2.5 is left as it is.
-                    if (currentVersion.Major == targetVersion.Major)
+                    // Without OnlyConsiderMajor, the whole version is compared, so 2.1 against 2.5
+                    // goes on to the provider.
+                    if (currentVersion >= targetVersion)
                     {
                         return; // We're already done, since we're either the same version or higher or conform to our compatibility setting
                     }
 
-                    // A higher major is rejected here even though AcceptHigherVersion is set.
+                    // A higher major has already returned above.
                     if (currentVersion.Major > targetVersion.Major)
                     {
                         throw new InvalidOperationException("Current version higher than target version and AcceptHigherVersion flag not set. Update impossible");
@@ -97,11 +97,16 @@ namespace Valvavel.Core.Common.ResourceUpdate
             {
                 if (compatibilitySetting.IsFlagSet(UpdateCompatibilitySetting.OnlyConsiderMajor))
                 {
-                    // With AcceptHigherVersion off and OnlyConsiderMajor on, the whole version is
-                    // compared, so 2.5 against 2.3 is treated as done.
-                    if (currentVersion >= targetVersion)
+                    // With AcceptHigherVersion off and OnlyConsiderMajor on, only the major is
+                    // compared, so 2.5 against 2.3 is treated as done and a higher major is rejected.
+                    if (currentVersion.Major == targetVersion.Major)
                     {
                         return;
+                    }
+
+                    if (currentVersion.Major > targetVersion.Major)
+                    {
+                        throw new InvalidOperationException("Current version higher than target version and AcceptHigherVersion flag not set. Update impossible");
                     }
                 }
                 else
