@@ -468,9 +468,8 @@ namespace Valvavel.Core.Common.Serializer
             if(!typeof(IEnumerable).IsAssignableFrom(type))
                 return false;
 
-            // GetMethod throws AmbiguousMatchException when a type has several public Add
-            // overloads.
-            if(type.GetMethod("Add") == null)
+            // GetMember is used so that a type with several public Add overloads still counts.
+            if(type.GetMember("Add", MemberTypes.Method, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Length == 0)
                 return false;
 
             return true;
