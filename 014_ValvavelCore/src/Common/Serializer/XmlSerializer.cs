@@ -143,6 +143,11 @@ namespace Valvavel.Core.Common.Serializer
                 if(! OnObjectSerializing(context))
                     return null;
 
+                // Only the root is registered, so a member referring back to it is skipped;
+                // collection items may repeat.
+                if(parentContext == null)
+                    RegisterAsSerialized(value);
+
                 node = typeSerializer.Serialize(value, this, context, noConstructor);
 
                 if(node != null)
@@ -187,8 +192,8 @@ namespace Valvavel.Core.Common.Serializer
             context = null;
 
             // A value already written, so shared references and cycles, is skipped as null. A null
-            // member value makes the GetType call below throw NullReferenceException.
-            if(IsSerialized(value))
+            // member value is skipped as null too.
+            if(value == null || IsSerialized(value))
                 return null;
 
             PrepareXmlDocument();
@@ -392,8 +397,12 @@ namespace Valvavel.Core.Common.Serializer
                 _currentDocument.AppendChild(_currentDocument.CreateXmlDeclaration("1.0", "UTF-8", "yes"));
 
                 // Default resolvers are added once, when the document is created, as the fallback
-                // below any resolver added later.
+                // below any other resolver.
+                IClassResolver[] addedResolvers = _classResolvers.ToArray();
+                _classResolvers.Clear();
                 AddDefaultClassResolvers();
+                for(int i = addedResolvers.Length - 1; i >= 0; i--)
+                    _classResolvers.Push(addedResolvers[i]);
             }
         }
 
