@@ -60,6 +60,16 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void AssemblyFolderMakesFoldersOnlyOfNamesWithAFolderPart()
+        {
+            var vfs = new Vfs();
+            vfs.RootFolder.CreateFolder("res").MountFolder(new AssemblyFolder(typeof(VirtualFileSystemTests).Assembly, "Core.Tests.Embedded"));
+
+            Assert.Equal(new[] { "Docs" }, vfs.GetFolder("/res").Folders.Select(f => f.Name).ToArray());
+            Assert.False(vfs.RootFolder.ExistsFolder("res/hello"));
+        }
+
+        [Fact]
         public void MemoryFileKeepsWhatIsWrittenAndRejectsOtherModes()
         {
             var vfs = new Vfs();

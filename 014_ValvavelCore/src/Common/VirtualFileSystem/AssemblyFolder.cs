@@ -183,9 +183,8 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                 // Lets get the length of the default namespace, it might be empty but who cares?
                 int defaultNamespaceLength = string.IsNullOrEmpty( _defaultNamespace ) ? 0 : _defaultNamespace.Length;
 
-                // Names that match the namespace only up to its length are also taken, because
-                // StartsWith ignores case and does not require a dot. For example "FooBar.x" under
-                // "Foo" yields "x", since the next dot is stripped.
+                // Only names that start with the namespace, with matching case, directly followed
+                // by a dot are taken. For example "FooBar.x" under "Foo" is skipped.
                 foreach( string resourceName in _assembly.GetManifestResourceNames() )
                 {
                     // Test if the resource name is nothing!
@@ -205,8 +204,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                     {
                         // Okay. It seems that we really should bother with the default namespace.
                         // Well lets check if we have a startswith.
-                        if( resourceName.StartsWith( _defaultNamespace, StringComparison.InvariantCultureIgnoreCase ) &&
-                            resourceName.Length != defaultNamespaceLength )
+                        if( resourceName.StartsWith( _defaultNamespace, StringComparison.Ordinal ) &&
+                            resourceName.Length != defaultNamespaceLength &&
+                            resourceName[ defaultNamespaceLength ] == '.' )
                         {
                             // Okay, it seems to be a match.
                             // So we need to check if we have a next period, then we just 
@@ -274,13 +274,13 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                     _internalFolders = new Dictionary<string, string>();
                     foreach(string name in _resourceNames)
                     {
-                        // Any name containing a dot counts as lying inside a folder named by its
-                        // first segment. "Sub.a.xsd" yields folder "Sub", and a plain "a.xsd" is
-                        // treated the same way and yields folder "a".
+                        // A name with more than one dot counts as lying inside a folder named by
+                        // its first segment. "Sub.a.xsd" yields folder "Sub", while a plain
+                        // "a.xsd" is a file of this folder.
                         string[] splits = name.Split(new char[] {'.'});
 
                         // Do we have a next defaultnamespace?
-                        if( splits.Length > 1 )
+                        if( splits.Length > 2 )
                         {
                             // Okay, just assume that we have a folder...
                             // Yes! So lets get the namespace...
@@ -456,9 +456,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                     // We just take the first one!
                     string resourceName = resources[ 0 ];
 
-                    // This test ignores case. If the name lacks a dot, IndexOf returns -1 and
-                    // Substring throws.
-                    if( resourceName.StartsWith( defaultNamespace, true, CultureInfo.InvariantCulture ) == false )
+                    // This test ignores case. A name without a dot keeps the assembly name.
+                    if( resourceName.StartsWith( defaultNamespace, true, CultureInfo.InvariantCulture ) == false &&
+                        resourceName.IndexOf( '.' ) >= 0 )
                     {
                         // The resource does not start with the assembly name at all,
                         // so we take the part in front of the first "." as namespace.
@@ -470,7 +470,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                             defaultNamespace );
                     }
                     else if( resourceName.StartsWith( defaultNamespace ) &&
-                             ( resourceName[ defaultNamespace.Length ] != '.' ) )
+                             ( resourceName.IndexOf( '.', defaultNamespace.Length ) > defaultNamespace.Length ) )
                     {
                         // The namespace starts with the assembly name, but the char next to it
                         // is not the separator, so we take the namespace up to the next ".".
