@@ -73,9 +73,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                 return false;
             }
 
-            // FileInfo does not override Equals, so this compares references, and two instances
-            // built from the same path are not equal.
-            return ( ( _file.Equals( otherObject._file ) ) && ( base.Equals( other ) ) );
+            // FileInfo does not override Equals, so the resolved full paths are compared instead,
+            // and two instances built from the same path are equal.
+            return ( ( string.Equals( _file.FullName, otherObject._file.FullName, StringComparison.Ordinal ) ) && ( base.Equals( other ) ) );
         }
 
         #endregion
