@@ -70,6 +70,17 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void FilesOfTheRootFolderAreFoundByAbsolutePath()
+        {
+            var vfs = new Vfs();
+            var file = vfs.RootFolder.CreateFile("note.txt");
+
+            Assert.True(vfs.ExistsFile("/note.txt"));
+            Assert.Same(file, vfs.GetFile("/note.txt"));
+            Assert.Equal("/", Vfs.CanonicalizePath("/a/.."));
+        }
+
+        [Fact]
         public void MemoryFileKeepsWhatIsWrittenAndRejectsOtherModes()
         {
             var vfs = new Vfs();

@@ -345,10 +345,10 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 			if (pathStack == null)
 				throw new ArgumentNullException("pathStack");
 
-			// Canonicalizing a path whose parts all cancel out, such as "." or "a/..", reaches
-			// this and throws.
+			// Canonicalizing a path whose parts all cancel out, such as "." or "a/..", yields
+			// the root or an empty relative path.
 			if (pathStack.Count == 0)
-				throw new ArgumentException("At least one element must exists in the pathStack");
+				return isAbsolutePath ? FolderSeparator.ToString() : string.Empty;
 
 			try
 			{
@@ -464,8 +464,8 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 				// search in a specific folder
 				string foldername = name.Substring(0, index);
 				string filename = name.Substring(index + 1);
-				IVirtualFolder currentDir;
-				if (TryGetFolder(foldername, out currentDir))
+				IVirtualFolder currentDir = _rootFolder;
+				if (foldername.Length == 0 || TryGetFolder(foldername, out currentDir))
 				{
 					if (currentDir.TryGetFile(filename, out file))
 						return true;
