@@ -89,12 +89,11 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 			if (ReferenceEquals(this, obj))
 				return true;
 
-			// Only an exact VirtualFileSystemEntry<T> type passes; as the class is abstract,
-			// derived instances reach true only through the reference check above.
-			if (obj.GetType() != typeof (VirtualFileSystemEntry<T>))
+			// Only instances of T pass; they are then compared by Name and FullName.
+			if (!(obj is T))
 				return false;
 
-			return base.Equals(obj);
+			return Equals((T) obj);
 		}
 
 		#endregion
