@@ -79,6 +79,7 @@ namespace Valvavel.Core.Common.XmlMapper
 				byte[] buff = new byte[length];
 				stream.Read(buff, 0, length);
 				ms.Write(buff, 0, length);
+				ms.Position = 0;
 				// The image is decoded from the copy, so the caller's stream can be disposed here.
 				// The converter takes ownership of that stream.
 				Image result = Image.FromStream(ms);
