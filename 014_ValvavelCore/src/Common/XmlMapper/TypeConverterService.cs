@@ -14,8 +14,7 @@ namespace Valvavel.Core.Common.XmlMapper
 		#region Fields (4) 
 
 		/// <summary>
-		/// This list is static and shared, so the collection returned by GetTypeConverterCollection
-		/// changes on the next call from any instance or thread.
+		/// This list is static and shared; GetTypeConverterCollection builds its own list per call.
 		/// </summary>
 		private static List<TypeConverter> _dataMemberTypeConverterList = new List<TypeConverter>();
 		private static ReadOnlyCollection<TypeConverter> _dataMemberTypeConverterCollection = new ReadOnlyCollection<TypeConverter>(_dataMemberTypeConverterList);
@@ -102,19 +101,19 @@ namespace Valvavel.Core.Common.XmlMapper
 			if (dataMember == null)
 				throw new ArgumentNullException("dataMember");
 
-			// Clearing first keeps converters from the previous member out of this result.
-			DataMemberTypeConverterList.Clear();
+			// A new list per call keeps converters from other calls out of this result.
+			List<TypeConverter> converterList = new List<TypeConverter>();
 
 			TypeConverter converter = GetSpecialTypeConverter(dataMember.DataMemberType);
 			if (converter != null)
 			{
-				DataMemberTypeConverterList.Add(converter);
+				converterList.Add(converter);
 			}
 
 			converter = dataMember.Converter;
 			if (converter != null)
 			{
-				DataMemberTypeConverterList.Add(converter);
+				converterList.Add(converter);
 			}
 
 			// If the type has a special converter, it appears twice: first here and again through
@@ -122,10 +121,10 @@ namespace Valvavel.Core.Common.XmlMapper
 			converter = GetTypeConverter(dataMember.DataMemberType);
 			if (converter != null)
 			{
-				DataMemberTypeConverterList.Add(converter);
+				converterList.Add(converter);
 			}
 
-			return DataMemberTypeConverterCollection;
+			return new ReadOnlyCollection<TypeConverter>(converterList);
 		}
 
 		/// <summary>
