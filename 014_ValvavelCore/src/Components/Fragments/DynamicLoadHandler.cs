@@ -38,7 +38,7 @@ namespace Valvavel.Core.Components.Fragments
 				}
 				
 			}
-			return base.Resolve(context);
+			return base.Resolve(context, instanceRequired);
 		}
 	}
 }
