@@ -433,9 +433,9 @@ namespace Valvavel.Core.Components.Fragments
             string loaderId;
             if (_schemeAsmLoaderMap.TryGetValue(scheme, out loaderId))
             {
-                // The configured implementor name is not used here; whichever IAssemblyLoader the
-                // kernel resolves handles every mapped scheme.
-                asmResolver = _kernel.Resolve<IAssemblyLoader>();
+                // The configured implementor name is the kernel key of the IAssemblyLoader that
+                // handles this scheme.
+                asmResolver = _kernel.Resolve<IAssemblyLoader>(loaderId);
 
                 LoggingV4.Log<DefaultLoader>.Trace("Using '{0}' as assembly loader for scheme '{1}'",
                     asmResolver.GetType().FullName, scheme);
@@ -472,7 +472,7 @@ namespace Valvavel.Core.Components.Fragments
             ITypeLoader typeResolver;
             string loaderId;
             if (_schemeTypeLoaderMap.TryGetValue(scheme, out loaderId))
-                typeResolver = _kernel.Resolve<ITypeLoader>();
+                typeResolver = _kernel.Resolve<ITypeLoader>(loaderId);
             else
                 typeResolver = _defaultLoader;
 
