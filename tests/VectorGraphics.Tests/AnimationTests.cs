@@ -51,5 +51,52 @@ namespace VectorGraphics.Tests
             Assert.Equal(at5, Describe(middle.GetPixel(x, y)));
             Assert.False(new BitmapComparator().Compare(start, middle));
         }
+
+        private static RenderingNode Load(GdiRenderer renderer, string body)
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vganim-" + System.Guid.NewGuid().ToString("N") + ".svg");
+            System.IO.File.WriteAllText(path, "<svg xmlns='http://www.w3.org/2000/svg' width='200' height='100'>" + body + "</svg>");
+            SvgDocument doc = new SvgDocument(null);
+            doc.Load(path);
+            return renderer.BuildTreeFromDOM(doc);
+        }
+
+        /// <summary>animateMotion with only "to" starts from where the target is.</summary>
+        [Fact]
+        public void MotionWithoutFromStartsAtTheTarget()
+        {
+            GdiRenderer renderer = new GdiRenderer();
+            RenderingNode root = Load(renderer, "<rect width='20' height='20' fill='#ff0000'>" +
+                "<animateMotion to='100,50' dur='10s' fill='freeze'/></rect>");
+            renderer.AnimationServer.ProcessAnimationAt(5);
+            renderer.Render(root);
+            Assert.Equal("none", Describe(renderer.RasterImage.GetPixel(10, 10)));
+            Assert.Equal("#ff0000", Describe(renderer.RasterImage.GetPixel(60, 35)));
+        }
+
+        /// <summary>skewX by 45 degrees moves each row right by its height.</summary>
+        [Fact]
+        public void AnimatedSkewTurnsTheAngleIntoAShear()
+        {
+            GdiRenderer renderer = new GdiRenderer();
+            RenderingNode root = Load(renderer, "<rect width='20' height='40' fill='#ff0000'>" +
+                "<animateTransform attributeName='transform' type='skewX' from='45' to='45' dur='10s' fill='freeze'/></rect>");
+            renderer.AnimationServer.ProcessAnimationAt(5);
+            renderer.Render(root);
+            Assert.Equal("#ff0000", Describe(renderer.RasterImage.GetPixel(40, 30)));
+            Assert.Equal("none", Describe(renderer.RasterImage.GetPixel(10, 30)));
+        }
+
+        /// <summary>A cleared server has nothing left to run and keeps working.</summary>
+        [Fact]
+        public void ClearedAnimationServerProcessesNothing()
+        {
+            GdiRenderer renderer = new GdiRenderer();
+            SvgDocument doc = new SvgDocument(null);
+            doc.Load(RenderTests.Sample("animation.svg"));
+            renderer.BuildTreeFromDOM(doc);
+            renderer.AnimationServer.Clear();
+            Assert.False(renderer.AnimationServer.ProcessAnimationAt(5));
+        }
     }
 }

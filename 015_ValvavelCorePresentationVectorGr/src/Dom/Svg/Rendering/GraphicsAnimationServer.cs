@@ -29,6 +29,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
         private const double FPS = 1;     /* fps */
 
         private bool _processing = false;
+        private readonly object _passLock = new object();
         private List<RenderingNode> _animatedElementList;
         private List<ISvgCommonAnimation> _animationElementList;
         private List<int>[] _dependencies = new List<int>[0];
@@ -49,6 +50,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
         {
             _animatedElementList = new List<RenderingNode>();
             _animationElementList = new List<ISvgCommonAnimation>();
+            buildDependencies();
 
             // Elapsed is raised on a thread-pool thread, so processTimer runs off the UI thread.
             // AutoReset keeps it firing until Stop.
@@ -186,6 +188,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
         {
             _animatedElementList.Clear();
             _animationElementList.Clear();
+            buildDependencies();
         }
 
         /// <summary>
@@ -307,10 +310,13 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
         public bool ProcessAnimationAt(double time)
         {
             
+            System.Threading.Monitor.Enter(_passLock);
             // Marks a pass in progress so Stop, Restart, Dispose and timer ticks can wait for it.
             _processing = true;
             double timeVal = time;
             bool returnVal = false;
+            try
+            {
             // Animations are applied per target element, in the order they were added. Later ones
             // on the same element run after earlier ones.
             for (int j = 0; j < _dependencies.Length; ++j)
@@ -366,7 +372,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
                 }
             }
 
-            _processing = false;
+            }
+            finally
+            {
+                _processing = false;
+                System.Threading.Monitor.Exit(_passLock);
+            }
             return returnVal;
         }
 
