@@ -62,7 +62,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Animation
                 if(IsEmptyArray(_attFrom))
                 {
                     Matrix matrix = _targetNode.GetTransform();
-                    Attributes.From = matrix.OffsetX.ToString() + "," + matrix.OffsetY.ToString();
+                    Attributes.From = matrix.OffsetX.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + matrix.OffsetY.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    _attFrom = ParseValue(Attributes.From);
                 }
 
                 _attBy = ParseValue(Attributes.By);
