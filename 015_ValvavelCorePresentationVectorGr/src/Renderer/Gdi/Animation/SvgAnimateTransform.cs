@@ -82,11 +82,11 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Animation
                     }
 					break;
 				case TypeType.SkewX:
-					// Shear takes the value as given, with no conversion from degrees.
-					m.Shear(val[0], 0);
+					// Shear takes the tangent of the angle, converted from degrees.
+					m.Shear((float)Math.Tan(val[0] * Math.PI / 180.0), 0);
 					break;
 				case TypeType.SkewY:
-					m.Shear(0, val[0]);
+					m.Shear(0, (float)Math.Tan(val[0] * Math.PI / 180.0));
 					break;
 				case TypeType.Translate:
 					m.Translate(val[0], val[1]);
