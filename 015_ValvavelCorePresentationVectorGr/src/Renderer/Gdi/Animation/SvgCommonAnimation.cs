@@ -127,7 +127,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Animation
 					values[i] = _attValues[i][rank].GetFloatValue(0);
 				}
 			}
-			// With a single value, no key times are built. The interpolating modes then depend on
+			// With a single value, no key times are built. Spline mode then depends on
 			// _keyTimes left over from an earlier rank.
 			_numberOfValues = values.Length;
 
@@ -398,6 +398,8 @@ SetAttribute(_attName, BuildValue(result));
 		/// </summary>
 		protected virtual double PacedCalculation(double simpleTime, double[] values)
 		{
+			if (values.Length < 2)
+				return values[0];
 			_valueIndex = 1;
 			while (simpleTime > _keyTimes[_valueIndex])
 			{
