@@ -82,6 +82,23 @@ namespace VectorGraphics.Tests
             Assert.True(dark > 30, dark.ToString());
         }
 
+        private static Bitmap RenderXml(string svg)
+        {
+            SvgDocument doc = new SvgDocument(null);
+            doc.LoadXml(svg);
+            return Render(doc);
+        }
+
+        [Fact]
+        public void NestedSvgClipDoesNotClipLaterSiblings()
+        {
+            Bitmap bmp = RenderXml("<svg xmlns='http://www.w3.org/2000/svg' width='100' height='100'>" +
+                "<svg x='0' y='0' width='20' height='20'><rect width='20' height='20' fill='#0000ff'/></svg>" +
+                "<rect x='50' y='50' width='40' height='40' fill='#ff0000'/></svg>");
+            Color c = bmp.GetPixel(70, 70);
+            Assert.True(c.A > 250 && c.R > 250 && c.B < 5, c.ToString());
+        }
+
         [Fact]
         public void BitmapComparatorComparesRenderings()
         {

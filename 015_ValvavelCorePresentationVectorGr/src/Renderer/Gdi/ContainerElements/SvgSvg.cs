@@ -18,8 +18,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElemen
         }
 
         /// <summary>
-        /// Clips to X,Y and the scaled width and height, enlarged by one unit on each side; an
-        /// empty area sets no clip.
+        /// Clips to X,Y and the scaled width and height, enlarged by one unit on each side, within
+        /// the clip already set; an empty area sets no clip.
         /// </summary>
         private void ClipToViewBox(GraphicsWrapper gr)
         {
@@ -27,7 +27,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElemen
             if (!viewbox.IsEmpty)
             {
                 viewbox.Inflate(1, 1);
-                gr.Graphics.SetClip(viewbox);
+                gr.Graphics.SetClip(viewbox, System.Drawing.Drawing2D.CombineMode.Intersect);
             }
         }
 
@@ -75,18 +75,22 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElemen
         }
 
         /// <summary>
-        /// The clip is set before the base call saves state and applies transforms, so it is in the
-        /// parent's coordinates and stays after that state is restored.
+        /// The clip is set after the base call saves state, but in the parent's coordinates, so it
+        /// is dropped when that state is restored.
         /// </summary>
         public override void BeforeRender(ISvgRenderer renderer)
         {
             GraphicsWrapper gWrapper = ((GdiRenderer)renderer).GraphicsWrapper;
+            var parentTransform = gWrapper != null ? gWrapper.Graphics.Transform : null;
 
+            base.BeforeRender(renderer);
             if (gWrapper != null)
             {
+                var ownTransform = gWrapper.Graphics.Transform;
+                gWrapper.Graphics.Transform = parentTransform;
                 ClipToViewBox(gWrapper);
+                gWrapper.Graphics.Transform = ownTransform;
             }
-            base.BeforeRender(renderer);
         }
     }
 }
