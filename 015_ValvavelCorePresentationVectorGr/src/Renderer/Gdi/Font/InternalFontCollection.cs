@@ -38,9 +38,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Font
                             if (newFont != null)
                             {
                                 newFont.SetAttributesFromDom<SvgFontElement>((SvgFontElement)(el.ParentNode));
-                                // The key is the font-family text; a repeated family name makes
-                                // Add throw, and an empty name is stored under "".
-                                _internalFonts.Add(id, newFont);
+                                // The key is the font-family text; a repeated family name keeps
+                                // the first font, and an empty name is stored under "".
+                                if (!_internalFonts.ContainsKey(id))
+                                    _internalFonts.Add(id, newFont);
                             }
                         }
                     }
