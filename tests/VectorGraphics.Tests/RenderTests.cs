@@ -99,6 +99,19 @@ namespace VectorGraphics.Tests
             Assert.True(c.A > 250 && c.R > 250 && c.B < 5, c.ToString());
         }
 
+        /// <summary>Fill opacity scales the gradient, and stop-opacity is kept.</summary>
+        [Theory]
+        [InlineData("fill-opacity='0.5'", "")]
+        [InlineData("", "stop-opacity='0.5'")]
+        public void GradientFillKeepsOpacity(string fill, string stop)
+        {
+            Bitmap bmp = RenderXml("<svg xmlns='http://www.w3.org/2000/svg' width='100' height='20'><defs><linearGradient id='g'>" +
+                "<stop offset='0' stop-color='#ff0000' " + stop + "/><stop offset='1' stop-color='#ff0000' " + stop + "/></linearGradient></defs>" +
+                "<rect width='100' height='20' fill='url(#g)' " + fill + "/></svg>");
+            Color c = bmp.GetPixel(50, 10);
+            Assert.True(c.A >= 120 && c.A <= 136 && c.R > 250, c.ToString());
+        }
+
         [Fact]
         public void BitmapComparatorComparesRenderings()
         {

@@ -196,29 +196,39 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi {
 						{
 							LinearGradientBrush lBrush = (LinearGradientBrush)resultBrush2;
 							int opacity = GetOpacity(isFill);
-							for (int i = 0; i < lBrush.InterpolationColors.Colors.Length; i++)
+							ColorBlend lBlend = lBrush.InterpolationColors;
+							for (int i = 0; i < lBlend.Colors.Length; i++)
 							{
-								lBrush.InterpolationColors.Colors[i] = Color.FromArgb(opacity, lBrush.InterpolationColors.Colors[i]);
+								lBlend.Colors[i] = Color.FromArgb(opacity * lBlend.Colors[i].A / 255, lBlend.Colors[i]);
 							}
-							for (int i = 0; i < lBrush.LinearColors.Length; i++)
+							if (lBlend.Colors.Length > 1)
+								lBrush.InterpolationColors = lBlend;
+							Color[] lColors = lBrush.LinearColors;
+							for (int i = 0; i < lColors.Length; i++)
 							{
-								lBrush.LinearColors[i] = Color.FromArgb(opacity, lBrush.LinearColors[i]);
+								lColors[i] = Color.FromArgb(opacity * lColors[i].A / 255, lColors[i]);
 							}
+							lBrush.LinearColors = lColors;
 						}
 						else if (resultBrush2 is PathGradientBrush)
 						{
 							PathGradientBrush pgBrush = (PathGradientBrush)resultBrush2;
 							int opacity = GetOpacity(isFill);
 
-							for (int i = 0; i < pgBrush.InterpolationColors.Colors.Length; i++)
+							ColorBlend pgBlend = pgBrush.InterpolationColors;
+							for (int i = 0; i < pgBlend.Colors.Length; i++)
 							{
-								pgBrush.InterpolationColors.Colors[i] = Color.FromArgb(opacity, pgBrush.InterpolationColors.Colors[i]);
+								pgBlend.Colors[i] = Color.FromArgb(opacity * pgBlend.Colors[i].A / 255, pgBlend.Colors[i]);
 							}
+							if (pgBlend.Colors.Length > 1)
+								pgBrush.InterpolationColors = pgBlend;
 
-							for (int i = 0; i < pgBrush.SurroundColors.Length; i++)
+							Color[] pgSurround = pgBrush.SurroundColors;
+							for (int i = 0; i < pgSurround.Length; i++)
 							{
-								pgBrush.SurroundColors[i] = Color.FromArgb(opacity, pgBrush.SurroundColors[i]);
+								pgSurround[i] = Color.FromArgb(opacity * pgSurround[i].A / 255, pgSurround[i]);
 							}
+							pgBrush.SurroundColors = pgSurround;
 						}
 						// The gradient is built from the bounds of the first path passed in. Later
 						// calls return this cached brush for any path until InvalidateBrush is
@@ -260,6 +270,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi {
 						return m_Brush;
 					}
 				}
+				if (elementPaint == null || elementPaint.FillColor == null)
+					return null;
 				resultBrush = new SolidBrush(elementPaint.FillColor.GdiColor);
 				a = GetOpacity(isFill);
 				resultBrush.Color = Color.FromArgb(a, resultBrush.Color);
@@ -285,7 +297,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi {
 				{
 					if (_element != null)
 					{
-						resultPen = new Pen((Brush)new SolidBrush(_element.RGBColor), strokeWidth);
+						resultPen = new Pen((Brush)new SolidBrush(Color.FromArgb(GetOpacity(false), _element.RGBColor)), strokeWidth);
 					}
 				}
 				else if (this._paintType == SvgPaintType.RgbColor)
