@@ -121,10 +121,16 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 				offsetX = 0; offsetY = 0;
 			}
 			// только для таких случаев
-			if (RectImage.Right > bmp.Width || RectImage.Bottom > bmp.Height) return;
+			if (RectImage.Right > bmp.Width || RectImage.Bottom > bmp.Height)
+			{
+				bmp.Dispose();
+				return;
+			}
 			// The clone keeps only the element's region and always forces 32bpp ARGB so alpha
 			// survives the copy.
+			Bitmap srcBmp = bmp;
 			bmp = bmp.Clone(RectImage, PixelFormat.Format32bppArgb);
+			srcBmp.Dispose();
 
 			// r is already where the element lies on the canvas, so it is not shifted again.
 
@@ -424,7 +430,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 							// float.MinValue marks an unset stroke width, and then no stroke
 							// inflation is added. A set width inflates the box by half of it on
 							// each side.
-							if (lineWidth != float.MinValue)
+							if (drAttr.StrokeWidth != float.MinValue)
 							{
 								ret = RectangleF.Inflate(ret, lineWidth, lineWidth);
 							}
@@ -668,8 +674,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 					RenderingNode root = GetRoot();
 					if (root != null)
 					{
-						RenderingNode gn = root.GetGraphNodeByDomLink((ISvgElement)args.Node);
-						root.RemoveChildNode(gn);
+						ISvgElement removedEl = args.Node as ISvgElement;
+						RenderingNode gn = removedEl == null ? null : root.GetGraphNodeByDomLink(removedEl);
+						if (gn != null)
+						{
+							root.RemoveChildNode(gn);
+						}
 					}
 					break;
 				case XmlNodeChangedAction.Change:
