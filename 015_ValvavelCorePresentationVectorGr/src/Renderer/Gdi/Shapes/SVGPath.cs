@@ -113,6 +113,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
 				case "d":
 				{
                     _pathAttributes.PathSegList = new SvgPathSegList(attValue, false);
+                    Invalidate();
 					break;
 				}
 				case "pathLength":
@@ -143,6 +144,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 // Builds the cached _gp from the segment list set just above, before
                 // AttributeReader receives it. Only that side effect is needed, so the returned
                 // clone is disposed at once.
+                Invalidate();
                 GetGraphicsPath().Dispose();
 
                 _pathAttributes = (PathAttributes)AttributeReader.GetAttributes(_pathAttributes, svgPath, _gp);
