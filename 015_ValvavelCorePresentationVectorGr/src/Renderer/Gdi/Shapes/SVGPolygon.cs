@@ -121,6 +121,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 _polygonAttributes.Points = new SvgPointList(svgPoly.GetPropertyValue("points"));
                 // Builds the cached _gp from the new points before AttributeReader uses it. The
                 // clone itself is not needed.
+                Invalidate();
                 GetGraphicsPath().Dispose();
                 
                 _polygonAttributes = (PolygonAttributes)AttributeReader.GetAttributes(_polygonAttributes, svgPoly, _gp);
@@ -289,7 +290,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
 			index--;
 			PointF[] pts=this.MarkerPositions;
 			// An index past the last point returns 0.
-			if(index > pts.Length - 1)
+			if(index + 1 > pts.Length - 1)
 			{
 				return 0.0F;
 			}
