@@ -150,6 +150,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 }
                 // Forces the cached path to exist before it is handed to AttributeReader; the
                 // returned clone is not needed and is disposed at once.
+                Invalidate();
                 GetGraphicsPath().Dispose();
                 // The reader may return a different attributes object, which replaces the one
                 // subscribed to in the constructor.
