@@ -126,6 +126,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 _ellipseAttributes.Ry = StringUtil.GetFloatValue(ellipseEl.GetPropertyValue("ry"), 0f);
                 // Ensures the cached path exists before AttributeReader receives it; the clone
                 // that comes back is discarded.
+                Invalidate();
                 GetGraphicsPath().Dispose();
                 // This may replace the attributes object that the constructor subscribed to.
                 _ellipseAttributes = (EllipseAttributes)AttributeReader.GetAttributes(_ellipseAttributes, ellipseEl, _gp);
