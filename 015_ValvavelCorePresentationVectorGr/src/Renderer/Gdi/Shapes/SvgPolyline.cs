@@ -114,6 +114,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 
                 // Called only to make sure _gp is built before AttributeReader receives it; the
                 // returned copy is not needed and is disposed at once.
+                Invalidate();
                 GetGraphicsPath().Dispose();
 
                 // The points were set beforehand on the old attribute object, so they survive only
@@ -306,9 +307,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
             index--; // virtual marker starts at 1 here
             PointF[] positions = MarkerPositions;
 
-            // Indexes past the last point return 0; the last point itself still reads
-            // positions[index + 1] and throws.
-            if (index > positions.Length - 1)
+            // Indexes at or past the last point return 0, as there is no following position to
+            // read.
+            if (index >= positions.Length - 1)
                 return 0f;
 
             PointF cur = positions[index];
