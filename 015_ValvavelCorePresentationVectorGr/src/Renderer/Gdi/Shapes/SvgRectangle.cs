@@ -94,8 +94,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
         #region Event Handlers
 
         /// <summary>
-        /// Geometry and stroke changes only clear the bounding rectangle; the cached outline must
-        /// still be cleared by Invalidate.
+        /// Geometry changes clear the cached outline and the bounding rectangle; stroke changes
+        /// only clear the bounding rectangle.
         /// </summary>
         protected virtual void SvgAttributes_Changed(object sender, SvgAttributeChangedEventArgs e)
         {
@@ -105,6 +105,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 case "Height":
                 case "X":
                 case "Y":
+                    Invalidate();
+                    break;
                 case "Stroke":
                 case "StrokeWidth":
                     InvalidateBoundingRect();
@@ -247,6 +249,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
 
                 // Builds _gp from the new geometry so AttributeReader gets a path; the copy
                 // returned here is not needed.
+                Invalidate();
                 GetGraphicsPath().Dispose();
 
                 _rectAttributes = (RectAttributes)AttributeReader.GetAttributes(
