@@ -67,11 +67,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 					SvgStopElement stopElm = new SvgStopElement(string.Empty, "stop", NameSpace, doc);
 
 					stopElm.SetAttribute("offset", positions[indx].ToString(nfi));
-					// ToArgb gives alpha in the top byte; hex of that drops to the last six digits
-					// after removing two. For opaque red, ff ff0000 becomes #ff0000. Colours whose
-					// alpha is below 0x10 give fewer hex digits, so the removal takes colour
-					// digits.
-					stopElm.SetAttribute("stop-color", "#" + colors[indx].ToArgb().ToString("x").Remove(0, 2));
+					// ToArgb gives alpha in the top byte; eight hex digits drop to the last six
+					// after removing two. For opaque red, ff ff0000 becomes #ff0000.
+					stopElm.SetAttribute("stop-color", "#" + colors[indx].ToArgb().ToString("x8").Remove(0, 2));
 					gradientElm.AppendChild(stopElm);
 				}
 			}
@@ -79,11 +77,11 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 			{
 				SvgStopElement stopElm = new SvgStopElement(string.Empty, "stop", NameSpace, doc);
 				stopElm.SetAttribute("offset", "0");
-				stopElm.SetAttribute("stop-color", "#" + brush.LinearColors[0].ToArgb().ToString("x").Remove(0, 2));
+				stopElm.SetAttribute("stop-color", "#" + brush.LinearColors[0].ToArgb().ToString("x8").Remove(0, 2));
 				gradientElm.AppendChild(stopElm);
 				stopElm = new SvgStopElement(string.Empty, "stop", NameSpace, doc);
 				stopElm.SetAttribute("offset", "1");
-				stopElm.SetAttribute("stop-color", "#" + brush.LinearColors[1].ToArgb().ToString("x").Remove(0, 2));
+				stopElm.SetAttribute("stop-color", "#" + brush.LinearColors[1].ToArgb().ToString("x8").Remove(0, 2));
 				gradientElm.AppendChild(stopElm);
 			}
 			#endregion Gradient Colors
@@ -133,8 +131,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 				{
 					SvgStopElement stopElm = new SvgStopElement(string.Empty, "stop", NameSpace, doc);
 
-					stopElm.SetAttribute("offset", positions[indx].ToString(nfi));
-					stopElm.SetAttribute("stop-color", "#" + colors[indx].ToArgb().ToString("x").Remove(0, 2));
+					stopElm.SetAttribute("offset", (1 - positions[getStep - 1 - indx]).ToString(nfi));
+					stopElm.SetAttribute("stop-color", "#" + colors[getStep - 1 - indx].ToArgb().ToString("x8").Remove(0, 2));
 					gradientElm.AppendChild(stopElm);
 				}
 			}
@@ -142,13 +140,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 			{
 				SvgStopElement stopElm = new SvgStopElement(string.Empty, "stop", NameSpace, doc);
 				stopElm.SetAttribute("offset", "0");
-				// Fallback uses the first two surround colours; a brush with fewer than two
-				// surround colours throws here, outside the catch.
-				stopElm.SetAttribute("stop-color", "#" + brush.SurroundColors[0].ToArgb().ToString("x").Remove(0, 2));
+				// Fallback runs from the center colour to the first surround colour.
+				stopElm.SetAttribute("stop-color", "#" + brush.CenterColor.ToArgb().ToString("x8").Remove(0, 2));
 				gradientElm.AppendChild(stopElm);
 				stopElm = new SvgStopElement(string.Empty, "stop", NameSpace, doc);
 				stopElm.SetAttribute("offset", "1");
-				stopElm.SetAttribute("stop-color", "#" + brush.SurroundColors[1].ToArgb().ToString("x").Remove(0, 2));
+				stopElm.SetAttribute("stop-color", "#" + brush.SurroundColors[0].ToArgb().ToString("x8").Remove(0, 2));
 				gradientElm.AppendChild(stopElm);
 			}
 			#endregion Gradient Colors
@@ -380,7 +377,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 			{
 				if (attributeObject.Fill is SolidBrush)
 				{
-					domElm.SetAttribute("fill", "#" + (attributeObject.Fill as SolidBrush).Color.ToArgb().ToString("x").Remove(0, 2));
+					domElm.SetAttribute("fill", "#" + (attributeObject.Fill as SolidBrush).Color.ToArgb().ToString("x8").Remove(0, 2));
 				}
 				else if (string.IsNullOrEmpty(attributeObject.FillPaintServer.PaintUri))
 				{
@@ -413,7 +410,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 			{
 				if (attributeObject.Stroke.Brush is SolidBrush)
 				{
-					domElm.SetAttribute("stroke", "#" + attributeObject.Stroke.Color.ToArgb().ToString("x").Remove(0, 2));
+					domElm.SetAttribute("stroke", "#" + attributeObject.Stroke.Color.ToArgb().ToString("x8").Remove(0, 2));
 				}
 				else if (string.IsNullOrEmpty(attributeObject.StrokePaintServer.PaintUri))
 				{
@@ -444,7 +441,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 			// written above.
 			if (attributeObject.FillColor != Color.Empty && attributeObject.Fill == null)
 			{
-				domElm.SetAttribute("fill", "#" + attributeObject.FillColor.ToArgb().ToString("x").Remove(0, 2));
+				domElm.SetAttribute("fill", "#" + attributeObject.FillColor.ToArgb().ToString("x8").Remove(0, 2));
 			}
 			if (attributeObject.FillOpacity != float.MinValue)
 			{
@@ -452,7 +449,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 			}
 			if (attributeObject.StrokeColor != Color.Empty && attributeObject.Stroke == null)
 			{
-				domElm.SetAttribute("stroke", "#" + attributeObject.StrokeColor.ToArgb().ToString("x").Remove(0, 2));
+				domElm.SetAttribute("stroke", "#" + attributeObject.StrokeColor.ToArgb().ToString("x8").Remove(0, 2));
 			}
 			if (attributeObject.StrokeOpacity != float.MinValue)
 			{
