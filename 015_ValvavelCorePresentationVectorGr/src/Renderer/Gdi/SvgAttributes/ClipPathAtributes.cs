@@ -78,10 +78,11 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
         private ShapeRenderingEnum _shapeRendering = ShapeRenderingEnum.Auto; //1.1DOM:SVGStylable
         private TextRenderingEnum _textRendering = TextRenderingEnum.Auto; //1.1DOM:SVGStylable
         /// <summary>
-        /// ObjectBoundingBox makes clip coordinates fractions of the clipped element's bounds. For
-        /// example, 0.5 on a box 200 wide means 100 units.
+        /// UserSpaceOnUse keeps clip coordinates in user space. ObjectBoundingBox would instead make
+        /// them fractions of the clipped element's bounds. For example, 0.5 on a box 200 wide
+        /// means 100 units.
         /// </summary>
-        private SvgUnitType _clipPathUnits = SvgUnitType.ObjectBoundingBox;
+        private SvgUnitType _clipPathUnits = SvgUnitType.UserSpaceOnUse;
         /// <summary>
         /// Both paint servers start null, and assigning them raises Changed with the names
         /// "FillPaintServer" and "StrokePaintServer".
