@@ -586,6 +586,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
         #endregion
 
         #region Events
+        [field: NonSerialized]
         public event SvgAttributeChangedEventHandler Changed;
         #endregion
 
