@@ -61,6 +61,8 @@ namespace VectorGraphics.Tests
         [InlineData("<feGaussianBlur stdDeviation='4'/>", 18, 40, -1, 30, 220)]
         [InlineData("<feMorphology operator='dilate' radius='4'/>", 17, 40, 255, 0, 0)]
         [InlineData("<feColorMatrix type='saturate' values='0'/>", 40, 40, 54, 54, 54)]
+        [InlineData("<feColorMatrix type='matrix' values='1 0 0 0 0  0 1 0 0 1  0 0 1 0 0  0 0 0 1 0'/>", 40, 40, 255, 255, 0)]
+        [InlineData("<feComponentTransfer><feFuncR type='discrete' tableValues='0 1'/></feComponentTransfer>", 40, 40, 255, 0, 0)]
         [InlineData("<feComponentTransfer><feFuncR type='table' tableValues='0 0'/><feFuncG type='linear' slope='0' intercept='1'/></feComponentTransfer>", 40, 40, 0, 255, 0)]
         [InlineData("<feFlood flood-color='#0000ff' result='b'/><feBlend in='SourceGraphic' in2='b' mode='screen'/>", 40, 40, 255, 0, 255)]
         [InlineData("<feFlood flood-color='#00ff00' result='g'/><feComposite in='g' in2='SourceGraphic' operator='in'/>", 40, 40, 0, 255, 0)]
@@ -87,6 +89,32 @@ namespace VectorGraphics.Tests
             {
                 Assert.True(Near(c, r, g, b, 3), string.Format("({0},{1}) is {2}", x, y, c));
             }
+        }
+
+        /// <summary>The vertical pass blurs the square's top and bottom edges like the horizontal one.</summary>
+        [Fact]
+        public void GaussianBlurIsTheSameAcrossBothAxes()
+        {
+            Bitmap bmp = Filtered("<feGaussianBlur stdDeviation='4'/>");
+            foreach (int i in new[] { 15, 18, 21, 58, 61, 64 })
+            {
+                int h = bmp.GetPixel(i, 40).A, v = bmp.GetPixel(40, i).A;
+                Assert.True(Math.Abs(h - v) <= 3, string.Format("{0}: across {1}, down {2}", i, h, v));
+            }
+        }
+
+        /// <summary>With the filter region on the square, erode eats its edges on all four sides.</summary>
+        [Fact]
+        public void ErodeTakesTheEdgesAway()
+        {
+            SvgDocument doc = new SvgDocument(null);
+            doc.LoadXml("<svg xmlns='http://www.w3.org/2000/svg' width='80' height='80'>" +
+                "<defs><filter id='f' x='0' y='0' width='1' height='1'><feMorphology operator='erode' radius='4'/></filter></defs>" +
+                "<rect x='20' y='20' width='40' height='40' fill='#ff0000' filter='url(#f)'/></svg>");
+            Bitmap bmp = RenderTests.Render(doc);
+            Assert.True(Near(bmp.GetPixel(40, 40), 255, 0, 0, 3), bmp.GetPixel(40, 40).ToString());
+            foreach (Point p in new[] { new Point(18, 40), new Point(40, 18), new Point(57, 40), new Point(40, 57) })
+                Assert.True(bmp.GetPixel(p.X, p.Y).A == 0, string.Format("{0} is {1}", p, bmp.GetPixel(p.X, p.Y)));
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             for (int i = 0; i < length - 1; i++)
                 if ((float)i / length <= oldColor && oldColor < ((float)i + 1)/length)
                     return i;
-            return 0;
+            return length - 1;
         }
 
         #endregion
@@ -99,14 +99,15 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             if (cnt == 0)
                 return parentColor;
             var x = parentColor/(float)256;
-            var k = GetK(x);
+            var n = Math.Max(cnt - 1, 1);
+            var k = (int)(x * n);
             var vk = (float) _attributes.Values[k];
             float vk1;
             if (k < cnt - 1)
                 vk1 = (float) _attributes.Values[k + 1];
             else
                 vk1 = vk;
-            var c1 = (vk + (x - (float)k / cnt) * cnt * (vk1 - vk)) * 256;
+            var c1 = (vk + (x - (float)k / n) * n * (vk1 - vk)) * 256;
             if (c1 > 255)
                 c1 = 255;
             if (c1 < 0)
@@ -120,7 +121,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                 return parentColor;
             var x = (float)parentColor / 256;
             var k = GetK(x);
-            var c1 = (float) _attributes.Values[k] * x * 256;
+            var c1 = (float) _attributes.Values[k] * 256;
             if (c1 > 255)
                 c1 = 255;
             if (c1 < 0)
