@@ -47,10 +47,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                     interRect.Intersect(_in2Rect);
                 }
                 image = new Bitmap((int)resultRect.Width, (int)resultRect.Height, PixelFormat.Format32bppArgb);
+                if ((int)interRect.Width <= 0 || (int)interRect.Height <= 0)
+                    return image;
                 var xOffset = (int)Math.Round(Math.Abs(interRect.X - _in1Rect.X), MidpointRounding.AwayFromZero);
                 var yOffset = (int)Math.Round(Math.Abs(interRect.Y - _in1Rect.Y), MidpointRounding.AwayFromZero);
                 var interArea = new Rectangle(xOffset, yOffset, (int)interRect.Width, (int)interRect.Height);
-                image1 = image1.Clone(interArea, PixelFormat.Format32bppArgb);
+                image1 = image1.Clone(interArea, PixelFormat.Format32bppPArgb);
                 var boundsRect = new Rectangle(0, 0, image1.Width, image1.Height);
                 var bmpData = image1.LockBits(boundsRect, ImageLockMode.ReadOnly, image1.PixelFormat);
                 var ptr = bmpData.Scan0;
@@ -64,7 +66,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                 xOffset = (int)Math.Round(Math.Abs(interRect.X - _in2Rect.X), MidpointRounding.AwayFromZero);
                 yOffset = (int)Math.Round(Math.Abs(interRect.Y - _in2Rect.Y), MidpointRounding.AwayFromZero);
                 interArea = new Rectangle(xOffset, yOffset, (int)interRect.Width, (int)interRect.Height);
-                image2 = image2.Clone(interArea, PixelFormat.Format32bppArgb);
+                image2 = image2.Clone(interArea, PixelFormat.Format32bppPArgb);
                 var boundsRect2 = new Rectangle(0, 0, image2.Width, image2.Height);
                 var bmpData2 = image2.LockBits(boundsRect2, ImageLockMode.ReadOnly, image2.PixelFormat);
                 var ptr2 = bmpData2.Scan0;
@@ -75,7 +77,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                 image2.UnlockBits(bmpData2);
                 image2.Dispose();
 
-                var bmpData3 = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.WriteOnly, image.PixelFormat);
+                var bmpData3 = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppPArgb);
                 var ptr3 = bmpData3.Scan0;
                 var stride3 = bmpData3.Stride;
                 var bytes3 = boundsRect.Width * boundsRect.Height * 4;
