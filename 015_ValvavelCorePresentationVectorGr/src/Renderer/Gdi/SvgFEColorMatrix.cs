@@ -244,13 +244,13 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         double g = rgbValues[i++];
                                         double b = rgbValues[i++];
                                         double a = rgbValues[i++];
-                                        var newBlue = b1*b + b2*g + b3*r + b4*a + b5;
-                                        var newGreen = g1*b + g2*g + g3*r + g4*a + g5;
-                                        var newRed = r1*b + r2*g + r3*r + r4*a + r5;
-                                        newValue = a1*b + a2*g + a3*r + a4*a + a5;
-                                        rgbValues2[j++] = (byte)(newRed > 255 ? 255 : newRed < 0 ? 0 : newRed);
-                                        rgbValues2[j++] = (byte)(newGreen > 255 ? 255 : newGreen < 0 ? 0 : newGreen);
+                                        var newBlue = b1*b + b2*g + b3*r + b4*a + b5*255;
+                                        var newGreen = g1*b + g2*g + g3*r + g4*a + g5*255;
+                                        var newRed = r1*b + r2*g + r3*r + r4*a + r5*255;
+                                        newValue = a1*b + a2*g + a3*r + a4*a + a5*255;
                                         rgbValues2[j++] = (byte)(newBlue > 255 ? 255 : newBlue < 0 ? 0 : newBlue);
+                                        rgbValues2[j++] = (byte)(newGreen > 255 ? 255 : newGreen < 0 ? 0 : newGreen);
+                                        rgbValues2[j++] = (byte)(newRed > 255 ? 255 : newRed < 0 ? 0 : newRed);
                                         rgbValues2[j++] = (byte)(newValue > 255 ? 255 : newValue < 0 ? 0 : newValue);
 
                                     }
