@@ -9,7 +9,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 
     /// <summary>
     /// Two-pass separable blur: a horizontal pass from the source into the result buffer, then a
-    /// vertical pass that works in place on that buffer.
+    /// vertical pass that reads a copy of that buffer and writes back into it.
     /// </summary>
     public class SvgFEGaussianBlur : SvgFilterPrimitive
     {
@@ -223,8 +223,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                         arrPos = stridePos;
                     }
 
-                    // The vertical pass reads rows that have already been overwritten by earlier
-                    // output rows.
+                    // The vertical pass reads from a copy of the horizontal result, so earlier
+                    // output rows do not feed into later ones.
+                    byte[] horizValues = (byte[])rgbValuesRes.Clone();
                     for (int i = 0; i < h; ++i)
                     {
                         int loopPos = i - radiusY;
@@ -250,11 +251,11 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                 // weights are renormalised at the edges.
                                 if (yy >= 0 && yy < h)
                                 {
-                                    byte blurRed = rgbValuesRes[offset + offsetR];
-                                    byte blurGreen = rgbValuesRes[offset + offsetG];
-                                    byte blurBlue = rgbValuesRes[offset + offsetB];
+                                    byte blurRed = horizValues[offset + offsetR];
+                                    byte blurGreen = horizValues[offset + offsetG];
+                                    byte blurBlue = horizValues[offset + offsetB];
 
-                                    sumAlpha += kernel2.MultData[n, rgbValuesRes[offset + offsetA]];
+                                    sumAlpha += kernel2.MultData[n, horizValues[offset + offsetA]];
                                     sumRed += kernel2.MultData[n, blurRed];
                                     sumGreen += kernel2.MultData[n, blurGreen];
                                     sumBlue += kernel2.MultData[n, blurBlue];
