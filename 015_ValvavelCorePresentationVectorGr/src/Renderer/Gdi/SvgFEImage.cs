@@ -165,7 +165,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             Bitmap resultImage = new Bitmap((int)(resultRect.Width), (int)(resultRect.Height), PixelFormat.Format32bppPArgb);
             
             Graphics resultGraphics = Graphics.FromImage(resultImage);
-            resultGraphics.DrawImage(_bitmap, new Rectangle(0, 0,(int)resultRect.Width,(int)resultRect.Height), 0, 0, _bitmap.Width, _bitmap.Height, GraphicsUnit.Pixel);
+            if (_bitmap != null)
+                resultGraphics.DrawImage(_bitmap, new Rectangle(0, 0,(int)resultRect.Width,(int)resultRect.Height), 0, 0, _bitmap.Width, _bitmap.Height, GraphicsUnit.Pixel);
             
             resultGraphics.Dispose();
             
