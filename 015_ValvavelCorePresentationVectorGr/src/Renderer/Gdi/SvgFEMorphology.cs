@@ -210,8 +210,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                             read = y * stride;
                             for (Int32 x = 0; x < newWidth; ++x)
                             {
-                                // Erode starts at 255, so a window with no input pixels yields
-                                // opaque white.
+                                // Erode starts at 255; samples outside the input count as
+                                // transparent black, so a window with no input pixels yields it.
                                 valueR = 255;
                                 valueG = 255;
                                 valueB = 255;
@@ -226,6 +226,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         valueG = Math.Min(valueG, inBuffer[currOffset + offsetG]);
                                         valueB = Math.Min(valueB, inBuffer[currOffset + offsetB]);
                                         valueA = Math.Min(valueA, inBuffer[currOffset + offsetA]);
+                                    }
+                                    else
+                                    {
+                                        valueR = valueG = valueB = valueA = 0;
                                     }
                                     currOffset += bytesPerPixel;
                                 }
@@ -259,6 +263,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         valueG = Math.Min(valueG, middleValues[currOffset + 1]);
                                         valueB = Math.Min(valueB, middleValues[currOffset + 0]);
                                         valueA = Math.Min(valueA, middleValues[currOffset + 3]);
+                                    }
+                                    else
+                                    {
+                                        valueR = valueG = valueB = valueA = 0;
                                     }
                                     currOffset += stride;
                                     yShift += 1;
