@@ -433,9 +433,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                     str.Append(" ");
                     str.Append(_imageAttributes.ViewBox.Top.ToString(NFI));
                     str.Append(" ");
-                    str.Append(_imageAttributes.ViewBox.Right.ToString(NFI));
+                    str.Append(_imageAttributes.ViewBox.Width.ToString(NFI));
                     str.Append(" ");
-                    str.Append(_imageAttributes.ViewBox.Bottom.ToString(NFI));
+                    str.Append(_imageAttributes.ViewBox.Height.ToString(NFI));
                     img.SetAttribute("viewBox", str.ToString());
                 }
                 if (_transform != null)
