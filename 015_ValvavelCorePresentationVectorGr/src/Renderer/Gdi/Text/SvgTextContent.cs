@@ -313,7 +313,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 			if (spacing != float.MinValue)
 				charspace = spacing * size * 0.1f;
 
-			System.Drawing.Font drawFont = new System.Drawing.Font(fam, size);
+			System.Drawing.Font drawFont = new System.Drawing.Font(fam, size, GraphicsUnit.Pixel);
 			glyphArr = new SvgGlyph[text.Length];
 			for (int strpos = 0; strpos < text.Length; strpos++)
 			{
@@ -753,18 +753,22 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 			{
 				case "x":
 					_textAttributes.X = StringUtil.GetFloatValue(attValue, 0);
+					Invalidate();
 					break;
 
 				case "y":
 					_textAttributes.Y = StringUtil.GetFloatValue(attValue, 0);
+					Invalidate();
 					break;
 
 				case "dx":
 					_textAttributes.Dx = StringUtil.GetFloatValue(attValue, 0);
+					Invalidate();
 					break;
 
 				case "dy":
 					_textAttributes.Dy = StringUtil.GetFloatValue(attValue, 0);
+					Invalidate();
 					break;
 
 				case "font-size":
@@ -903,13 +907,13 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 				NumberFormatInfo nInfo = cInfo.NumberFormat;
 				nInfo.NumberDecimalSeparator = ".";
 				AttributeWriter.UpdateDOMDrawingAttributes(_textAttributes, textNode);
-				if (_textAttributes.X != float.MaxValue)
+				if (_textAttributes.X != float.MinValue)
 					textNode.SetAttribute("x", _textAttributes.X.ToString(nInfo));
-				if (_textAttributes.Y != float.MaxValue)
+				if (_textAttributes.Y != float.MinValue)
 					textNode.SetAttribute("y", _textAttributes.Y.ToString(nInfo));
-				if (_textAttributes.Dx != float.MaxValue)
+				if (_textAttributes.Dx != float.MinValue)
 					textNode.SetAttribute("dx", _textAttributes.Dx.ToString(nInfo));
-				if (_textAttributes.Dy != float.MaxValue)
+				if (_textAttributes.Dy != float.MinValue)
 					textNode.SetAttribute("dy", _textAttributes.Dy.ToString(nInfo));
 				if (!string.IsNullOrEmpty(_textAttributes.FontName))
 					textNode.SetAttribute("font-family", _textAttributes.FontName);
