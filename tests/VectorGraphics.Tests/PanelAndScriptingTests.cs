@@ -253,5 +253,21 @@ namespace VectorGraphics.Tests
                 Assert.True(Near(Shot(panel).GetPixel(150, 17), 255, 255, 255), "the circle shrank");
             }
         }
+
+        [Fact]
+        public void AFailingEventScriptStillRedrawsItsChanges()
+        {
+            string svg = Write("doc.svg", Doc.Replace("{0}", "<script type='text/ecmascript'><![CDATA[var a = 1;]]></script>")
+                .Replace("id='r2'", "id='r2' onclick=\"evt.target.setAttribute('fill', 'blue'); missing();\""));
+            using (Form form = new Form())
+            {
+                SVGPanel panel = NewPanel(form, 300, 200);
+                panel.Load(svg);
+                Mouse(panel, "OnMouseDown", 80, 30);
+                Mouse(panel, "OnMouseUp", 80, 30);
+                Assert.Equal("blue", panel.GetElementByID("r2").GetAttribute("fill"));
+                Assert.True(Near(Shot(panel).GetPixel(80, 30), 0, 0, 255), "redrawn: " + Shot(panel).GetPixel(80, 30));
+            }
+        }
     }
 }

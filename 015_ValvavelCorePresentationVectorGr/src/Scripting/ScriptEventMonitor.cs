@@ -28,8 +28,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Scripting
 				// Redraw is suspended for up to 60000 ms while the handler runs, so its changes
 				// show in one redraw afterwards.
 				int timoutTime = window.Document.RootElement.SuspendRedraw(60000);
-				((JScriptEngine) engine).Evaluate(att.Value, evt);
-				window.Document.RootElement.UnsuspendRedraw(timoutTime);
+				try
+				{
+					((JScriptEngine) engine).Evaluate(att.Value, evt);
+				}
+				finally
+				{
+					window.Document.RootElement.UnsuspendRedraw(timoutTime);
+				}
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
 			}
