@@ -308,7 +308,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 				itemTop += (int)_itemHeights[i];
 			}
 			// The scroll range follows the total item height measured in this pass.
-			AutoScrollMinSize = new Size(Width-50, itemTop);
+			AutoScrollMinSize = new Size(Width-50, itemTop - ptTranslate.Y);
 		}
 		protected virtual void OnDrawItem(DrawItemEventArgs e)
 		{
@@ -319,6 +319,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			// The modification state is cast straight to an index into _imgList, so its values
 			// must be 0, 1 and 2 in the same order as the idCode values set in RenderNavControl.
 			id = (int)_items.GetModificationState(e.Index);
+			if(_imgList[id] == null) return;
 			int imgHeight = _imgList[id].Height;
 
 			/// текст рисуется более жирным и с другим фоном при смене выделения
@@ -347,7 +348,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 					yOffset = (e.Bounds.Height - _imgList[id].Height) / 2;
 				}
 
-				e.Graphics.FillRectangle(backBrush, e.Bounds);
+				if(backBrush != null)
+				{
+					e.Graphics.FillRectangle(backBrush, e.Bounds);
+				}
 				e.Graphics.DrawImage(_imgList[id], 
 					new Point(e.Bounds.X, e.Bounds.Y + yOffset));
 				e.Graphics.DrawString((string)Items[e.Index], 
@@ -391,8 +395,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 					e.ItemHeight = Math.Max((int)s1.Height, imgHeight);
 					e.ItemWidth = (int)s1.Width + imgWidth + vGap;
 				}
-				_itemHeights.Add(e.ItemHeight);
 			}
+			_itemHeights.Add(e.ItemHeight);
 		}
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
@@ -459,7 +463,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			{
 				_svgPath = value;
 				OnParentChanged(null);
-				if(_renderer != null)
+				if(GetRenderer() != null && !string.IsNullOrEmpty(_svgPath))
 				{
 					SvgDocument svgDoc = new SvgDocument(null);
 
