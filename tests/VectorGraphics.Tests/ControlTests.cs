@@ -265,5 +265,23 @@ namespace VectorGraphics.Tests
                 }
             }
         }
+
+        /// <summary>A second skin of the same size replaces the first one's pictures.</summary>
+        [Fact]
+        public void ButtonShowsANewSkinLoadedAfterTheFirst()
+        {
+            string other = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vgbutton-" + Guid.NewGuid().ToString("N") + ".svg");
+            System.IO.File.WriteAllText(other, System.IO.File.ReadAllText(Skin("button.svg")).Replace("#ff0000", "#ffff00"));
+            using (Form form = new Form())
+            {
+                form.Show();
+                SvgButton c = new SvgButton();
+                form.Controls.Add(c);
+                c.SVGSource = Skin("button.svg");
+                AssertColor(Red, Paint(c).GetPixel(20, 10));
+                c.SVGSource = other;
+                AssertColor(Yellow, Paint(c).GetPixel(20, 10));
+            }
+        }
     }
 }

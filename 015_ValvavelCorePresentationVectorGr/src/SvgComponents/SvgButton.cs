@@ -102,8 +102,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                     }
                 }
 
-                // Once set, this flag is not cleared in this class. Later renders reuse the nodes
-                // cached here, even after a new source is loaded.
+                // Once set, later renders reuse the nodes cached here until InitSize clears the
+                // flag for a newly loaded tree.
                 _HaveCachedSVGNodes = true;
             }
             else
@@ -151,12 +151,31 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
         {
             SvgG group = _graphicsRoot as SvgG;
 
+            // A new tree has been set: drop the nodes and pictures of the previous one.
+            _HaveCachedSVGNodes = false;
+            Array.Clear(_CachedSVGNodes, 0, states_size);
+            Array.Clear(_imgList, 0, states_size);
+
             if (group != null)
             {
                 float width = group.Attributes.Width;
                 float height = group.Attributes.Height;
                 group.Attributes.ViewBox = System.Drawing.RectangleF.Empty;
-                this.Size = new System.Drawing.Size((int)width, (int)height);
+                System.Drawing.Size newSize = new System.Drawing.Size((int)width, (int)height);
+
+                if (this.Size == newSize)
+                {
+                    if (_UpdateOnSizeChanged)
+                    {
+                        TuneBtnSize();
+                        RenderButton();
+                    }
+                    Invalidate();
+                }
+                else
+                {
+                    this.Size = newSize;
+                }
             }
         }
 
