@@ -124,7 +124,7 @@ namespace VectorGraphics.Tests
                             column.SvgSource = Skin("button.svg");
                             grid.Rows.Add();
                             Bitmap painted = Paint(grid);
-                            Assert.True(ColumnHas(painted, 20, Red));
+                            Assert.True(ColumnHas(painted, grid.GetCellDisplayRectangle(0, 0, false).X + 20, Red));
                             break;
                         }
                     case "checkbox":

@@ -22,6 +22,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             {
                 _paintingSvgButton = new SvgButton();
             }
+            if (renderingBitmap == null)
+            {
+                renderingBitmap = new Bitmap(1, 1);
+            }
         }
 
         private GdiRenderer _renderer = null;
@@ -123,7 +127,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                 // source area is 0,0,40,20.
                 _paintingSvgButton.DrawToBitmap(renderingBitmap, boundsRectangle);
                 //Now paint the button on graphics
-                graphics.DrawImage(renderingBitmap, new Rectangle(_paintingSvgButton.Location, _paintingSvgButton.Size), boundsRectangle,
+                graphics.DrawImage(renderingBitmap, new Rectangle(cellBounds.Location, _paintingSvgButton.Size), boundsRectangle,
                     GraphicsUnit.Pixel);
             }
             // Base painting is limited to the border, so it does not cover the image just drawn.
