@@ -83,8 +83,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
 		private void TuneCLBSize()
 		{
-			// The control takes exactly the list box size.
+			// The control takes the list box size plus the caption height.
 			Size s = this.svgListBox.Size;
+			s.Height += this.pnlCaption.Height;
 			this.Size = s;
 		}
 
@@ -94,6 +95,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 		/// <param name="e"></param>
 		protected override void OnSizeChanged( EventArgs e )
 		{
+			base.OnSizeChanged( e );
 			// The caption takes a sixth of the height, truncated. For a height of 149 the caption
 			// is 24, and the list is 125 high at y = 29.
 			this.svgListBox.Width = this.ClientRectangle.Width;
