@@ -283,5 +283,30 @@ namespace VectorGraphics.Tests
                 AssertColor(Yellow, Paint(c).GetPixel(20, 10));
             }
         }
+
+        /// <summary>A skin set before any renderer (as a designer does) is loaded and painted.</summary>
+        [Theory]
+        [InlineData("checkbox")]
+        [InlineData("radiobutton")]
+        [InlineData("groupbox")]
+        [InlineData("listbox")]
+        public void ControlLoadsItsSkinWithoutARendererSetFirst(string family)
+        {
+            using (Form form = new Form())
+            {
+                form.Show();
+                Control c;
+                switch (family)
+                {
+                    case "checkbox": c = new SvgCheckBox { SVGSource = Skin("checkbox.svg") }; break;
+                    case "radiobutton": c = new SvgRadioButton { SVGSource = Skin("radiobutton.svg") }; break;
+                    case "groupbox": c = new SvgGroupBox { SVGSource = Skin("groupbox.svg") }; break;
+                    default: c = new SvgListBox { SVGSource = Skin("listbox.svg") }; break;
+                }
+                form.Controls.Add(c);
+                Color expected = family == "listbox" ? Green : Red;
+                AssertColor(expected, Paint(c).GetPixel(c.Width / 2, c.Height / 2));
+            }
+        }
     }
 }

@@ -271,12 +271,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                 _svgPath = value;
 				this.OnParentChanged(null);
                 // force load and repaint
-                if(_renderer != null)
+                if(GetRenderer() != null)
                 {
                     SvgDocument _Doc = new SvgDocument( null );
 
-                    // A null path skips loading.
-                    if(_svgPath != null)
+                    // A null or empty path skips loading.
+                    if(!string.IsNullOrEmpty(_svgPath))
                     {
                         _Doc.Load(_svgPath);
                         _Doc.Static = true;
@@ -324,7 +324,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                 _svgStream = value;
                 this.OnParentChanged(null);
                 // force load and repaint
-                if(_renderer != null)
+                if(GetRenderer() != null)
                 {
                     SvgDocument _Doc = new SvgDocument( null );
 
