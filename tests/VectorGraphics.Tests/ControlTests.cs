@@ -308,5 +308,28 @@ namespace VectorGraphics.Tests
                 AssertColor(expected, Paint(c).GetPixel(c.Width / 2, c.Height / 2));
             }
         }
+
+        /// <summary>The lists lay their items out at the skin's size before any resize.</summary>
+        [Fact]
+        public void CheckedAndRadioListsLayTheirItemsOutAtTheSkinSize()
+        {
+            using (Form form = new Form())
+            {
+                form.Show();
+                SvgCheckedListBox checks = new SvgCheckedListBox();
+                form.Controls.Add(checks);
+                checks.SVGSource = Skin("checkbox.svg");
+                checks.Items.Add("one");
+                Paint(checks);
+                Assert.Equal(new Size(40, 20), checks.Items[0].Size);
+
+                SvgRadioButtonList radios = new SvgRadioButtonList();
+                form.Controls.Add(radios);
+                radios.SVGSource = Skin("radiobutton.svg");
+                radios.Items.Add("one");
+                Paint(radios);
+                Assert.Equal(new Size(20, 20), radios.Items[0].Size);
+            }
+        }
     }
 }

@@ -81,6 +81,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             // is captured only once.
             if (m_previousSize.IsEmpty)
                 m_previousSize = Size;
+            if (m_newSize.IsEmpty)
+                m_newSize = Size;
 
             Size controlSize = m_items.GetSizeCheckBox();
             int adjustedWidth = 0;
