@@ -140,7 +140,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
             // Keeps the button's original aspect ratio at the new height. A 20x30 button in a
             // control 45 high becomes 45 / 30 * 20 = 30 wide.
-            float btnWidth = (float)this.Height / m_SizeButtonOrig.Height * m_SizeButtonOrig.Width;
+            float btnWidth = m_SizeButtonOrig.Height > 0
+                ? (float)this.Height / m_SizeButtonOrig.Height * m_SizeButtonOrig.Width
+                : m_SvgButton.Width;
 
             if (m_SvgButton.Visible)
             {
