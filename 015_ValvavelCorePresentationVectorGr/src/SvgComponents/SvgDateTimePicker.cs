@@ -58,7 +58,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             m_CalendarForm.StartPosition = FormStartPosition.Manual;
             m_CalendarForm.DateSelected += new EventHandler<DateRangeEventArgs>(OnDateSelected);
             m_CalendarForm.DateChanged += new EventHandler<DateRangeEventArgs>(OnDateChanged);
-            // Hides the calendar when it loses activation.
+            // Hides the calendar when it loses activation, unless the pointer is on the button,
+            // whose click then hides it.
             m_CalendarForm.Deactivate += new EventHandler(OnCalendarDeactivate);
         }
 
@@ -70,7 +71,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
         private void OnCalendarDeactivate(object sender, EventArgs e)
         {
-            if (m_CalendarForm.Visible)
+            if (m_CalendarForm.Visible && !m_SvgButton.RectangleToScreen(m_SvgButton.ClientRectangle).Contains(Control.MousePosition))
             {
                 m_CalendarForm.Visible = false;
             }
@@ -175,7 +176,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
         {
             base.OnSizeChanged(e);
 
-            float btnWidth = (float)this.Height / m_SizeButtonOrig.Height * m_SizeButtonOrig.Width;
+            float btnWidth = m_SizeButtonOrig.Height > 0
+                ? (float)this.Height / m_SizeButtonOrig.Height * m_SizeButtonOrig.Width
+                : m_SvgButton.Width;
 
             // Unlike the currency box, the button is laid out here whether visible or not.
             m_SvgButton.Bounds = new Rectangle(this.Width - (int)btnWidth, m_TextBox.Top, (int)btnWidth, this.Height);
