@@ -243,6 +243,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 						System.Drawing.Graphics g=System.Drawing.Graphics.FromHdc(hdc);
 						Rectangle r=new Rectangle(0,0,width,height);
 						g.DrawRectangle(_lbBorder,r);
+						g.Dispose();
 						message.Result=(IntPtr)1;
 						ReleaseDC(message.HWnd,hdc);
 					}
@@ -386,7 +387,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
 				stack+=(int)_itemHeights[i];
 			}
-			base.AutoScrollMinSize=new Size(this.Width-50,stack);
+			base.AutoScrollMinSize=new Size(this.Width-50,stack-p.Y);
 		}
 		/// <summary>
 		/// Skips -1 and anything below the caption index. Selected rows use bold and the active
@@ -586,12 +587,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			{
 				return this._svgPath;
 			}
-			// Only loads when a renderer already exists; otherwise only the path is stored.
+			// Loads a non-empty path, creating a renderer if none is set yet.
 			set
 			{
 				_svgPath=value;
 				this.OnParentChanged(null);
-				if(_renderer!=null)
+				if(GetRenderer()!=null && !string.IsNullOrEmpty(_svgPath))
 				{
 					SvgDocument doc=new SvgDocument(null);
 					doc.Load(_svgPath);
