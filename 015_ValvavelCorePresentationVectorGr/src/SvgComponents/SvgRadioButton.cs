@@ -219,12 +219,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             get { return _svgPath; }
             set
             {
-                // The file is loaded only when a renderer is already assigned. Otherwise only the
-                // path is stored.
+                // The file is loaded whenever the path is non-empty. A renderer is created first
+                // if none is assigned yet.
                 _svgPath = value;
-                // If SVGSourced is set to non-empty string
-                // and renderer assigned, file the root element with rendering content
-                if (!String.IsNullOrEmpty(_svgPath) && _renderer != null)
+                // If SVGSourced is set to non-empty string,
+                // file the root element with rendering content
+                if (!String.IsNullOrEmpty(_svgPath) && GetRenderer() != null)
                 {
                     SvgDocument doc = new SvgDocument(null);
                     doc.Load(_svgPath);
@@ -249,8 +249,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                     doc = null;
                 } // if (!String.IsNullOrEmpty(_svgPath) && _renderer != null)
 
-                // Raised even when nothing was loaded, for example with an empty path or no
-                // renderer.
+                // Raised even when nothing was loaded, for example with an empty path.
                 OnSvgSetSize(new EventArgs());
                 RenderControl();
             } // set
@@ -268,9 +267,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             {
                 // This setter never closes or disposes the stream; the caller keeps ownership.
                 _svgStream = value;
-                // If a stream is set
-                // and renderer assigned, file the root element with rendering content
-                if (_svgStream != null && _renderer != null)
+                // If a stream is set,
+                // file the root element with rendering content
+                if (_svgStream != null && GetRenderer() != null)
                 {
                     SvgDocument doc = new SvgDocument(null);
                     doc.Load(_svgStream);
