@@ -349,7 +349,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                 {
                     // The panel gets a clone, so the caret can be drawn onto it while
                     // _bmpClientRegion stays caret-free for erasing.
+                    Image oldImage = _panel.BackgroundImage;
                     _panel.BackgroundImage = ((Bitmap)_bmpClientRegion.Clone());
+                    if (oldImage != null)
+                        oldImage.Dispose();
                     SetCaret();
                 }
             }
@@ -376,7 +379,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             else
             {
                 if (_updatingRegion == false)
+                {
+                    Image oldImage = _panel.BackgroundImage;
                     _panel.BackgroundImage = ((Bitmap)_bmpClientRegion.Clone());
+                    if (oldImage != null)
+                        oldImage.Dispose();
+                }
             }
         }
 
