@@ -115,15 +115,19 @@ namespace Valvavel.Core.Persistence
 
 
         /// <summary>
-        /// Reads Target once after the IsAlive check, so a collection between the two can still
-        /// yield null; the enumerator checks for null before using a page.
+        /// Reads Target once and reloads the page when it is null, so a collection cannot
+        /// yield a null page; the enumerator checks for null before using a page.
         /// </summary>
         public IList<T> InternalGetPage(int index)
         {
             IList<T> resultList = null;
             WeakReference referenceCurrent = _cache[index];
+            if (referenceCurrent != null)
+            {
+                resultList = (IList<T>)referenceCurrent.Target;
+            }
 
-            if ((referenceCurrent == null) || (!referenceCurrent.IsAlive))
+            if (resultList == null)
             {
                 // A reload runs the query page again, so a page dropped by the collector may come
                 // back with different rows if the data changed.
@@ -131,7 +135,6 @@ namespace Valvavel.Core.Persistence
                 _cache[index] = new WeakReference(resultList);
                 return resultList;
             }
-            resultList = (IList<T>)referenceCurrent.Target;
             return resultList;
         }
 
