@@ -64,6 +64,7 @@ namespace Valvavel.Core.Persistence
         private readonly bool _containsRootEntityTransaction;
         private readonly bool _isRoot;
         private static TransactionOptions _transactionOptions;
+        private readonly TransactionOptions _scopeTransactionOptions = _transactionOptions;
         public delegate void SidelineEntityTransaction();
         #endregion
 
@@ -146,7 +147,7 @@ namespace Valvavel.Core.Persistence
             if (entityTransactionScopeOptions != null)
             {
                 if (entityTransactionScopeOptions.SystemTransactionOptions != null) {
-                    _transactionOptions = entityTransactionScopeOptions.SystemTransactionOptions.Value;
+                    _scopeTransactionOptions = entityTransactionScopeOptions.SystemTransactionOptions.Value;
                 }
             }
 
@@ -236,10 +237,10 @@ namespace Valvavel.Core.Persistence
                         {
                             if (_systemTransactionScope != null)
                             {
-                                // The event is created just before disposing the system scope, so
-                                // the handler only signals during this wait. A completion that
-                                // fires earlier finds a null event and is not recorded.
-                                _systemTransactionCompletedEvent = new AutoResetEvent(false);
+                                // The event is created together with the system scope, so a
+                                // completion that fires before this wait stays signalled.
+                                if (_systemTransactionCompletedEvent == null)
+                                    _systemTransactionCompletedEvent = new AutoResetEvent(false);
 
                                 if (_log.IsDebugEnabled)
                                 {
@@ -574,19 +575,18 @@ namespace Valvavel.Core.Persistence
                     {
                         if (_entityTransactionScopeOptions.SystemTransactionScopeTimeout != null)
                         {
-                            // This overload does not pass _transactionOptions, so the isolation
-                            // level is the System.Transactions default rather than the configured
-                            // one.
-                            _systemTransactionScope = new TransactionScope(transactionScopeOption, _entityTransactionScopeOptions.SystemTransactionScopeTimeout.Value);
+                            // The configured isolation level is kept and only the timeout is
+                            // taken from the options.
+                            _systemTransactionScope = new TransactionScope(transactionScopeOption, new TransactionOptions { IsolationLevel = _scopeTransactionOptions.IsolationLevel, Timeout = _entityTransactionScopeOptions.SystemTransactionScopeTimeout.Value });
                         }
                         else
                         {
-                            _systemTransactionScope = new TransactionScope(transactionScopeOption, _transactionOptions);
+                            _systemTransactionScope = new TransactionScope(transactionScopeOption, _scopeTransactionOptions);
                         }
                     }
                     else
                     {
-                        _systemTransactionScope = new TransactionScope(transactionScopeOption, _transactionOptions);
+                        _systemTransactionScope = new TransactionScope(transactionScopeOption, _scopeTransactionOptions);
                     }
 
                     if (Transaction.Current == null)
@@ -608,6 +608,7 @@ namespace Valvavel.Core.Persistence
                     }
                     // This subscription pairs with the WaitOne in Dispose; a system scope created
                     // here is always waited on when this scope is disposed.
+                    _systemTransactionCompletedEvent = new AutoResetEvent(false);
                     Transaction.Current.TransactionCompleted += Current_TransactionCompleted;
                     EntityTransactionScopeJournal.RegisterTransactionForEntityTransactionScope(this, Transaction.Current);
                 }
@@ -642,7 +643,7 @@ namespace Valvavel.Core.Persistence
 
         /// <summary>
         /// Rules: DoNotSaveAnymore is never accepted. SaveOnParentsDispose is rejected for a root.
-        /// A nested SaveOnDispose is accepted only when the parent's mode is SaveOnParentsDispose.
+        /// A nested SaveOnDispose is rejected when the parent's mode is SaveOnParentsDispose.
         /// </summary>
         private static void CheckAllowedCompleteMode(bool isRootScope, EntityTransactionScope parentScope, CompleteMode completeMode)
         {
@@ -653,7 +654,7 @@ namespace Valvavel.Core.Persistence
                 case CompleteMode.SaveOnDispose:
                     // Reading the parent's EntityTransaction throws ObjectDisposedException if the
                     // parent scope is already disposed.
-                    if (!isRootScope && parentScope != null && parentScope.EntityTransaction.CompleteMode != CompleteMode.SaveOnParentsDispose)
+                    if (!isRootScope && parentScope != null && parentScope.EntityTransaction.CompleteMode == CompleteMode.SaveOnParentsDispose)
                     {
                         throw new EntityTransactionException("CompleteMode.SaveOnDispose not allowed here! The parent EntityTransactionScope defines CompleteMode.SaveOnParentsDispose which comes to inconsitent states of the database and the corresponding entities.");
                     }

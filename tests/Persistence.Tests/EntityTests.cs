@@ -289,6 +289,59 @@ namespace Persistence.Tests
             }
         }
 
+        [Theory]
+        [InlineData("SQLite")]
+        [InlineData("Postgres")]
+        public void A_nested_scope_saves_with_its_outer_scope(string database)
+        {
+            EntityContext context = Databases.Get(database);
+            var customers = new EntityAccessor<Customer>(context);
+            using (new EntityContextScope(context))
+            {
+                using (var outer = new EntityTransactionScope(context))
+                {
+                    using (var inner = new EntityTransactionScope(context))
+                    {
+                        NewCustomer(customers, "Gus");
+                        inner.Complete();
+                    }
+                    outer.Complete();
+                }
+
+                Assert.Equal("Gus", customers.LoadEntities().Single().Name);
+            }
+        }
+
+        private static string IsolationInScope(EntityContext context, EntityTransactionScopeOptions options)
+        {
+            using (new EntityTransactionScope(context, options))
+            {
+                return Convert.ToString(Databases.Scalar(context, "show transaction_isolation"));
+            }
+        }
+
+        [Fact]
+        public void A_scope_with_a_timeout_runs_read_committed_on_PostgreSQL()
+        {
+            EntityContext context = Databases.Get("Postgres");
+            using (new EntityContextScope(context))
+            {
+                Assert.Equal("read committed", IsolationInScope(context, new EntityTransactionScopeOptions { TransactionCreationMode = TransactionCreationMode.Immediate, SystemTransactionScopeTimeout = TimeSpan.FromMinutes(1) }));
+            }
+        }
+
+        [Fact]
+        public void A_scope_with_its_own_isolation_level_does_not_change_it_for_later_scopes()
+        {
+            EntityContext context = Databases.Get("Postgres");
+            using (new EntityContextScope(context))
+            {
+                var serializable = new System.Transactions.TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.Serializable };
+                Assert.Equal("serializable", IsolationInScope(context, new EntityTransactionScopeOptions { TransactionCreationMode = TransactionCreationMode.Immediate, SystemTransactionOptions = serializable }));
+                Assert.Equal("read committed", IsolationInScope(context, new EntityTransactionScopeOptions { TransactionCreationMode = TransactionCreationMode.Immediate }));
+            }
+        }
+
         [Fact]
         public void A_nullable_property_saves_and_loads_a_value_and_null_on_a_nullable_SQLite_column()
         {
