@@ -96,7 +96,15 @@ namespace Valvavel.Core.Persistence
 			// The timeout-only constructor passes null. An empty params array locks nothing.
 			if (handles != null)
 			{
-				Lock(handles);
+				try
+				{
+					Lock(handles);
+				}
+				catch
+				{
+					Dispose();
+					throw;
+				}
 			}
 		}
 

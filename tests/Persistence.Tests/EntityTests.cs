@@ -343,6 +343,45 @@ namespace Persistence.Tests
         }
 
         [Fact]
+        public void A_scope_whose_constructor_lock_is_refused_releases_the_locks_it_took()
+        {
+            EntityContext context = Databases.Get("SQLite");
+            string name = Guid.NewGuid().ToString();
+            using (new EntityContextScope(context))
+            {
+                var free = new LockHandle(name + "-free", EntityLockType.EntityLock, null);
+                var held = new LockHandle(name + "-held", EntityLockType.EntityLock, null);
+                using (new LockingEntityTransactionScope(TimeSpan.FromMilliseconds(200), held))
+                {
+                    LockException refused = null;
+                    var other = new System.Threading.Thread(() =>
+                    {
+                        using (new EntityContextScope(context))
+                        {
+                            try
+                            {
+                                new LockingEntityTransactionScope(TimeSpan.FromMilliseconds(200), free, held);
+                            }
+                            catch (LockException e)
+                            {
+                                refused = e;
+                            }
+                        }
+                    });
+                    other.Start();
+                    other.Join();
+                    Assert.NotNull(refused);
+                }
+
+                using (var again = new LockingEntityTransactionScope(TimeSpan.FromMilliseconds(200)))
+                {
+                    again.Lock(free);
+                    Assert.True(again.IsLocked(free));
+                }
+            }
+        }
+
+        [Fact]
         public void A_nullable_property_saves_and_loads_a_value_and_null_on_a_nullable_SQLite_column()
         {
             EntityContext context = Databases.Get("SQLite");
