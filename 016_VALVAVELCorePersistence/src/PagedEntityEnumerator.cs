@@ -145,10 +145,17 @@ namespace Valvavel.Core.Persistence
             {
                 return true;
             }
-            // When no further page exists this leaves the exhausted enumerator in place, and its
-            // MoveNext returns false again.
-            GetNextEnumeratorFromList();
-            return _enumeratorFromCurrentList.MoveNext();
+            // While further pages exist, fetch them in turn, so an empty page does not end the
+            // enumeration.
+            while (_currentPage < _pageCount)
+            {
+                GetNextEnumeratorFromList();
+                if (_enumeratorFromCurrentList.MoveNext())
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -177,8 +184,8 @@ namespace Valvavel.Core.Persistence
             {
                 IList<T> currentList = _pagedEntityCollection.EntityPageCache.InternalGetPage(_currentPage);
 
-                // A page collected between the cache's liveness check and its Target read comes
-                // back null; the page counter is then not advanced.
+                // The cache reloads a collected page; a null page leaves the page counter
+                // unchanged.
                 if (currentList != null)
                 {
                     if (_enumeratorFromCurrentList != null)
