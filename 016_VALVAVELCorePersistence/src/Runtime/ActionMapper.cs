@@ -151,18 +151,23 @@ namespace Valvavel.Core.Persistence.Runtime
                                     sqlParameter = new SqlParameter(pi,
                                                                     Convert.ToString(dbParameter.Value, CultureInfo.InvariantCulture));
                                     break;
+                                case DbType.Guid:
+                                    sqlParameter = new SqlParameter(pi,
+                                                                    new Guid(Convert.ToString(dbParameter.Value, CultureInfo.InvariantCulture)));
+                                    break;
                                 case DbType.Date:
                                 case DbType.DateTime:
                                 case DbType.Time:
                                     sqlParameter = new SqlParameter(pi,
-                                                                    Convert.ToDateTime(dbParameter.Value, CultureInfo.InvariantCulture));
+                                                                    dbParameter.Value is TimeSpan
+                                                                        ? DateTime.MinValue.Add((TimeSpan)dbParameter.Value)
+                                                                        : Convert.ToDateTime(dbParameter.Value, CultureInfo.InvariantCulture));
                                     break;
-                                // Small integer types, booleans and Guid all go through
+                                // Small integer types and booleans all go through
                                 // Convert.ToInt32, so the value must convert to Int32 or this
                                 // throws.
                                 case DbType.Byte:
                                 case DbType.Boolean:
-                                case DbType.Guid:
                                 case DbType.Int16:
                                 case DbType.Int32:
                                 case DbType.SByte:
