@@ -71,8 +71,8 @@ namespace Valvavel.Core.Persistence.Runtime
 		}
 
 		/// <summary>
-		/// Writes true as 1 or '1' and false as 0 or '0'. Integer targets are returned as boxed int
-		/// even when long or short was requested.
+		/// Writes true as 1 or '1' and false as 0 or '0'. Integer targets are returned boxed as the
+		/// requested int, long or short type.
 		/// </summary>
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
 		{
@@ -82,7 +82,7 @@ namespace Valvavel.Core.Persistence.Runtime
 			}
 			if (destinationType == typeof (int) || destinationType == typeof (long) || destinationType == typeof (short))
 			{
-				return ((bool) value) ? 1 : 0;
+				return Convert.ChangeType(((bool) value) ? 1 : 0, destinationType, culture);
 			}
 			return base.ConvertTo(context, culture, value, destinationType);
 		}
