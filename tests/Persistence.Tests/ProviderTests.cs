@@ -36,6 +36,20 @@ namespace Persistence.Tests
         }
 
         [Fact]
+        public void A_provider_whose_parameters_are_reset_still_logs_in_with_its_password()
+        {
+            EntityContext context = TestContext.Create("FirebirdReset", "Firebird", TestContext.FirebirdConnectionString);
+            var provider = (DatabaseProvider)context.GetProviderInstance(null);
+            provider.ResetConnectionStringParameters();
+            using (new DatabaseConnectionScope(provider))
+            using (IDbCommand command = provider.NewCommand())
+            {
+                command.CommandText = "select 1 from rdb$database";
+                Assert.Equal(1, Convert.ToInt32(command.ExecuteScalar()));
+            }
+        }
+
+        [Fact]
         public void Sybase_provider_builds_positioned_commands_releases_their_parameters_and_reports_that_no_server_answers()
         {
             EntityContext context = TestContext.Create("Sybase", "Sybase", "Host=localhost;ServerName=demo;UserID=dba;Password=sql");

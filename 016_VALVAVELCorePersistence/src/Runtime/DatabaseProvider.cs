@@ -115,6 +115,18 @@ namespace Valvavel.Core.Persistence.Runtime
         private string _passwordParameterName;
 
         /// <summary>
+        ///  构造时的密码副本, 用于重置连接参数.
+        /// </summary>
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private SecureString _originalPassword;
+
+        /// <summary>
+        ///  构造时存储密码的连接字符串参数名.
+        /// </summary>
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string _originalPasswordParameterName;
+
+        /// <summary>
         ///  Opening事件的处理程序.
         /// </summary>
         private EventHandler<EventArgs> _openingEventHandler;
@@ -200,6 +212,12 @@ namespace Valvavel.Core.Persistence.Runtime
             // parameter names in it.
             ParseConnectionString(connectionString);
 
+            if (_password != null)
+            {
+                _originalPassword = _password.Copy();
+                _originalPasswordParameterName = _passwordParameterName;
+            }
+
             // Taken after parsing, so this is the rebuilt string of the plain parameters and
             // carries no password.
             _orginalConnectionString = ConnectionString;
@@ -277,6 +295,12 @@ namespace Valvavel.Core.Persistence.Runtime
                                 if (_password != null)
                                 {
                                     DisposePassword();
+                                }
+
+                                if (_originalPassword != null)
+                                {
+                                    _originalPassword.Dispose();
+                                    _originalPassword = null;
                                 }
 
                                 if (_log.IsDebugEnabled)
@@ -814,6 +838,12 @@ namespace Valvavel.Core.Persistence.Runtime
 
             ParseConnectionString(_orginalConnectionString);
 
+            if (_originalPassword != null)
+            {
+                _password = _originalPassword.Copy();
+                _passwordParameterName = _originalPasswordParameterName;
+            }
+
             // Set here too, because BuildConnectionString leaves the flag alone when nothing was
             // parsed.
             _connectionStringHasChanged = true;
@@ -1250,6 +1280,8 @@ namespace Valvavel.Core.Persistence.Runtime
             {
                 databaseProvider._password = _password.Copy();
                 databaseProvider._passwordParameterName = _passwordParameterName;
+                databaseProvider._originalPassword = _password.Copy();
+                databaseProvider._originalPasswordParameterName = _passwordParameterName;
             }
 
             // Whatever the clone's constructor parsed is replaced, so the clone ends up with
@@ -1462,10 +1494,9 @@ namespace Valvavel.Core.Persistence.Runtime
 
                 foreach (string parameter in connectionStringParameters)
                 {
-                    // Only pieces with exactly one '=' are kept. For "Server=db;;Password=a=b" the
-                    // empty piece and "Password=a=b" (three parts) are both dropped, which leaves
-                    // only Server=db.
-                    string[] nameAndValue = parameter.Split('=');
+                    // Each piece is split at its first '=' only, so a value may contain '='.
+                    // Pieces without '=', such as the empty one in "Server=db;;", are dropped.
+                    string[] nameAndValue = parameter.Split(new[] { '=' }, 2);
 
                     // ReSharper disable PossibleNullReferenceException
                     if (nameAndValue.Length == 2)
@@ -1474,9 +1505,11 @@ namespace Valvavel.Core.Persistence.Runtime
                         // compared ignoring case. A match goes to the SecureString and never into
                         // _connectionStringParameters. All other keys are stored exactly as
                         // written, with case and spaces kept.
-                        if (String.Compare(nameAndValue[0], passwordParameterName, true, CultureInfo.InvariantCulture) == 0 || (hasShortPassword && (String.Compare(nameAndValue[0], shortPasswordParameterName, true, CultureInfo.InvariantCulture) == 0)))
+                        string trimmedName = nameAndValue[0].Trim();
+
+                        if (String.Compare(trimmedName, passwordParameterName, true, CultureInfo.InvariantCulture) == 0 || (hasShortPassword && (String.Compare(trimmedName, shortPasswordParameterName, true, CultureInfo.InvariantCulture) == 0)))
                         {
-                            SetPassword(nameAndValue[0], nameAndValue[1]);
+                            SetPassword(trimmedName, nameAndValue[1]);
                         }
                         else
                         {
