@@ -143,7 +143,7 @@ namespace Valvavel.Core.Persistence.Runtime
 						try
 						{
 							// create mapper
-							var mapper = (IEntityMapper<T>) CreateMapperForManager(typeof(EntityMapper<T>), context, mapperInfo);
+							var mapper = (IEntityMapper<T>) CreateMapperForManager(typeof(EntityMapper<T>), ctx, mapperInfo);
 
 							// create manager
 							manager = new EntityManager<T>(mapper);
