@@ -1463,7 +1463,7 @@ namespace Valvavel.Core.Persistence.Runtime
                 primaryKeyExists = true;
                 DataRow schemaRow = GetSchemaRowForField(tableName, assignment.Column);
                 isAutoIncrement = (bool)schemaRow[SchemaTableOptionalColumn.IsAutoIncrement];
-                DatabaseProvider.IsDatabaseFieldReadOnly(schemaRow, isAutoIncrement);
+                isReadOnly = DatabaseProvider.IsDatabaseFieldReadOnly(schemaRow, isAutoIncrement);
                 primaryKeyType = (Type)schemaRow[SchemaTableColumn.DataType];
 
                 // The loop stops at the first key column that is read-only or auto-increment. Its
@@ -1489,20 +1489,17 @@ namespace Valvavel.Core.Persistence.Runtime
         private DataRow GetSchemaRowForField(string tablename, string dbField)
         {
             DataTable tableSchema;
-            // Double-checked lookup: the lock is taken only on a cache miss, and the second check
-            // stops two threads from both fetching the schema.
-            if (!_schemaTableCache.TryGetValue(tablename, out tableSchema))
+            // Every read and insert happens under the lock, so no thread reads the Dictionary
+            // while another adds to it, and two threads never both fetch the schema.
+            lock (_schemaTableCache)
             {
-                lock (_schemaTableCache)
+                if (!_schemaTableCache.TryGetValue(tablename, out tableSchema))
                 {
-                    if (!_schemaTableCache.TryGetValue(tablename, out tableSchema))
-                    {
-                        // The schema is read from the mapper's full select over all mapped tables,
-                        // and the result is cached under the table name that was asked for.
-                        ISelectQuery query = CreateSelectQuery(null, null);
-                        tableSchema = DatabaseProvider.GetSchemaTable(GetSqlRenderer().RenderSelect(query));
-                        _schemaTableCache[tablename] = tableSchema;
-                    }
+                    // The schema is read from the mapper's full select over all mapped tables,
+                    // and the result is cached under the table name that was asked for.
+                    ISelectQuery query = CreateSelectQuery(null, null);
+                    tableSchema = DatabaseProvider.GetSchemaTable(GetSqlRenderer().RenderSelect(query));
+                    _schemaTableCache[tablename] = tableSchema;
                 }
             }
 
@@ -1817,17 +1814,15 @@ namespace Valvavel.Core.Persistence.Runtime
             bool newEntityAccess = false;
 
             // Each thread gets its own accessor, because Init binds it to the reader currently in
-            // use. The lock with a second check keeps two threads from adding the same entry.
-            if (!_entiyAccessorDictionary.TryGetValue(threadId, out entityAccessor))
+            // use. Every read and insert happens under the lock, since other threads may write to
+            // the Dictionary.
+            lock (_entiyAccessorDictionary)
             {
-                lock (_entiyAccessorDictionary)
+                if (!_entiyAccessorDictionary.TryGetValue(threadId, out entityAccessor))
                 {
-                    if (!_entiyAccessorDictionary.TryGetValue(threadId, out entityAccessor))
-                    {
-                        entityAccessor = new EntityIDataAccessor<T>(Context);
-                        _entiyAccessorDictionary.Add(threadId, entityAccessor);
-                        newEntityAccess = true;
-                    }
+                    entityAccessor = new EntityIDataAccessor<T>(Context);
+                    _entiyAccessorDictionary.Add(threadId, entityAccessor);
+                    newEntityAccess = true;
                 }
             }
 
