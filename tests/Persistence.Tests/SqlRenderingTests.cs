@@ -184,6 +184,32 @@ namespace Persistence.Tests
         }
 
         [Fact]
+        public void A_skip_without_a_take_skips_rows_on_SQLite()
+        {
+            EntityContext context = Databases.Get("SQLite");
+            Databases.Execute(context, "INSERT INTO customer (name) VALUES ('Anna'); INSERT INTO customer (name) VALUES ('Bert')");
+            var query = new SelectQuery<Customer> { Skip = 1 };
+            query.Columns.Add(Customer.Fields.Name);
+            query.OrderByTerms.Add(OrderByDirection.Ascending, Customer.Fields.Name);
+            using (new EntityContextScope(context))
+            {
+                var rows = new GenericQueryEntityAccessor().LoadEntities(query);
+                Assert.Equal(new[] { "Bert" }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(rows, r => (string)r[Customer.Fields.Name])));
+            }
+        }
+
+        [Fact]
+        public void If_null_gives_the_fallback_for_a_null_column_on_Firebird()
+        {
+            EntityContext context = Databases.Get("Firebird");
+            Databases.Execute(context, "INSERT INTO orders (id, customer_id, amount) VALUES (1, 1, 0)");
+            var query = new SelectQuery<Order>();
+            query.Columns.Add(new SelectColumn(SqlExpression.IfNull(SqlExpression.FieldInfo(Order.Fields.Article), SqlExpression.String("none")), "article"));
+            string sql = context.GetProviderInstance(null).GetSqlRenderer(context, ColumnAliasMode.ColumnName).RenderSelect(query);
+            Assert.Equal("none", Databases.Scalar(context, sql));
+        }
+
+        [Fact]
         public void Incomplete_queries_are_refused()
         {
             var delete = new DeleteQuery("customer");

@@ -61,11 +61,11 @@ namespace Valvavel.Core.Persistence.Runtime
 		}
 
 		/// <summary>
-		/// Renders this expression as NULLIF of the two sub-expressions.
+		/// Renders this expression as COALESCE of the two sub-expressions.
 		/// </summary>
 		protected override void IfNull(StringBuilder builder, SqlExpression expr)
 		{
-			builder.Append("NULLIF(");
+			builder.Append("COALESCE(");
 			AppendExpression(builder, expr.SubExpr1);
 			builder.Append(", ");
 			AppendExpression(builder, expr.SubExpr2);
