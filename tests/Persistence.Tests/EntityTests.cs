@@ -382,6 +382,26 @@ namespace Persistence.Tests
         }
 
         [Fact]
+        public void Disposing_a_locking_scope_releases_the_dependent_locks()
+        {
+            EntityContext context = Databases.Get("SQLite");
+            string name = Guid.NewGuid().ToString();
+            using (new EntityContextScope(context))
+            {
+                var dependent = new LockHandle(name + "-dependent", EntityLockType.EntityLock, null);
+                using (new LockingEntityTransactionScope(TimeSpan.FromMilliseconds(200), new LockHandle(name + "-1", EntityLockType.EntityLock, new[] { dependent }), new LockHandle(name + "-2", EntityLockType.EntityLock, new[] { dependent })))
+                {
+                }
+
+                using (var next = new LockingEntityTransactionScope(TimeSpan.FromMilliseconds(200)))
+                {
+                    next.Lock(dependent);
+                    Assert.True(next.IsLocked(dependent));
+                }
+            }
+        }
+
+        [Fact]
         public void A_nullable_property_saves_and_loads_a_value_and_null_on_a_nullable_SQLite_column()
         {
             EntityContext context = Databases.Get("SQLite");

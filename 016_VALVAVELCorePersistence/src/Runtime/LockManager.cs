@@ -334,6 +334,16 @@ namespace Valvavel.Core.Persistence.Runtime
 			}
 
 			OnUnlocked(handle);
+
+			if (handle.DependentLockHandles != null)
+			{
+				foreach (ILockHandle dependentHandle in handle.DependentLockHandles)
+				{
+					// A dependent shared with another handle of the same owner may already be released.
+					if (IsLocked(dependentHandle))
+						Unlock(dependentHandle);
+				}
+			}
 		}
 
 
