@@ -306,30 +306,32 @@ namespace Valvavel.Core.Persistence.Runtime
                         Type dataInterface = entityType.GetNestedType(PropertyDelegateConstants.IDataName);
 
                         // When the entity declares no nested interface with the IData name, no
-                        // implementation type is created here. _iDataImplementation then stays
+                        // implementation type is created here. The implementation type then stays
                         // null when passed to CreateDefaultConstructor.
+                        Type implementation = null;
                         if (dataInterface != null && dataInterface.IsInterface)
                         {
                             //Allows multiple types implementing the interface, because we don't know, which one is declared for the entity-type.
                             //But: actually there is supposed to be only one type implementing the interface.
-                            _iDataImplementation = GetIDataImplementationType(entityType);
+                            implementation = GetIDataImplementationType(entityType);
 
                             // The module is searched first because the type name is derived only
                             // from the entity type, and defining the same name a second time in
                             // the module builder would fail. A second accessor for the same entity
                             // type therefore reuses the existing type.
-                            if (_iDataImplementation == null)
+                            if (implementation == null)
                             {
-                                _iDataImplementation = OnCreateIDataImplementationType(dataInterface, entityType);
+                                implementation = OnCreateIDataImplementationType(dataInterface, entityType);
                             }
 
-                            OnCreateIDataType(_iDataImplementation);
+                            OnCreateIDataType(implementation);
                         }
 
                         // The constructor delegate is built under the lock together with the type.
                         // This keeps a thread that sees a non-null type from reading a null
                         // constructor afterwards.
-                        _iDataImplementationConstructor = CreateDefaultConstructor(_iDataImplementation);
+                        _iDataImplementationConstructor = CreateDefaultConstructor(implementation);
+                        _iDataImplementation = implementation;
                     }
                 }
             }
