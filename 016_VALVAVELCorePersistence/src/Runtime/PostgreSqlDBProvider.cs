@@ -505,7 +505,7 @@ namespace Valvavel.Core.Persistence.Runtime
                         // A transaction is committed when its gid ends with this backend's pid, or
                         // always when CommitPrepared is set; gid quotes are doubled for the SQL
                         // literal. Every found transaction is logged either way.
-                        if (Options.CommitPrepared || gid.EndsWith(pid.ToString()))
+                        if (Options.CommitPrepared || EndsWithPid(gid, pid))
                             preparedTransactionRollback.AppendLine($"COMMIT PREPARED '{gid.Replace("'", "''")}';");
 
                     }
@@ -550,6 +550,14 @@ namespace Valvavel.Core.Persistence.Runtime
                 }
             }
 
+        }
+
+        private static bool EndsWithPid(string gid, int pid)
+        {
+            var pidText = pid.ToString();
+            if (!gid.EndsWith(pidText))
+                return false;
+            return gid.Length == pidText.Length || !char.IsDigit(gid[gid.Length - pidText.Length - 1]);
         }
 
         private static int GetOwnPid(DbConnection dbConnection)
