@@ -207,9 +207,9 @@ namespace Valvavel.Core.Persistence.Runtime
         {
             if (PropertyColumnTypeConverter != null)
             {
-                // The property-to-column direction is applied here even though the value is going
+                // The column-to-property direction is applied here because the value is going
                 // into the property.
-                value = PropertyColumnTypeConverter.ConvertPropertyToColumn(value);
+                value = PropertyColumnTypeConverter.ConvertColumnToProperty(value);
             }
 
             if (PropertyTypeEqualsColumnType)
