@@ -428,17 +428,14 @@ namespace Valvavel.Core.Persistence.Runtime
 			// The key holds the thread id, so each thread gets its own accessor per select, since
 			// an accessor keeps per-reader state.
 			string key = string.Format(CultureInfo.InvariantCulture, "{0}_{1}", useSelectInfo.Name, System.Threading.Thread.CurrentThread.ManagedThreadId);
-			// Double-checked insert. The first read outside the lock goes to a Dictionary that
-			// another thread may be writing to.
-			if (!_queryAccessorDictionary.TryGetValue(key, out result))
+			// Every read and insert happens under the lock, since other threads may write to the
+			// Dictionary.
+			lock (_queryAccessorDictionary)
 			{
-				lock (_queryAccessorDictionary)
+				if (!_queryAccessorDictionary.TryGetValue(key, out result))
 				{
-					if (!_queryAccessorDictionary.TryGetValue(key, out result))
-					{
-						result = new QueryObjectIDataAccessor<T>(Context, namedSelect);
-						_queryAccessorDictionary.Add(key, result);
-					}
+					result = new QueryObjectIDataAccessor<T>(Context, namedSelect);
+					_queryAccessorDictionary.Add(key, result);
 				}
 			}
 
