@@ -102,9 +102,9 @@ namespace Valvavel.Core.Persistence.Runtime
             this.AppendOrderByTerms(builder, query.OrderByTerms);
 
             // SQLite's "limit offset, count" form is used. Offset 20 with limitRows 10 gives "
-            // limit 20, 10", which returns rows 21 to 30. When limitRows is -1 the offset is
-            // dropped as well.
-            if (limitRows > -1 )
+            // limit 20, 10", which returns rows 21 to 30. When limitRows is -1 and an offset is
+            // set, the negative count leaves the row count unbounded while the offset still applies.
+            if (limitRows > -1 || offset > 0)
             {
                 builder.AppendFormat(" limit {0}, {1}",offset,limitRows);
             }
@@ -121,8 +121,8 @@ namespace Valvavel.Core.Persistence.Runtime
         {
             var subQSQL = string.Empty;
             // -1 means "not set" for both Skip and Take. If either is set, the subquery goes
-            // through RenderSkipTake, and a Take of -1 there removes the whole limit, skip
-            // included.
+            // through RenderSkipTake, and a Take of -1 there leaves the row count unbounded
+            // while any skip still applies.
             if (query.Skip != -1 || query.Take != -1)
             {
                 // specified skip or take 
