@@ -110,6 +110,22 @@ namespace Persistence.Tests
         [Theory]
         [InlineData("SQLite")]
         [InlineData("Postgres")]
+        public void An_in_parameter_with_one_value_selects_its_row(string database)
+        {
+            EntityContext context = Databases.Get(database);
+            using (new EntityContextScope(context))
+            {
+                Fill(context);
+                var names = new SqlParameterCollection { new SqlParameter(new ParameterInfo("names"), new[] { "Anna" }) };
+
+                IList<CustomerTotal> totals = new QueryEntityAccessor<CustomerTotal>().LoadEntities(names, new SelectInfo("ByNames"));
+                Assert.Equal(new[] { "Anna:15" }, totals.Select(t => t.Name + ":" + decimal.ToInt32(t.Total)).ToArray());
+            }
+        }
+
+        [Theory]
+        [InlineData("SQLite")]
+        [InlineData("Postgres")]
         public void Generic_queries_select_fields_into_generic_query_entities_and_page(string database)
         {
             EntityContext context = Databases.Get(database);

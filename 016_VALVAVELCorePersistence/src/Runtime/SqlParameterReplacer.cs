@@ -45,9 +45,8 @@ namespace Valvavel.Core.Persistence.Runtime
 			if (existingParameter.Value is Array)
 			{
 				int arraySize = ((Array)existingParameter.Value).Length;
-				// Arrays of zero or one element are left as one parameter holding the array
-				// itself.
-				if(arraySize > 1)
+				// An empty array is left as one parameter holding the array itself.
+				if(arraySize > 0)
 				{
 					StringBuilder sb = new StringBuilder(arraySize);
 					for (int i = 0; i < arraySize; i++)
