@@ -56,7 +56,7 @@ namespace Valvavel.Core.Persistence.Runtime
             }
             else
             {
-                strQuery = RenderSelect(query);
+                strQuery = RenderSelect((SelectQuery)query, false);
             }
 
             // Now instead of using this query for the result set, we will use it as a sub query to count the records.
@@ -74,7 +74,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
             // The inner text becomes a derived table aliased "t". This call goes through the
             // public RenderSelect, so the counting query is traced as well. The inner query was
-            // rendered with its ORDER BY.
+            // rendered without its ORDER BY when no skip or take is in use.
             return RenderSelect(wrapperQuery);
         }
         
