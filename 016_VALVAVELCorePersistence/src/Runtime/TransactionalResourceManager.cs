@@ -118,6 +118,7 @@ namespace Valvavel.Core.Persistence.Runtime
                 // The command runs on the inner provider connection.
                 using (DbCommand command = this.DbTransaction.Connection.CreateCommand())
                 {
+                    command.Transaction = this.DbTransaction;
                     command.CommandText = this._configuration.PrepareToCommitCommandText;
                     command.ExecuteNonQuery();
                 }
