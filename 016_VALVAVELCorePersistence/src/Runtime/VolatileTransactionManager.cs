@@ -756,7 +756,7 @@ namespace Valvavel.Core.Persistence.Runtime
 						}
 						else
 						{
-							SetProperty(entity, stackItem, propertyName);
+							SetProperty(entity, stackItem.Value, propertyName);
 						}
 					}
 				}
