@@ -260,7 +260,16 @@ namespace Valvavel.Core.Persistence.Transactions
             }
             else
             {
-                preparingEnlistment.ForceRollback();
+                try
+                {
+                    // The system transaction sends no rollback to a participant that forced it,
+                    // so the local participants are rolled back here.
+                    Rollback();
+                }
+                finally
+                {
+                    preparingEnlistment.ForceRollback();
+                }
             }
             _log.Debug("Called by system transaction done");
         }
