@@ -81,9 +81,9 @@ namespace Valvavel.Core.Persistence.Utilities
                 lock (_locker)
                 {
                     // Registry.GetValue returns null when the key is absent and the default when
-                    // only the value is absent, so both cases use the default. The value must be
-                    // stored as a string for the cast to succeed.
-                    value = (((string)Registry.GetValue(RegistryKeyName, key, defaultValue) ?? defaultValue) == On);
+                    // only the value is absent, so both cases use the default. The value may be
+                    // stored as a string or as a number; its text form is compared.
+                    value = ((Registry.GetValue(RegistryKeyName, key, defaultValue) ?? defaultValue).ToString() == On);
                 }
             }
 
