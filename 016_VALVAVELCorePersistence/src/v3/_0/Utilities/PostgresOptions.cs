@@ -137,7 +137,7 @@ namespace VALVAVEL.Core.Persistence.v3._0.Utilities
 
             if (connectionStringBuilder.ContainsKey("ClientEncoding"))
             {
-                connectionStringBuilder["Client Encoding"] = encoding;
+                connectionStringBuilder["ClientEncoding"] = encoding;
             }
             else
             {
