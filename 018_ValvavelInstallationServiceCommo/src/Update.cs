@@ -521,14 +521,13 @@ namespace Valvavel.InstallationService.Common
             if (other == null)
                 return false;
 
-            // Equality uses only UpdateId and Version; with the inherited hash code, equal updates
-            // may hash differently in sets and dictionaries.
+            // Equality uses only UpdateId and Version; the hash code is built from the same values.
             return this.UpdateId == other.UpdateId && this.Version == other.Version;
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return UpdateId.GetHashCode() ^ (Version == null ? 0 : Version.GetHashCode());
         }
 
         private string GetProductId()
