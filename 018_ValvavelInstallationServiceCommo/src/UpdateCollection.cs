@@ -64,10 +64,15 @@ namespace Valvavel.InstallationService.Common
             XmlSerializer updatesSerializer = new XmlSerializer(typeof(Update));
 
             // Erste Element (<updates> überspringen) - z.B Gesamtelement <updates>
+            bool isEmptyElement = reader.IsEmptyElement;
             reader.ReadStartElement();
+            if (isEmptyElement)
+            {
+                return;
+            }
 
             // Each child start element is deserialized as an Update until the end of the wrapper;
-            // the closing element itself is not consumed here.
+            // the closing element is consumed afterwards.
             while (reader.IsStartElement())
             {
                 // Deserialisierung der Updateliste anhand des existierenden Updates
@@ -76,6 +81,8 @@ namespace Valvavel.InstallationService.Common
                 // Update der Liste hinzufügen
                 Updates.Add(update);
             }
+
+            reader.ReadEndElement();
         }
 
         /// <summary>
