@@ -11,6 +11,7 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
         private Control _bindingControl;
         private string _propertyName;
         private object _latestBindingSubPropertyValue;
+        private Control _parentForm;
 
         public bool EventFire { get; set; }
 
@@ -56,8 +57,9 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             if (!Equals(_latestBindingSubPropertyValue, this.BindingSubProperty))
             {
                 _latestBindingSubPropertyValue = this.BindingSubProperty;
-                this.OnBindingSubPropertyChanged(EventArgs.Empty);
                 EventFire = true;
+                this.OnBindingSubPropertyChanged(EventArgs.Empty);
+                EventFire = false;
             }
         }
 
@@ -100,6 +102,9 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             if (parentForm == null)
                 return;
 
+            if (_parentForm != null)
+                _parentForm.Paint -= new PaintEventHandler(OnPaintParentForm);
+            _parentForm = parentForm;
             parentForm.Paint += new PaintEventHandler(OnPaintParentForm);
         }
 
