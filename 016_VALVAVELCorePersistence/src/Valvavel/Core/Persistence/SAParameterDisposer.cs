@@ -17,7 +17,7 @@ namespace Valvavel.Core.Persistence
         /// If the value is missing, "1" is used and disposal is on. If the key itself is missing,
         /// GetValue returns null and disposal is off.
         /// </summary>
-        private static readonly bool _isEnabled = (string)Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\Tallatix\\Gemeinsame Dateien\\Optionen", "DisposeSAParameters", "1") == "1";
+        private static readonly bool _isEnabled = Convert.ToString(Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\Tallatix\\Gemeinsame Dateien\\Optionen", "DisposeSAParameters", "1")) == "1";
 
         public static void DisposeSAParameters(this IDbCommand command)
         {
