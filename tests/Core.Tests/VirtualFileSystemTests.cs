@@ -81,6 +81,38 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void DotPathsNameTheFolderItselfAndItsParent()
+        {
+            var vfs = new Vfs();
+            var a = vfs.RootFolder.CreateFolder("a/b");
+
+            Assert.Same(a.GetFolder("b"), vfs.GetFolder("/a/b/."));
+            Assert.Same(a, vfs.GetFolder("/a/b/.."));
+        }
+
+        [Fact]
+        public void RemovingOneLinkKeepsTheFolderAndItsOtherLinks()
+        {
+            var vfs = new Vfs();
+            var shared = vfs.RootFolder.CreateFolder("shared");
+            var x = vfs.RootFolder.CreateFolder("x");
+            var y = vfs.RootFolder.CreateFolder("y");
+            var note = vfs.RootFolder.CreateFile("note.txt");
+            x.CreateLink(shared);
+            y.CreateLink(shared);
+            x.CreateLink(note);
+            y.CreateLink(note);
+
+            x.RemoveFolder("shared");
+            x.RemoveFile("note.txt");
+
+            Assert.False(x.ExistsFolder("shared"));
+            Assert.True(y.ExistsFolder("shared"));
+            Assert.True(vfs.RootFolder.ExistsFolder("shared"));
+            Assert.True(y.ExistsFile("note.txt"));
+        }
+
+        [Fact]
         public void MemoryFileKeepsWhatIsWrittenAndRejectsOtherModes()
         {
             var vfs = new Vfs();

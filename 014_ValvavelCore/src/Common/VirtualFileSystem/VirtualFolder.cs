@@ -657,9 +657,8 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             // a new mount.
             InvalidateCache();
 
-            // Files already present do not block a mount here, though IsMountAllowed reports false
-            // for them.
-            if (IsMounted || _folders.Count != 0)
+            // Folders and files already present both block a mount here, as IsMountAllowed says.
+            if (!IsMountAllowed)
             {
                 throw new VirtualFileSystemException(Resources.MountOfVirtualFolderNotAllowedReason0, Resources.FolderAlreadyMounted);
             }
@@ -700,7 +699,15 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             _files.Remove(file);
             _fileDictionary.Remove(name);
 
-            file.Remove();
+            // Only files owned by this folder raise Removing; linked files are just unlinked.
+            if (ReferenceEquals(file.ParentFolder, this))
+            {
+                file.Remove();
+            }
+            else
+            {
+                file.Removing -= file_Removing;
+            }
         }
 
         /// <summary>
@@ -731,12 +738,16 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             _folders.Remove(folder);
             _folderDictionary.Remove(name);
 
-            // Only VirtualFolder instances raise Removing; other folder types are just unlinked
-            // from this folder.
+            // Only VirtualFolder instances owned by this folder raise Removing; linked folders are
+            // just unlinked from this folder.
             var virtualFolder = folder as VirtualFolder;
-            if (virtualFolder != null)
+            if (virtualFolder != null && ReferenceEquals(virtualFolder.ParentFolder, this))
             {
                 virtualFolder.Remove();
+            }
+            else
+            {
+                folder.Removing -= folder_Removing;
             }
         }
 
@@ -956,8 +967,12 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         /// <param name="pathElements">The path elements.</param>
         private static string BuildRemainingPath(string[] pathElements)
         {
-            // Expects at least two elements; a one-element array throws IndexOutOfRangeException.
-            // For ["a","b","c"] this returns "b/c".
+            // Element 0 is dropped. For ["a","b","c"] this returns "b/c", and for ["a"] "".
+            if (pathElements.Length < 2)
+            {
+                return string.Empty;
+            }
+
             var builder = new StringBuilder(pathElements[1]);
             for (int i = 2; i < pathElements.Length; ++i)
             {
