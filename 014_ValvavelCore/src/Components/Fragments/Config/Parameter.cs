@@ -77,8 +77,8 @@ namespace Valvavel.Core.Components.Fragments.Config
 				}
 
 				// The value goes through its invariant-culture string form, so "1.5" parses the
-				// same in any locale; a null value throws here.
-				_value = conv.ConvertFromInvariantString(_value.ToString());
+				// same in any locale; a null value stays null.
+				_value = _value == null ? null : conv.ConvertFromInvariantString(_value.ToString());
 				_casted = true;
 			}
 		}
