@@ -26,6 +26,13 @@ namespace Core.Tests.Model
         public List<Product> Products { get { return _products; } }
         public string Note { get; set; }
     }
+
+    public class Stall
+    {
+        public Stall(string owner) { Owner = owner; }
+        public string Owner { get; private set; }
+        public int Size { get; set; }
+    }
 }
 
 namespace Core.Tests
@@ -99,6 +106,21 @@ namespace Core.Tests
             mapper.MustMapAllAttrs = true;
             var ex = Assert.ThrowsAny<XmlMapperException>(() => mapper.ProcessXmlDoc(Doc(body, attributes)));
             Assert.IsType(expected, ex);
+        }
+
+        [Fact]
+        public void AConstructorElementAfterACommentIsUsedForCreation()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<Stall xmlns='" + Ns + "' xmlns:m='" + XmlMapperBase.DeserializerNamespace + "' xmlns:s='urn:sys' Size='2'><!-- by hand -->"
+                + "<m:constructor><m:Parameter Name='owner' Type='s:String' Value='Ann' /></m:constructor></Stall>");
+            var mapper = NewMapper();
+            mapper.AddNamespace("urn:sys", typeof(string));
+
+            var stall = (Stall)mapper.ProcessXmlDoc(doc);
+
+            Assert.Equal("Ann", stall.Owner);
+            Assert.Equal(2, stall.Size);
         }
 
         [Fact]

@@ -821,9 +821,9 @@ namespace Valvavel.Core.Common.XmlMapper
 			}
 
 			XmlElement element = node as XmlElement;
-			// A constructor node is recognised only as the very first child node. Anywhere else it
+			// A constructor node is recognised only as the first element child. Anywhere else it
 			// falls through to normal element parsing.
-			if (element != null && element.ParentNode.ChildNodes[0] == element && IsConstructorNode(element))
+			if (element != null && IsConstructorNode(element) && GetConstructorNode((XmlElement)element.ParentNode) == element)
 			{
 				// Actually the constructor nodes should never be parsed by the ParseObjectChildren method.
 				_log.Debug("Node '{0}' should be skipped because it is constructor node.", node.Name);
