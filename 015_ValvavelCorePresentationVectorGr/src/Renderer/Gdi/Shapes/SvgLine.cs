@@ -125,6 +125,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 // the path does not depend on it.
                 _transform = new SvgAnimatedTransformList(lineEl.GetAttribute("transform"));
                 // Creates the cached path for AttributeReader; the returned clone is thrown away.
+                Invalidate();
                 GetGraphicsPath().Dispose();
                 _lineAttributes = (LineAttributes)AttributeReader.GetAttributes(_lineAttributes, lineEl, _gp);
                 // Markers are resolved after AttributeReader because they are stored on the object
