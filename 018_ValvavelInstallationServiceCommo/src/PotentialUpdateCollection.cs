@@ -64,10 +64,15 @@ namespace Valvavel.InstallationService.Common
             XmlSerializer updatesSerializer = new XmlSerializer(typeof(PotentialUpdate));
 
             // Erste Element (<PotentialUpdates> überspringen) - z.B Gesamtelement <PotentialUpdates>
+            bool isEmptyElement = reader.IsEmptyElement;
             reader.ReadStartElement();
+            if (isEmptyElement)
+            {
+                return;
+            }
 
-            // Reads sibling PotentialUpdate elements until the first non-start node, normally the
-            // closing wrapper element, which is left unread.
+            // Reads sibling PotentialUpdate elements until the closing wrapper element, which is
+            // consumed afterwards.
             while (reader.IsStartElement())
             {
                 // Deserialisierung der Updateliste anhand des existierenden Updates
@@ -76,6 +81,8 @@ namespace Valvavel.InstallationService.Common
                 // Update der Liste hinzufügen
                 PotentialUpdates.Add(update);
             }
+
+            reader.ReadEndElement();
         }
 
         /// <summary>
