@@ -254,7 +254,14 @@ namespace Valvavel.InstallationService.Service
             {
                 if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                 {
-                    callback.OnTestMessage(message, DateTime.Now);
+                    try
+                    {
+                        callback.OnTestMessage(message, DateTime.Now);
+                    }
+                    catch (Exception)
+                    {
+                        _subscribers.Remove(callback);
+                    }
                 }
                 else
                 {
