@@ -160,13 +160,13 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			{
 				return this._svgPath;
 			}
-			// Only loads when a renderer already exists. The resize fires OnSizeChanged, which
-			// renders again at the new size.
+			// Loads a non-empty path, creating a renderer if none is set yet. The resize fires
+			// OnSizeChanged, which renders again at the new size.
 			set
 			{
 				this._svgPath=value;
 				this.OnParentChanged(null);
-				if(_renderer!=null)
+				if(GetRenderer()!=null && !string.IsNullOrEmpty(_svgPath))
 				{
 					SvgDocument doc=new SvgDocument(null);
 					doc.Load(_svgPath);
