@@ -66,6 +66,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             {
                 m_previousSize = this.Size;
             }
+            if (m_newSize.IsEmpty)
+                m_newSize = this.Size;
             // A single size is applied to every item in the row.
             Size itemSize = this.m_items.GetSizeRadioButton();
             int newWidth = 0;
