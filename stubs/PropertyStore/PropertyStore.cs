@@ -1,4 +1,4 @@
-// Stand-in for the maker's property-store library (namespace imported by 010's DbMigrationProperty).
+// Stand-in for the maker's property-store library (namespace imported by the setup engine's DbMigrationProperty).
 // A store is a folder holding PropertyStore.xml: <Properties><Property Name="..." Value="..."/></Properties>.
 // Instances are kept by name for the process, as DbMigrationProperty expects; only the members it calls exist.
 using System;
