@@ -47,11 +47,11 @@ namespace Valvavel.Core.Presentation.Fragments
              // now at that index.
              if (tsiIdx >= 0)
              {
-                 tsic.Insert(tsiIdx, (ToolStripItem)newHandle);
+                 tsic.Insert(tsiIdx, newHandle);
              }
              else
              {
-                 tsic.Add((ToolStripItem)newHandle);                 
+                 tsic.Add(newHandle);                 
              }
 
             return newHandle;
