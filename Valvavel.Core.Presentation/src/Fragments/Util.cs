@@ -39,8 +39,7 @@ namespace Valvavel.Core.Presentation.Fragments
             {
                 throw new ApplicationException("Could not map shortcut '" + shortcut + "' to the Shortcut enumeration.");
             }
-            Shortcut s = (Shortcut)k;
-            return s;
+            return (Shortcut)k;
         }
            
     }

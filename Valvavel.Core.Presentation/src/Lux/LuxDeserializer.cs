@@ -653,8 +653,7 @@ namespace Valvavel.Core.Presentation.Lux
 		{
 			base.SetDefaultNamespaces();
 
-			var types = GetDefaultTypes();
-			foreach (Type type in types)
+			foreach (Type type in GetDefaultTypes())
 			{
 				this.AddNamespace(DefaultNamespace, type.Namespace, type.Assembly);
 			}
@@ -843,8 +842,7 @@ namespace Valvavel.Core.Presentation.Lux
 			}
 
 			// Apply all content styles from the root node to the current node.
-			var stackSize = localStack.Count;
-			for (int i = stackSize; i > 0; i--)
+			for (int i = localStack.Count; i > 0; i--)
 			{
 				localStack.Pop().Apply(createdObject);
 			}
