@@ -12,7 +12,7 @@ namespace Valvavel.Core.Presentation.Lux
     /// Handles Lux tags, if a handler is available for the assoziated keyword.
     /// Tags have the following format
     /// 
-    /// xmlns:ref="http://localhost/Lux/structure/definition/special"
+    /// xmlns:ref="http://www.tallatix.de/lux/2005"
     /// Attribute: Name="{ref:Tag Arguments}"
     /// </summary>
     public class TagHandler : ITagHandlerService
