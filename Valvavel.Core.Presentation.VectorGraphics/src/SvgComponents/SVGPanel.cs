@@ -1003,7 +1003,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                 {
                     window.Document = source as SvgDocument;
                 }
-                SvgDocument svgDoc = window.Document as SvgDocument;
+                SvgDocument svgDoc = window.Document;
                 if ((svgDoc != null) && (svgDoc.RootElement != null))
                 {
                     SetupStyleSheets();
@@ -1076,10 +1076,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
         {
             System.Threading.Thread.Sleep(1);
 
-            SvgDocument svgDoc = window.Document as SvgDocument;
+            SvgDocument svgDoc = window.Document;
             if (svgDoc != null)
             {
-                SvgElement rootEl = svgDoc.RootElement as SvgElement;
+                SvgElement rootEl = svgDoc.RootElement;
                 if (rootEl != null)
                     rootEl.CacheRenderingRegion(_renderer);
             }
@@ -1115,7 +1115,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
         public void Draw(RenderingNode rootNode)
         {
-            SvgDocument svgDoc = window.Document as SvgDocument;
+            SvgDocument svgDoc = window.Document;
             if (svgDoc == null)
             {
                 svgDoc = CreateEmptySvgDocument();
@@ -1328,7 +1328,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
         }
         public void UpdateDomTree()
         {
-            SvgDocument svgDoc = window.Document as SvgDocument;
+            SvgDocument svgDoc = window.Document;
             if (svgDoc != null)
             {
                 _renderer.UpdateDOMTree(window.Document, svgDoc.GraphicsTreeRoot);
@@ -1498,7 +1498,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
         protected virtual void SetupStyleSheets()
         {
-            CssXmlDocument doc = (CssXmlDocument)window.Document;
+            CssXmlDocument doc = window.Document;
             string applicationPath = SharpVectors.ApplicationContext.ExecutableDirectory.FullName;
             FileInfo userAgentCssFile = new FileInfo(applicationPath + "\\" + UserAgentCssFileName);
             FileInfo userCssFile = new FileInfo(applicationPath + "\\" + UserCssFileName);
@@ -1533,7 +1533,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
         {
             if (window != null && window.Document != null)
             {
-                CollectCustomControls(window.Document as SvgDocument);
+                CollectCustomControls(window.Document);
             }
             else if (_renderer != null)
             {
@@ -1960,7 +1960,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                     window.Document = source as SvgDocument;
                 }
                 // Document source checked.
-                doc = window.Document as SvgDocument;
+                doc = window.Document;
                 if ((doc != null) && (doc.RootElement != null))
                 {
                     SetupStyleSheets();
@@ -2048,7 +2048,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                     window.Document = source as SvgDocument;
                 }
                 // Document source checked.
-                doc = window.Document as SvgDocument;
+                doc = window.Document;
                 if ((doc != null) && (doc.RootElement != null))
                 {
                     _rootGraphNode = _renderer.BuildTreeFromDOM(doc);
@@ -2256,7 +2256,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
                 //print for testing is determined in UserAgent css.
                 ISvgSvgElement svg = window.Document.RootElement;
-                SvgDocument sdoc = window.Document as SvgDocument;
+                SvgDocument sdoc = window.Document;
                 if (sdoc != null) sdoc.PrintMode = true;
 
                 float oldscale = svg.CurrentScale;
@@ -2421,7 +2421,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
         private void InitializeEvents()
         {
-            SvgDocument doc = (SvgDocument)window.Document;
+            SvgDocument doc = window.Document;
             doc.NamespaceManager.AddNamespace("svg", SVGPanel.NameSpace);
 
             XmlNodeList eventAttributes = doc.SelectNodes(
@@ -2467,10 +2467,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                 IEventTarget target;
                 if (use != null)
                 {
-                    target = use.ReferencedElement as IEventTarget;
+                    target = use.ReferencedElement;
                     if (target != null)
                     {
-                        SvgElement referencedElm = use.ReferencedElement as SvgElement;
+                        SvgElement referencedElm = use.ReferencedElement;
                         use.ReferencedElement.SetAttribute(ownerAttr.Name, ownerAttr.Value);
                         ownerAttr = referencedElm.Attributes[ownerAttr.Name] as IAttribute;
                     }
@@ -2533,7 +2533,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             Hashtable scriptBlocks = new Hashtable();
             string type;
 
-            XmlNodeList scripts = ((SvgDocument)window.Document)
+            XmlNodeList scripts = window.Document
                     .GetElementsByTagName("script", SvgDocument.SvgNamespace);
 
             StringBuilder scriptContent = new StringBuilder();
@@ -2567,7 +2567,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                     {
                         string href = script.GetAttribute("href", "http://www.w3.org/1999/xlink");
 
-                        Uri resolvedUri = new Uri(new Uri(((XmlDocument)window.Document).BaseURI), href);
+                        Uri resolvedUri = new Uri(new Uri(window.Document.BaseURI), href);
                         ExtendedHttpWebRequestCreator requestCreator = new ExtendedHttpWebRequestCreator();
 
                         ExtendedHttpWebRequest request = (ExtendedHttpWebRequest)requestCreator.Create(resolvedUri);

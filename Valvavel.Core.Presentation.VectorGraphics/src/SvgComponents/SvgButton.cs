@@ -202,7 +202,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             // The owning form's DialogResult is set before the base click handling runs.
             if (this.DialogResult != DialogResult.None)
             {
-               ((Form)this.FindForm()).DialogResult = this.DialogResult;
+               this.FindForm().DialogResult = this.DialogResult;
             }
 
             base.OnClick(e);

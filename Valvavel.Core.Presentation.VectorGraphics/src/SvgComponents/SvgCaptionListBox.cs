@@ -99,7 +99,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			// The caption takes a sixth of the height, truncated. For a height of 149 the caption
 			// is 24, and the list is 125 high at y = 29.
 			this.svgListBox.Width = this.ClientRectangle.Width;
-			this.pnlCaption.Height = (int)(this.ClientRectangle.Height / 6);
+			this.pnlCaption.Height = this.ClientRectangle.Height / 6;
 			this.svgListBox.Location = new System.Drawing.Point(0 , this.pnlCaption.Height + 5);
 			this.svgListBox.Height = this.ClientRectangle.Height - this.pnlCaption.Height;
 			// This uses the label font from before the replacement on the next line, so a new list
@@ -211,7 +211,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 		/// <value>The selected item.</value>
 		public Object SelectedItem
 		{
-			get{return this.svgListBox.SelectedItem as Object;}
+			get{return this.svgListBox.SelectedItem;}
 			set{this.svgListBox.SelectedItem = value;}
 		}
 		/// <summary>

@@ -103,7 +103,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                     boundsRectangle.Size = new Size(adjustedWidth, adjustedHeight);
                     // The extra pixel leaves a one-pixel gap between stacked boxes.
                     totalHeight = adjustedHeight + 1;
-                    (item as SvgCheckBox).SetBounds(boundsRectangle.Left, boundsRectangle.Top, boundsRectangle.Width, boundsRectangle.Height);
+                    item.SetBounds(boundsRectangle.Left, boundsRectangle.Top, boundsRectangle.Width, boundsRectangle.Height);
                     //adjust new lication
                     startPos = startPos + totalHeight;
                 }

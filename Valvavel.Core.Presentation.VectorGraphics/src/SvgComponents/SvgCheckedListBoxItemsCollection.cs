@@ -67,7 +67,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			// Each box is detached from the parent control before the lists are emptied.
 			for( int i =0; i< base.Count;i++)
 			{
-				(base[i] as SvgCheckBox).Parent = null;
+				base[i].Parent = null;
 			}
             base.Clear();
             this.m_itemsStates.Clear();
@@ -108,7 +108,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             int index = this.IndexOf(value as SvgCheckBox);
             this.m_itemsStates.RemoveAt(index);
 
-			(base[base.IndexOf(value as SvgCheckBox)] as SvgCheckBox).Parent = null;
+			base[base.IndexOf(value as SvgCheckBox)].Parent = null;
 			base.Remove(value as SvgCheckBox);
 		}
 
@@ -118,7 +118,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 		/// <param name="index">The zero-based index of the element to remove.</param>
 		public void RemoveAt( int index )
 		{
-			(base[index] as SvgCheckBox).Parent = null;
+			base[index].Parent = null;
 			base.RemoveAt( index );
             this.m_itemsStates.RemoveAt(index);
 		}

@@ -412,7 +412,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			Brush bckgbrush;
 			if(e.Index==_idCaptionIndex)
 			{
-				f=new Font(this.Font.FontFamily,this.Font.Size*(float)_fontScaleFactor,FontStyle.Bold);
+				f=new Font(this.Font.FontFamily,this.Font.Size*_fontScaleFactor,FontStyle.Bold);
 				
 				bckgbrush=_lbCaption;
 				txt = _caption;
@@ -424,12 +424,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 				
 				if((e.State & DrawItemState.Selected)==DrawItemState.Selected)
 				{
-					f=new Font(this.Font.FontFamily,this.Font.Size*(float)_fontScaleFactor,FontStyle.Bold);
+					f=new Font(this.Font.FontFamily,this.Font.Size*_fontScaleFactor,FontStyle.Bold);
 					bckgbrush=_lbactiveItemBckg;
 				}
 				else
 				{
-					f=new Font(this.Font.FontFamily,this.Font.Size*(float)_fontScaleFactor,FontStyle.Regular);
+					f=new Font(this.Font.FontFamily,this.Font.Size*_fontScaleFactor,FontStyle.Regular);
 					bckgbrush=_lbBckg;
 				}
 			}
@@ -471,7 +471,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			string txt;
 			if(e.Index==_idCaptionIndex)
 			{
-				f=new Font(this.Font.FontFamily,this.Font.Size*(float)_fontScaleFactor,FontStyle.Bold);
+				f=new Font(this.Font.FontFamily,this.Font.Size*_fontScaleFactor,FontStyle.Bold);
 				txt=this._caption;
 				using(f)
 				{
@@ -488,12 +488,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 			
 				if(e.Index==this.SelectedIndex)
 				{				
-					f=new Font(this.Font.FontFamily,this.Font.Size*(float)_fontScaleFactor,FontStyle.Bold);
+					f=new Font(this.Font.FontFamily,this.Font.Size*_fontScaleFactor,FontStyle.Bold);
 			
 				}
 				else
 				{
-					f=new Font(this.Font.FontFamily,this.Font.Size*(float)_fontScaleFactor,FontStyle.Regular);
+					f=new Font(this.Font.FontFamily,this.Font.Size*_fontScaleFactor,FontStyle.Regular);
 
 				}
 				using(f)

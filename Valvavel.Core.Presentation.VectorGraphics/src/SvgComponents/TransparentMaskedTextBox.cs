@@ -260,7 +260,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                 _timerBlinkCaret.Stop();
                 UpdateRegion();
             }
-            else if ((m.Msg == WM_MOUSEMOVE) && ((IntPtr)(m.WParam) != IntPtr.Zero))
+            else if ((m.Msg == WM_MOUSEMOVE) && (m.WParam != IntPtr.Zero))
             {
                 // WParam of WM_MOUSEMOVE carries button and modifier flags. Nonzero means a button
                 // or key is held, as in a drag selection, so the caret is hidden while the image

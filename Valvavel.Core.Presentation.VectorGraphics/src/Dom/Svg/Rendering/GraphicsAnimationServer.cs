@@ -216,7 +216,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
         /// <param name="item"></param>
         public bool Add(ISvgElement item)
         {
-            SvgDocument doc = item.OwnerDocument as SvgDocument;
+            SvgDocument doc = item.OwnerDocument;
             if (doc != null && item is ISvgAnimationElement)
             {
                 // A null node returns false below. A node that is not an ISvgCommonAnimation
