@@ -2249,7 +2249,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
             if (_renderer.RasterImage != null)
             {
                 int cx = 0, cy = 0;
-                Graphics u = e.Graphics;
+                Graphics g = e.Graphics;
                 RectangleF location = RectangleF.Empty;
                 Bitmap oldRaster = _renderer.RasterImage;
                 Bitmap oldRasterClone = new Bitmap(oldRaster);
@@ -2290,7 +2290,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                         oldRaster = _renderer.RasterImage;
                         break;
                 }
-                u.DrawImage(oldRaster, location);
+                g.DrawImage(oldRaster, location);
                 svg.CurrentScale = oldscale;
                 _renderer.RasterImage = oldRasterClone;
                 OnRender(this.DisplayRectangle);

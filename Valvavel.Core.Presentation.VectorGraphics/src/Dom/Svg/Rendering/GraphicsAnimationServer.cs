@@ -26,7 +26,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
         /// This is the System.Timers.Timer interval, which is in milliseconds. A value of 1 asks
         /// for a tick every millisecond.
         /// </summary>
-        private const double FPS = 1;     /* fps */
+        private const double TimerInterval = 1;
 
         private bool _processing = false;
         private readonly object _passLock = new object();
@@ -54,7 +54,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
 
             // Elapsed is raised on a thread-pool thread, so processTimer runs off the UI thread.
             // AutoReset keeps it firing until Stop.
-            _timer = new Timer(FPS);
+            _timer = new Timer(TimerInterval);
             _timer.AutoReset = true;
             _timer.Elapsed += processTimer;
 
