@@ -1301,8 +1301,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
 
         public void DrawPart(string elementID)
         {
-            RenderingNode renderNode = _renderer.FindRenderingNode(elementID);
-            DrawPart(renderNode);
+            DrawPart(_renderer.FindRenderingNode(elementID));
         }
 
         public void DrawPart(RenderingNode graphNode)
@@ -2275,8 +2274,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                         location = e.PageSettings.PrintableArea;
                         float cx1 = location.Width / oldRaster.Width;
                         float cy1 = location.Height / oldRaster.Height;
-                        float xs = Math.Max(cx1, cy1);
-                        svg.CurrentScale = xs;
+                        svg.CurrentScale = Math.Max(cx1, cy1);
                         Render();
                         oldRaster = _renderer.RasterImage;
                         break;
@@ -2284,8 +2282,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                         location = e.MarginBounds;
                         float cx2 = location.Width / oldRaster.Width;
                         float cy2 = location.Height / oldRaster.Height;
-                        float xs1 = Math.Max(cx2, cy2);
-                        svg.CurrentScale = xs1;
+                        svg.CurrentScale = Math.Max(cx2, cy2);
                         Render();
                         oldRaster = _renderer.RasterImage;
                         break;
