@@ -492,11 +492,11 @@ namespace Valvavel.InstallationService.Common
             {
                 using (var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 {
-                    using (RegistryKey? lsaKey = localKey.OpenSubKey(@"software\tallatix\UpdateService", false))
+                    using (RegistryKey? updateServiceKey = localKey.OpenSubKey(@"software\tallatix\UpdateService", false))
                     {
                         // Only the string "0" vetoes; a missing key, a missing value or any error
                         // leaves the fix allowed.
-                        if (lsaKey != null && string.Equals((string)lsaKey.GetValue("NetworkShareAccess"), "0", StringComparison.OrdinalIgnoreCase))
+                        if (updateServiceKey != null && string.Equals((string)updateServiceKey.GetValue("NetworkShareAccess"), "0", StringComparison.OrdinalIgnoreCase))
                         {
                             return true;
                         }
