@@ -174,8 +174,8 @@ namespace Valvavel.InstallationService.Common
                         {
                             // Old package folders sit next to updates.xml and are named after
                             // their update id.
-                            var pathToDelete = Path.GetDirectoryName(updateFilePath);
-                            var oldUpdateFolder = Path.Combine(pathToDelete, updatesToUpdate.First().UpdateId.ToString());
+                            var updatesFolder = Path.GetDirectoryName(updateFilePath);
+                            var oldUpdateFolder = Path.Combine(updatesFolder, updatesToUpdate.First().UpdateId.ToString());
                             var oldUpdateFilePath = Path.Combine(oldUpdateFolder, updatesToUpdate.First().File);
                             // File names come from XML; GetFullPath resolves "..", so a name that
                             // leaves the folder is skipped rather than deleted.
@@ -189,8 +189,8 @@ namespace Valvavel.InstallationService.Common
                                 // The folder can remain briefly after Directory.Delete returns;
                                 // poll up to 4999 times with 1 ms sleeps (at least about 5 s)
                                 // before a same-version copy recreates it.
-                                var pollingInterval = 0;
-                                while (Directory.Exists(Path.GetDirectoryName(oldUpdateFilePath)) && ++pollingInterval < 5000)
+                                var pollCount = 0;
+                                while (Directory.Exists(Path.GetDirectoryName(oldUpdateFilePath)) && ++pollCount < 5000)
                                 {
                                     System.Threading.Thread.Sleep(1);
                                 }
