@@ -666,12 +666,12 @@ namespace Valvavel.InstallationService.Service
             {
                 return true;
             }
-            bool signatureValid = false, issuerLannetraCN = false, issuerVeriSign = false, issuerSymantec = false, issuerComodo = false, issuerSectigo = false, issuerGlobalsign = false;
+            bool signatureValid = false, subjectLannetraCN = false, issuerVeriSign = false, issuerSymantec = false, issuerComodo = false, issuerSectigo = false, issuerGlobalsign = false;
 
             try
             {
                 var certificate2 = new System.Security.Cryptography.X509Certificates.X509Certificate2(fullPath);
-                issuerLannetraCN = certificate2.Subject.ToUpperInvariant().Contains("CN=LANNETRA-TALLATIX GMBH & CO. KG");
+                subjectLannetraCN = certificate2.Subject.ToUpperInvariant().Contains("CN=LANNETRA-TALLATIX GMBH & CO. KG");
                 issuerVeriSign = certificate2.Issuer.ToUpperInvariant().Contains("VERISIGN");
                 issuerSymantec = certificate2.Issuer.ToUpperInvariant().Contains("SYMANTEC");
                 issuerComodo = certificate2.Issuer.ToUpperInvariant().Contains("COMODO");
@@ -685,7 +685,7 @@ namespace Valvavel.InstallationService.Service
                 Logger.Error(e, "verifying signature failed");
             }
 
-            return signatureValid && issuerLannetraCN && (issuerVeriSign || issuerSymantec || issuerComodo || issuerSectigo || issuerGlobalsign);
+            return signatureValid && subjectLannetraCN && (issuerVeriSign || issuerSymantec || issuerComodo || issuerSectigo || issuerGlobalsign);
         }
 
         //  Prüft, ob die zugrunde liegende Version des MSP-Patches installiert wurde
