@@ -638,9 +638,7 @@ namespace Valvavel.InstallationService.Service
 
             _totalProgress = fields.GetInteger(2);
             _backward = fields.GetInteger(3) == 1;
-            int currentTicks = fields.GetInteger(3) == 0 ? 0 : _totalProgress;
-
-            _currentProgress = currentTicks;
+            _currentProgress = fields.GetInteger(3) == 0 ? 0 : _totalProgress;
 
             SendProgressToClient(new InstallationProgressEventArgs { CurrentTicks = _currentProgress, TotalTicks = _totalProgress, Update = this._update }, true);
         }
