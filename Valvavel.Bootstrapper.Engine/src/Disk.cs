@@ -377,9 +377,7 @@ namespace Valvavel.Bootstrapper.Engine
             // cached.
             systemDriveRequiredSize = dataDriveRequiredSize = installDriveRequiredSize = 0;
 
-            var packages = GetPackagesIncludedInSizeCalculation();
-
-            foreach (ManifestPackage package in packages)
+            foreach (ManifestPackage package in GetPackagesIncludedInSizeCalculation())
             {
                 // Packages already cached contribute no download or payload bytes, but their
                 // installed size still counts.

@@ -26,8 +26,7 @@ namespace Valvavel.Bootstrapper.UI.Common.ConfigurationManager
                 XmlAttribute attribute3 = node.Attributes["type"];
                 if (attribute3 != null)
                 {
-                    string typeString = attribute3.Value;
-                    ScoutType = ScoutSettings.GetScoutTypeByName(typeString);
+                    ScoutType = ScoutSettings.GetScoutTypeByName(attribute3.Value);
                 }
 
                 XmlAttribute attribute4 = node.Attributes["text"]; if (attribute4 != null) { ErrorMessageReference = attribute4.Value; }

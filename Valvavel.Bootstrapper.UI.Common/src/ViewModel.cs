@@ -397,8 +397,7 @@ namespace Valvavel.Bootstrapper.UI.Common
                     {
                         if (!startApplicationFileInfo.Exists)
                         {
-                            string text = $"File {_settings.StartApplicationFile} seems not to exist";
-                            InstallationEngine.Log(LogLevel.Standard, text);
+                            InstallationEngine.Log(LogLevel.Standard, $"File {_settings.StartApplicationFile} seems not to exist");
                         }
                         if (startApplicationFileInfo.DirectoryName == null)
                         {
@@ -438,8 +437,7 @@ namespace Valvavel.Bootstrapper.UI.Common
                     {
                         if (!startApplicationFileInfo.Exists)
                         {
-                            string text = $"File {_settings.StartApplicationFile} seems not to exist";
-                            InstallationEngine.Log(LogLevel.Standard, text);
+                            InstallationEngine.Log(LogLevel.Standard, $"File {_settings.StartApplicationFile} seems not to exist");
                         }
                         if (startApplicationFileInfo.DirectoryName == null)
                         {

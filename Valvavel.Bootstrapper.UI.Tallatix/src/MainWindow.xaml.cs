@@ -171,8 +171,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix
 
     public override int ExecuteBeforeInstallAction(bool saveLicense)
     {
-      XmlParser parser = new XmlParser(_settings);
-      parser.WriteSettingsXml();
+      new XmlParser(_settings).WriteSettingsXml();
       if(_installationBehavior != InstallationBehavior.UpdateInSameLocation)
         _bootstrapperApplication.RescueFairuse();
 

@@ -504,10 +504,8 @@ namespace Valvavel.Bootstrapper.UI.Tallatix
             // Hash the input.
             string hashOfInput = GetMd5Hash(md5Hash, input);
 
-            // Create a StringComparer an compare the hashes.
-            StringComparer comparer = StringComparer.OrdinalIgnoreCase;
-
-            if (comparer.Compare(hashOfInput, hash) == 0)
+            // Compare the hashes, ignoring case.
+            if (StringComparer.OrdinalIgnoreCase.Compare(hashOfInput, hash) == 0)
             {
                 return true;
             }

@@ -712,9 +712,7 @@ namespace Valvavel.Bootstrapper.Engine.Feedback
         {
             try
             {
-                IPAddress[] addres = Dns.GetHostAddresses(url);
-
-                foreach (IPAddress address in addres)
+                foreach (IPAddress address in Dns.GetHostAddresses(url))
                 {
                     if (address.AddressFamily == AddressFamily.InterNetwork)
                     {

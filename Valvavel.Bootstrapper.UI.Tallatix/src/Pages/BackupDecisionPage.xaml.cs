@@ -123,8 +123,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
                 // take focus.
                 Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() =>
                 {
-                    var focusDirection = FocusNavigationDirection.First;
-                    var tRequest = new TraversalRequest(focusDirection);
+                    var tRequest = new TraversalRequest(FocusNavigationDirection.First);
 
                     // Does nothing when no element has keyboard focus; otherwise focus moves to
                     // the first element in traversal order.

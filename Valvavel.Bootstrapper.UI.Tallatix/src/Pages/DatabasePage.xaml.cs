@@ -522,8 +522,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
             }
             // This reads SelectedDatabase after the null check above. It depends on the two-way binding
             // having already set the new item when SelectionChanged fires.
-            string message = String.Format("Database changed to '{0}'", SelectedDatabase.DatabaseServer);
-            InstallationEngine.Log(LogLevel.Standard, message);
+            InstallationEngine.Log(LogLevel.Standard, String.Format("Database changed to '{0}'", SelectedDatabase.DatabaseServer));
             if(Validate())
             {
                 OnValidationSuccess();
@@ -775,8 +774,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
                 builder.UserID = userName;
                 builder.Password = password;
             }
-            string connectionString = builder.ConnectionString;
-            using (var connection = new SqlConnection(connectionString))
+            using (var connection = new SqlConnection(builder.ConnectionString))
             {
                 try
                 {
@@ -865,8 +863,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
                 builder.UserID = userName;
                 builder.Password = password;
             }
-            var connectionString = builder.ConnectionString;
-            using (var connection = new SqlConnection(connectionString))
+            using (var connection = new SqlConnection(builder.ConnectionString))
             {
                 try
                 {

@@ -116,9 +116,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
                 Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, (Action)(() =>
                 {
                     var tRequest = new TraversalRequest(FocusNavigationDirection.First);
-                    var uiElement = Keyboard.FocusedElement as UIElement;
-
-                    uiElement?.MoveFocus(tRequest);
+                    (Keyboard.FocusedElement as UIElement)?.MoveFocus(tRequest);
                 }));
             }
         }
