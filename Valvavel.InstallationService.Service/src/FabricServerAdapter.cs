@@ -124,7 +124,7 @@ namespace Valvavel.InstallationService.Service
             PathHelper.WriteToLog(LogAttribute + ": write port to text file " + _port);
             // Failures here are only logged. The fault check below decides whether the attempt
             // succeeded.
-            RunAllApplicationsAsync();
+            RunAllApplications();
 
             var serviceStarted = _environment.FabricController.Services.All(s => s.Endpoints.All(e => s.State != System.ServiceModel.CommunicationState.Faulted));
 
@@ -176,7 +176,7 @@ namespace Valvavel.InstallationService.Service
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
-        private void RunAllApplicationsAsync()
+        private void RunAllApplications()
         {
             try
             {
