@@ -636,15 +636,14 @@ namespace Valvavel.Bootstrapper.Engine.Feedback
             InstallationEngine.Log(LogLevel.Standard, "Get service pack level");
             // int.Parse throws on a non-numeric value; that exception is not caught here.
             var servicePack = InstallationEngine.GetVariable("ServicePackLevel") == null ? 0 : int.Parse(InstallationEngine.GetVariable("ServicePackLevel").ToString(), CultureInfo.InvariantCulture);
-            string osBitResult = osBit;
             InstallationEngine.Log(LogLevel.Standard, "Get unique id");
             var uniqueId = GetUniqueID();
             var systemInfo = new SetupFeedbackSystemInfo
             {
-                FullOSName = osFullName + " - " + osBitResult + "Bit",
+                FullOSName = osFullName + " - " + osBit + "Bit",
                 OSVersion = versionInfo.Major + "." + versionInfo.Minor + (servicePack > 0 ? " Service Pack " + servicePack : "") + " (Build " + versionInfo.Build + ")",
                 OSVersionRegistry = currentVersion + (servicePack > 0 ? " Service Pack " + servicePack : "") + " (Build " + currentBuild + ")",
-                OSBit = osBitResult,
+                OSBit = osBit,
                 UniqueId = uniqueId,
                 MacAddress = string.Empty,
                 NetworkInterfaceDescription = string.Empty
