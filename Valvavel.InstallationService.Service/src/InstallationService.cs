@@ -690,9 +690,8 @@ namespace Valvavel.InstallationService.Service
         private static bool IsMspPatchbaseInstalled(IUpdate update)
         {
             var installedVersion = MsiHelper.GetInstalledVersion(update.GetMsiProductCode());
-            var updateVersion = update.Version;
 
-            return installedVersion.Major == updateVersion.Major;
+            return installedVersion.Major == update.Version.Major;
         }
 
         // Zeitstempel für den Namen der Logdatei

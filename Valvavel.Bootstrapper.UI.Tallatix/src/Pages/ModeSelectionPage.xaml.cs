@@ -236,8 +236,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
             }
 
             // Example: SinglePlaceSelected true stores SinglePlace.Enabled as an int.
-            int nNewSinglePlace = SinglePlaceSelected ? (int)SinglePlace.Enabled : (int)SinglePlace.Disabled;
-                Settings.SetSettingValue(HelperClass.GetEnumValue(SettingsVariable.SINGLEPLACE), nNewSinglePlace);
+                Settings.SetSettingValue(HelperClass.GetEnumValue(SettingsVariable.SINGLEPLACE), SinglePlaceSelected ? (int)SinglePlace.Enabled : (int)SinglePlace.Disabled);
 
                 // MW_INST_DONE is reset to No every time the visibility changes.
                 Settings.SetSettingValue(HelperClass.GetEnumValue(SettingsVariable.MW_INST_DONE), (int) YesNo.No);
@@ -257,8 +256,7 @@ namespace Valvavel.Bootstrapper.UI.Tallatix.Pages
                     Settings.SetSettingValue(HelperClass.GetEnumValue(SettingsVariable.USE_SINGLEPLACE_MESSAGEDB), nNewSinglePlaceValue);
 
                     //Network Username setzen
-                    int nNetworkUser = AutoSetup.IsChecked.GetValueOrDefault(false) ? 0 : -1; //nur wenn AutoSetup ausgewählt ist, dann userid setzen
-                    BootstrapperConfiguration.Instance.NetworkUser = nNetworkUser;
+                    BootstrapperConfiguration.Instance.NetworkUser = AutoSetup.IsChecked.GetValueOrDefault(false) ? 0 : -1; //nur wenn AutoSetup ausgewählt ist, dann userid setzen
                 }
 
                 
