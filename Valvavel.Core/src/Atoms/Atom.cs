@@ -75,12 +75,12 @@ namespace Valvavel.Core.Atoms
 				var atom = (IAtom)this;
 				// "a/b/c" is walked as "a", "b", "c"; an empty segment, as in "a//b", is a key of
 				// its own.
-				foreach (var psud in ExpandKeys(key))
+				foreach (var k in ExpandKeys(key))
 				{
 					IAtom output;
-					if (!atom.Atoms.TryGetValue(psud, out output))
+					if (!atom.Atoms.TryGetValue(k, out output))
 					{
-						output = AtomTypeHelper.CreateEmptyAtom(psud, atom);
+						output = AtomTypeHelper.CreateEmptyAtom(k, atom);
 					}
 					atom = output;
 				}
