@@ -334,8 +334,8 @@ namespace Valvavel.Core.Common.Serializer
 
             // Invariant-culture conversion keeps attribute text independent of the current
             // culture.
-            convertedValue = (String)(converter.ConvertToInvariantString(
-                               member.GetValue(dataMemberOwner)));
+            convertedValue = converter.ConvertToInvariantString(
+                               member.GetValue(dataMemberOwner));
 
             SerializeMemberAsString(dataMemberOwner, member.Name, convertedValue, parentNode);
         }
@@ -434,13 +434,13 @@ namespace Valvavel.Core.Common.Serializer
         /// </summary>
         protected static void AddClassResolvers(IDataMember member, ISerializationContext context)
         {
-            foreach(Attribute attribute in (Object[])member.GetAttributes(typeof(ClassResolverAttribute), true))
+            foreach(Attribute attribute in member.GetAttributes(typeof(ClassResolverAttribute), true))
             {
                 IClassResolver classResolver = (IClassResolver)Activator.CreateInstance(((ClassResolverAttribute)attribute).ResolverType);
                 context.ClassResolvers.Add(classResolver);
             }
 
-            foreach(Attribute attribute in (Object[])member.GetAttributes(typeof(ClassResolverProviderAttribute), true))
+            foreach(Attribute attribute in member.GetAttributes(typeof(ClassResolverProviderAttribute), true))
             {
                 IClassResolver classResolver = ((IClassResolverProvider)Activator.CreateInstance(((ClassResolverProviderAttribute)attribute).ProviderType)).ProvideClassResolver(context);
 

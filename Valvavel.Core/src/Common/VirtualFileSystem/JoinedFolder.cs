@@ -43,7 +43,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             _folders = new EquatableCollection<IVirtualFolder>( folders.Count );
             foreach( IVirtualFolder folder in folders )
             {
-                if( ( object )folder == null )
+                if( folder == null )
                 {
                     throw new ArgumentNullException( Resources.NullValueInFoldersCollection );
                 }
@@ -241,7 +241,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         /// <exception cref="ArgumentNullException">Thrown upon <paramref name="folder"/> is null.</exception>
         public void AddFolder( IVirtualFolder folder )
         {
-            if( ( object )folder == null )
+            if( folder == null )
             {
                 throw new ArgumentNullException( "folder" );
             }
@@ -257,7 +257,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         /// <exception cref="ArgumentNullException">Thrown upon <paramref name="folder"/> is null.</exception>
         public bool RemoveFolder( IVirtualFolder folder )
         {
-            if( ( object )folder == null )
+            if( folder == null )
             {
                 throw new ArgumentNullException( "folder" );
             }

@@ -359,7 +359,7 @@ namespace Valvavel.Core.Common.XmlMapper
 		{
 
 			// If there are ClassResolver custom attributes on data member, then instantiate resolver and add it.
-			object[] resAttrs = (object[])member.GetAttributes( typeof( ClassResolverAttribute ), true );
+			object[] resAttrs = member.GetAttributes( typeof( ClassResolverAttribute ), true );
 			foreach ( ClassResolverAttribute resAttr in resAttrs )
 			{
 				IClassResolver res = (IClassResolver)Activator.CreateInstance( resAttr.ResolverType );
@@ -367,7 +367,7 @@ namespace Valvavel.Core.Common.XmlMapper
 			}
 
 			// If there are ClassResolverProvider custom attributes on data member, then instantiate provider, ask for resolver and add it.
-			object[] resProvAttrs = (object[])member.GetAttributes( typeof( ClassResolverProviderAttribute ), true );
+			object[] resProvAttrs = member.GetAttributes( typeof( ClassResolverProviderAttribute ), true );
 			foreach ( ClassResolverProviderAttribute resProvAttr in resProvAttrs )
 			{
 				IClassResolverProvider resProv = (IClassResolverProvider)Activator.CreateInstance( resProvAttr.ProviderType );
