@@ -519,8 +519,7 @@ namespace Valvavel.Core.Bootstrapping
             {
                 // creation of kernel instance as the kernel has not been registered yet.
                 kernelInstance = Activator.CreateInstance(kernelType);
-                var registerKernelGeneric = Resources.RegisterKernel;
-                var registerMethod = _realmType.GetMethod(registerKernelGeneric);
+                var registerMethod = _realmType.GetMethod(Resources.RegisterKernel);
                 var registerKernelGenericMethod = registerMethod.MakeGenericMethod(kernelInterface);
                 registerKernelGenericMethod.Invoke(_realmInstance, new[] { kernelInstance });
                 // now the kernel can be registered for a fragment

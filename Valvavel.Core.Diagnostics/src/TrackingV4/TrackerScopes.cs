@@ -10,8 +10,7 @@ namespace VALVAVEL.Core.Diagnostics.TrackingV4
             get
             {
                 // Nothing is cached: every read returns a new TrackerScope for the name.
-                var newScope = new TrackerScope(index);
-                return newScope; 
+                return new TrackerScope(index);
             }
         }
     }

@@ -25,8 +25,7 @@ namespace VALVAVEL.Core.Diagnostics.LoggingV4.Config {
 			loggingConfiguration.Config.AddTarget("logfile", fileTarget);
 
 			// "*" applies the rule to every logger name, writing minLevel and above.
-			var rule2 = new NLog.Config.LoggingRule("*", minLevel.Level, fileTarget);
-			loggingConfiguration.Config.LoggingRules.Add(rule2);
+			loggingConfiguration.Config.LoggingRules.Add(new NLog.Config.LoggingRule("*", minLevel.Level, fileTarget));
 
 			return loggingConfiguration;
 		}
