@@ -54,11 +54,11 @@ namespace VALVAVEL.Core.Diagnostics.LoggingV4.Filters
             if (LogFileUsed == null)
             {
                 // The first candidate path that exists on disk wins.
-                foreach (var changed in LogManager.GetCurrentClassLogger().Factory.GetCandidateConfigFilePaths())
+                foreach (var candidate in LogManager.GetCurrentClassLogger().Factory.GetCandidateConfigFilePaths())
                 {
-                    if (System.IO.File.Exists(changed))
+                    if (System.IO.File.Exists(candidate))
                     {
-                        LogFileUsed = changed;
+                        LogFileUsed = candidate;
                         break;
                     }
                 }
