@@ -90,12 +90,12 @@ namespace VALVAVEL.Core.Diagnostics.LoggingV4.Config
         /// </summary>
         public override LoggingConfiguration Reload()
         {
-            var logFactory = new XmlLoggingConfiguration(_originalFileName);
-            if (logFactory.InitializeSucceeded.HasValue)
+            var reloaded = new XmlLoggingConfiguration(_originalFileName);
+            if (reloaded.InitializeSucceeded.HasValue)
             {
-                if (logFactory.InitializeSucceeded.Value)
+                if (reloaded.InitializeSucceeded.Value)
                 {
-                    return logFactory;
+                    return reloaded;
                 }
             }
 
