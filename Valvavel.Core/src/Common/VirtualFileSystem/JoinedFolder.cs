@@ -96,9 +96,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                 // files reached through mounted descendants are.
                 foreach( IVirtualFolder f in parent.Folders )
                 {
-                    foreach( IFile folder in GetFiles( f ) )
+                    foreach( IFile file in GetFiles( f ) )
                     {
-                        yield return folder;
+                        yield return file;
                     }
                 }
             }

@@ -1006,9 +1006,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
             // files in the result.
             if (searchMode == SearchMode.Recursive)
             {
-                foreach (var folders in folder.Folders)
+                foreach (var subfolder in folder.Folders)
                 {
-                    foreach (IVirtualFile virtualFile in SearchFileInFolder(folders, name, options, SearchMode.Recursive))
+                    foreach (IVirtualFile virtualFile in SearchFileInFolder(subfolder, name, options, SearchMode.Recursive))
                     {
                         files.Add(virtualFile);
                     }
