@@ -565,17 +565,17 @@ namespace Valvavel.Core.Bootstrapping
             var configReaderFilterType = coreAssembly.GetType(Resources.ConfigurationFileFilter);
 
             // get the file filter
-            var filter = configReaderFilterType.GetProperty(Resources.FileWildcardProperty);
+            var wildcardProperty = configReaderFilterType.GetProperty(Resources.FileWildcardProperty);
             var configFilter = Activator.CreateInstance(configReaderFilterType);
-            filter.SetValue(configFilter, wildCard, null);
+            wildcardProperty.SetValue(configFilter, wildCard, null);
 
             // The empty Type array selects the parameterless GetService overload, which is then
             // closed over the config-reader type.
-            var kernelConfigService = kernelType.GetMethod(Resources.GetService, new Type[0]);
-            var m = kernelConfigService.MakeGenericMethod(new[] { configReaderType });
-            var getConfigReaderMethod = m.Invoke(kernelInstance, null);
+            var getServiceMethod = kernelType.GetMethod(Resources.GetService, new Type[0]);
+            var m = getServiceMethod.MakeGenericMethod(new[] { configReaderType });
+            var configReader = m.Invoke(kernelInstance, null);
             var registerFragmentsMethod = configReaderType.GetMethod(Resources.KernelRegisterFragments, new[] { typeof(string), configReaderFilterType });
-            registerFragmentsMethod.Invoke(getConfigReaderMethod, new[] { fragmentPath, configFilter });
+            registerFragmentsMethod.Invoke(configReader, new[] { fragmentPath, configFilter });
         }
 
         #endregion Kernel and fragment registration
