@@ -601,8 +601,7 @@ namespace Valvavel.Core.Common
                   // On a HandlerException, the constructor dependencies are resolved one by one so
                   // that each failing one is logged. The component is then resolved once more. A
                   // second failure goes to the outer catch.
-                  var handler = GetHandler(key);
-                  HandleConstructorDependencies(handler);
+                  HandleConstructorDependencies(GetHandler(key));
                   return Resolve(key, null);
                }
             }
@@ -692,9 +691,8 @@ namespace Valvavel.Core.Common
 
       public T Resolve<T>()
       {
-         System.Type atomType = typeof(T);
          // A missing service throws ComponentNotFoundException and never yields a default value.
-         return (T)(this[atomType]);
+         return (T)(this[typeof(T)]);
       }
 
       private void HandleConstructorDependencies(IHandler handler)
