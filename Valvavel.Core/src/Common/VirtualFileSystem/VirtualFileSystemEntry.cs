@@ -79,7 +79,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 		/// </summary>
 		/// <param name="obj">The file to compare with</param>
 		/// <returns>
-		/// 	Returns true if both instance reference the same object, otherwise false
+		/// 	Returns true if both instance reference the same object or obj is a T that Equals(T) finds equal, otherwise false
 		/// </returns>
 		public override bool Equals(object obj)
 		{
