@@ -75,7 +75,7 @@ namespace Valvavel.Core.Persistence
         /// </summary>
         private IEntityManager EntityManager
         {
-            get { return (IEntityManager)Manager; }
+            get { return Manager; }
         }
 
         #region Public methods

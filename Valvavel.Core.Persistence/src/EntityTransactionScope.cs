@@ -754,7 +754,7 @@ namespace Valvavel.Core.Persistence
             {
                 // Each provider is cloned so the new context never shares provider instances with
                 // the source context.
-                IDatabaseProvider clone = (IDatabaseProvider)entityContext.GetProviderInstance(providerName).Clone();
+                IDatabaseProvider clone = entityContext.GetProviderInstance(providerName).Clone();
                 newEntityContext.SetProviderInstance(clone);
             }
 

@@ -110,7 +110,7 @@ namespace Valvavel.Core.Persistence.Runtime
         protected override void SetIDataImplementation(T target, object data) {
             // Does nothing until OnCreateIDataType has built the delegate.
             if (_entityDataFieldSetter != null) {
-                _entityDataFieldSetter((IEntity)target, data as IEntityData);
+                _entityDataFieldSetter(target, data as IEntityData);
             }
         }
 

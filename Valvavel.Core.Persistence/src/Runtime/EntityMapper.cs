@@ -425,7 +425,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
             try
             {
-                var dbProvider = (DatabaseProvider)DatabaseProvider;
+                var dbProvider = DatabaseProvider;
                 // All per-table deletes run inside one connection scope, one statement for each
                 // mapped table.
                 using (var connectionScope = new DatabaseConnectionScope(dbProvider))
@@ -493,7 +493,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
                 try
                 {
-                    var dbProvider = (DatabaseProvider)DatabaseProvider;
+                    var dbProvider = DatabaseProvider;
                     using (var connectionScope = new DatabaseConnectionScope(dbProvider))
                     {
                         var entityDataAccessor = GetEntityIDataAccessor();
@@ -624,7 +624,7 @@ namespace Valvavel.Core.Persistence.Runtime
             OnInserting(entity);
             try
             {
-                var dbProvider = (DatabaseProvider)DatabaseProvider;
+                var dbProvider = DatabaseProvider;
                 using (var connectionScope = new DatabaseConnectionScope(dbProvider))
                 {
                     EntityIDataAccessor<T> entityDataAccessor = GetEntityIDataAccessor();
@@ -791,7 +791,7 @@ namespace Valvavel.Core.Persistence.Runtime
         protected bool InternalExists(IEntityHandle handle)
         {
             bool dataExists;
-            var dbProvider = (DatabaseProvider)DatabaseProvider;
+            var dbProvider = DatabaseProvider;
             using (new DatabaseConnectionScope(dbProvider))
             {
                 using (IDbCommand command = dbProvider.NewCommand())
@@ -831,7 +831,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
             T entity = null;
 
-            var dbProvider = (DatabaseProvider)DatabaseProvider;
+            var dbProvider = DatabaseProvider;
             using (new DatabaseConnectionScope(dbProvider))
             {
                 using (IDbCommand command = dbProvider.NewCommand())
@@ -890,7 +890,7 @@ namespace Valvavel.Core.Persistence.Runtime
         /// <include file='XmlContentDoc.xml' path='Members/MethodInternal[@name="InternalLoadList"]/*'/>
         private void InternalLoadList(ICollection<T> entityCollection, IEntityQuery query)
         {
-            var dbProvider = (DatabaseProvider)DatabaseProvider;
+            var dbProvider = DatabaseProvider;
             using (new DatabaseConnectionScope(dbProvider))
             {
                 using (IDbCommand command = dbProvider.NewCommand())
@@ -963,7 +963,7 @@ namespace Valvavel.Core.Persistence.Runtime
         /// <include file='XmlContentDoc.xml' path='Members/Method[@name="Count"]/*'/>
         public virtual int Count(IEntityQuery query)
         {
-            var dbProvider = (DatabaseProvider)DatabaseProvider;
+            var dbProvider = DatabaseProvider;
             int count;
             using (new DatabaseConnectionScope(dbProvider))
             {
@@ -1252,7 +1252,7 @@ namespace Valvavel.Core.Persistence.Runtime
         private string GetDescriptionForOptimisticLockingException(T entity)
         {
             var builder = new StringBuilder();
-            var dbProvider = (DatabaseProvider)DatabaseProvider;
+            var dbProvider = DatabaseProvider;
             // The database row is read only when unsaved changes exist. Otherwise the description
             // is empty.
             if (VolatileTransactionManager.GetUnsavedModifiedProperties(entity).Count > 0)
@@ -1718,7 +1718,7 @@ namespace Valvavel.Core.Persistence.Runtime
                     relatedEntities.Add(relatedEntityAccessor.New());
                 }
 
-                parentEntity.RelatedEntitiesCache.Add(relationInfo, relatedEntities as IRelatedEntityCollection);
+                parentEntity.RelatedEntitiesCache.Add(relationInfo, relatedEntities);
             }
 
             // get current entity with new related entities, if this entity has some new related entities
@@ -1802,7 +1802,7 @@ namespace Valvavel.Core.Persistence.Runtime
         private static RelatedEntityCollection<TRelated> LoadRelatedEntities<TRelated>(T parentEntity, IRelationInfo relationInfo, IEntityQuery query, IRelationConfiguration relationConfiguration) where TRelated : class, IEntity
         {
             var entityAccessor = new EntityAccessor<TRelated>();
-            return new RelatedEntityCollection<TRelated>((IEnumerable<TRelated>)entityAccessor.LoadEntities(query), parentEntity, relationInfo, relationConfiguration);
+            return new RelatedEntityCollection<TRelated>(entityAccessor.LoadEntities(query), parentEntity, relationInfo, relationConfiguration);
         }
 
         /// <summary>Gets initialized entity data accessor</summary>
@@ -1842,7 +1842,7 @@ namespace Valvavel.Core.Persistence.Runtime
         {
             if (!entityDataAccessor.Initialized)
             {
-                var dbProvider = (DatabaseProvider)DatabaseProvider;
+                var dbProvider = DatabaseProvider;
                 using (new DatabaseConnectionScope(dbProvider))
                 {
                     using (IDbCommand command = dbProvider.NewCommand())

@@ -315,7 +315,7 @@ namespace Valvavel.Core.Persistence.Runtime
 				IRelatedEntityCollection value = (IRelatedEntityCollection)GetCollectionPropertyGetter().Invoke(
 						entity, relatedEntityCollection.RelationInfo.Name,
 						relatedEntityCollection).Value;
-				if (((IRelationConfiguration)((EntityContext)entity.Context).GetEntityConfiguration(entity.GetType()).RelationList[relatedEntityCollection.RelationInfo.Name]).DeleteParentAction
+				if (((EntityContext)entity.Context).GetEntityConfiguration(entity.GetType()).RelationList[relatedEntityCollection.RelationInfo.Name].DeleteParentAction
 					== RelationAction.Delete)
 				{
 					foreach (IEntity e in value)
