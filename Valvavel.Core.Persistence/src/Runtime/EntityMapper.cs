@@ -1941,8 +1941,7 @@ namespace Valvavel.Core.Persistence.Runtime
             if (del != null)
             {
                 // get current related entity collection from transaction
-                var newRelatedEntityCollection = (IRelatedEntityCollection)del(parentEntity, relatedEntities.RelationInfo.Name, relatedEntities).Value;
-                return newRelatedEntityCollection;
+                return (IRelatedEntityCollection)del(parentEntity, relatedEntities.RelationInfo.Name, relatedEntities).Value;
             }
 
             // Null tells callers to use the cached collection unchanged.

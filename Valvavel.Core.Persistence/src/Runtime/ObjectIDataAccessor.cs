@@ -343,8 +343,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
         protected static TypeBuilder CreateIDataImplementationClass(Type entityType)
         {
-            TypeBuilder tb = DataAccessorAssembly.ModuleBuilder.DefineType(GetIDataImplementationTypeName(entityType), TypeAttributes.Public);
-            return tb;
+            return DataAccessorAssembly.ModuleBuilder.DefineType(GetIDataImplementationTypeName(entityType), TypeAttributes.Public);
         }
 
         private static Type GetIDataImplementationType(Type entityType)

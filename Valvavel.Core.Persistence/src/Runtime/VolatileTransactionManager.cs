@@ -60,8 +60,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
 			if (_isRoot)
 			{
-				IList<IEntity> alreadySavedEntities = new List<IEntity>();
-				_alreadySavedEntities = alreadySavedEntities;
+				_alreadySavedEntities = new List<IEntity>();
 			}
 			else
 			{
@@ -573,8 +572,7 @@ namespace Valvavel.Core.Persistence.Runtime
 		public static IList<string> GetModifiedProperties(IEntity entity)
 		{
 			ModifiedPropertyList modifiedPropertyList = GetModifiedPropertyList(Current, entity);
-			List<string> resultList = modifiedPropertyList != null ? new List<string>(modifiedPropertyList) : new List<string>();
-			return resultList;
+			return modifiedPropertyList != null ? new List<string>(modifiedPropertyList) : new List<string>();
 		}
 		public static bool IsModified(IEntity entity)
 		{
