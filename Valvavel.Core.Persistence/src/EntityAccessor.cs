@@ -247,8 +247,8 @@ namespace Valvavel.Core.Persistence
             VolatileTransactionManager.LazyDeleteEntity(manager, handle);
             
             if (handles != null)
-                foreach (IEntityHandle<T> array in handles)
-                    VolatileTransactionManager.LazyDeleteEntity(manager, array);
+                foreach (IEntityHandle<T> entityHandle in handles)
+                    VolatileTransactionManager.LazyDeleteEntity(manager, entityHandle);
         }
 
         public void DeleteById<THandle>(THandle id, params THandle[] ids) where THandle : struct

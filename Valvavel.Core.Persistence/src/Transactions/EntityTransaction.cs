@@ -465,9 +465,9 @@ namespace Valvavel.Core.Persistence.Transactions
                 {
                     _log.Debug("Cleaning up '{0}' DatabaseConnectionScopes", _databaseConnectionScopes.Values.Count);
                 }
-                foreach (var dbEntityToDbCon in _databaseConnectionScopes.Values)
+                foreach (var databaseConnectionScope in _databaseConnectionScopes.Values)
                 {
-                    dbEntityToDbCon.Dispose();
+                    databaseConnectionScope.Dispose();
                 }
                 _log.Debug("Cleaning up done");
             }
