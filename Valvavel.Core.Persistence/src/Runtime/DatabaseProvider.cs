@@ -1554,8 +1554,7 @@ namespace Valvavel.Core.Persistence.Runtime
 
                 foreach (var t in password)
                 {
-                    char character = t;
-                    _password.AppendChar(character);
+                    _password.AppendChar(t);
                 }
             }
         }

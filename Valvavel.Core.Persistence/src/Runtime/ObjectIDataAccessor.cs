@@ -113,9 +113,7 @@ namespace Valvavel.Core.Persistence.Runtime
                 _numberOfFieldsInDataReader = reader.FieldCount;
 
                 // Initialize AccessorCache.
-                int accessorCacheCount = _numberOfFieldsInDataReader;
-
-                _propertyAccessorCache = new PropertyAccessor[accessorCacheCount];
+                _propertyAccessorCache = new PropertyAccessor[_numberOfFieldsInDataReader];
 
                 // The data implementation type must exist before AddPropertyAccessorToCache runs,
                 // because properties are looked up on it by name.
@@ -739,9 +737,7 @@ namespace Valvavel.Core.Persistence.Runtime
             Type objectType = type.MakeGenericType(typeArgs);
 
             object[] parameterArray = { dataReaderGetMethod, propertyInfo };
-            object propertyAccessor = Activator.CreateInstance(objectType, parameterArray);
-
-            return (PropertyAccessor) propertyAccessor;
+            return (PropertyAccessor) Activator.CreateInstance(objectType, parameterArray);
         }
 
         private void InitPropertyAccessorCreatorMap()

@@ -237,10 +237,9 @@ namespace Valvavel.Core.Persistence.Runtime
                 if (_closeUnderliningOnClose)
                 {
                     // nicht jede Connection sollte im Pool bleiben
-                    var npgsqlConnectionType = type;
                     // ClearAllPools is looked up by reflection on the runtime connection type; if
                     // it does not exist, nothing is cleared.
-                    var clearPoolsMethod = npgsqlConnectionType.GetMethod("ClearAllPools", BindingFlags.Static | BindingFlags.Public);
+                    var clearPoolsMethod = type.GetMethod("ClearAllPools", BindingFlags.Static | BindingFlags.Public);
 
                     clearPoolsMethod?.Invoke(null, null);
                 }

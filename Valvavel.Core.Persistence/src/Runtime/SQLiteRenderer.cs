@@ -153,10 +153,9 @@ namespace Valvavel.Core.Persistence.Runtime
         /// <returns>the actual internal sql query to be executed</returns>
         public override string RenderPage(int pageIndex, int pageSize, int totalRowCount, ISelectQuery query)
         {
-            var _sqlSelectQuery = (SelectQuery)query;
             // pageIndex is zero-based and offset = pageIndex * pageSize. For example, pageIndex 2
             // with pageSize 25 gives " limit 50, 25", which returns rows 51 to 75.
-            return this.RenderSelect(_sqlSelectQuery,forRowCount:false,offset:pageIndex * pageSize,limitRows:pageSize);
+            return this.RenderSelect((SelectQuery)query,forRowCount:false,offset:pageIndex * pageSize,limitRows:pageSize);
         }
 
         /// <summary>
@@ -170,8 +169,7 @@ namespace Valvavel.Core.Persistence.Runtime
             if (query == null)
                 throw new ArgumentNullException("query");
 
-            var _sqlSelectQuery = (SelectQuery) query;
-            return RenderSelect(_sqlSelectQuery, forRowCount: false, offset: query.Skip, limitRows: query.Take);
+            return RenderSelect((SelectQuery) query, forRowCount: false, offset: query.Skip, limitRows: query.Take);
         }
 
         /// <summary>
