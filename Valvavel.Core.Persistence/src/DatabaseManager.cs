@@ -37,10 +37,7 @@ namespace Valvavel.Core.Persistence
             get { return Mapper.DatabaseProviderName; }
             set
             {
-                // Copied into a local first so the setter also works when the mapper type is a
-                // struct.
-                TMapper mapper = Mapper;
-                mapper.DatabaseProviderName = value;
+                Mapper.DatabaseProviderName = value;
             }
         }
 
