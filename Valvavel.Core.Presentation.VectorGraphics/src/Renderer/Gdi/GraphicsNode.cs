@@ -181,7 +181,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                 GraphicsUnit unit = GraphicsUnit.Pixel;
 				// Bounds of the target raster in pixels. They cap the filter rectangle further
 				// down.
-				RectangleF gdbi = gdiRenderer.RasterImage.GetBounds(ref unit);
+				RectangleF rasterBounds = gdiRenderer.RasterImage.GetBounds(ref unit);
 
 				using (GdiRenderer dopRenderer = new GdiRenderer())
 				{
@@ -243,11 +243,11 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 
 					// The filter region grows by 5% on each axis by default, so for a 200 by 100
 					// source it is inflated by 10 and 5 pixels.
-					int mtlI = sourceGraphicsRect.Width / 20;
-					int mtlS = sourceGraphicsRect.Height / 20;
+					int marginX = sourceGraphicsRect.Width / 20;
+					int marginY = sourceGraphicsRect.Height / 20;
 					RectImage.Offset(offsetX, offsetY);
 					Rectangle rNew = RectImage;
-					rNew.Inflate(mtlI, mtlS);
+					rNew.Inflate(marginX, marginY);
                     // In bounding-box units, a value in (0,1] is read as a fraction and any other
                     // non-zero value as a percentage. For example x=0.1 or x=10 on a 200px width
                     // both add 20px. Zero keeps the inflated default.
@@ -300,13 +300,13 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 					{
                         rNew.Y = 0;
 					}
-					if (rNew.Width > gdbi.Width)
+					if (rNew.Width > rasterBounds.Width)
 					{
-                        rNew.Width = (int)Math.Round(gdbi.Width);
+                        rNew.Width = (int)Math.Round(rasterBounds.Width);
 					}
-					if (rNew.Height > gdbi.Height)
+					if (rNew.Height > rasterBounds.Height)
 					{
-                        rNew.Height = (int)Math.Round(gdbi.Height);
+                        rNew.Height = (int)Math.Round(rasterBounds.Height);
 					}
 
 					// The background copy needs the source region to lie fully inside the target

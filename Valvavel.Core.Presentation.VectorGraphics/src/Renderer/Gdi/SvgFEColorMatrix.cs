@@ -135,17 +135,17 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                     j = ((newYOffset + x) * rWidth + newXOffset) * 4;
                                     for (y = 0; y < rPitch; y++)
                                     {
-                                        var r = rgbValues[i++];
-                                        var g = rgbValues[i++];
                                         var b = rgbValues[i++];
+                                        var g = rgbValues[i++];
+                                        var r = rgbValues[i++];
                                         var a = rgbValues[i++];
                                         newValue = a;
-                                        var newBlue = sr * b + sg * g + sb * r;
-                                        var newGreen = fr * b + fg * g + fb * r;
-                                        var newRed = tr * b + tg * g + tb * r;
-                                        rgbValues2[j++] = (byte)(newRed > 255 ? 255 : newRed < 0 ? 0 : newRed);
-                                        rgbValues2[j++] = (byte)(newGreen > 255 ? 255 : newGreen < 0 ? 0 : newGreen);
+                                        var newRed = sr * r + sg * g + sb * b;
+                                        var newGreen = fr * r + fg * g + fb * b;
+                                        var newBlue = tr * r + tg * g + tb * b;
                                         rgbValues2[j++] = (byte)(newBlue > 255 ? 255 : newBlue < 0 ? 0 : newBlue);
+                                        rgbValues2[j++] = (byte)(newGreen > 255 ? 255 : newGreen < 0 ? 0 : newGreen);
+                                        rgbValues2[j++] = (byte)(newRed > 255 ? 255 : newRed < 0 ? 0 : newRed);
                                         rgbValues2[j++] = (byte)(newValue);
                                     }
 
@@ -183,17 +183,17 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                     j = ((newYOffset + x) * rWidth + newXOffset) * 4;
                                     for (y = 0; y < rPitch; y++)
                                     {
-                                        var r = rgbValues[i++];
-                                        var g = rgbValues[i++];
                                         var b = rgbValues[i++];
+                                        var g = rgbValues[i++];
+                                        var r = rgbValues[i++];
                                         var a = rgbValues[i++];
                                         newValue = a;
-                                        var newBlue = sr * b + sg * g + sb * r;
-                                        var newGreen = fr * b + fg * g + fb * r;
-                                        var newRed = tr * b + tg * g + tb * r;
-                                        rgbValues2[j++] = (byte)(newRed > 255 ? 255 : newRed < 0 ? 0 : newRed);
-                                        rgbValues2[j++] = (byte)(newGreen > 255 ? 255 : newGreen < 0 ? 0 : newGreen);
+                                        var newRed = sr * r + sg * g + sb * b;
+                                        var newGreen = fr * r + fg * g + fb * b;
+                                        var newBlue = tr * r + tg * g + tb * b;
                                         rgbValues2[j++] = (byte)(newBlue > 255 ? 255 : newBlue < 0 ? 0 : newBlue);
+                                        rgbValues2[j++] = (byte)(newGreen > 255 ? 255 : newGreen < 0 ? 0 : newGreen);
+                                        rgbValues2[j++] = (byte)(newRed > 255 ? 255 : newRed < 0 ? 0 : newRed);
                                         rgbValues2[j++] = (byte)(newValue);
                                     }
                                     i = i + cPitch*4;
@@ -240,14 +240,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                     j = ((newYOffset + x) * rWidth + newXOffset) * 4;
                                     for (y = 0; y < rPitch; y++)
                                     {
-                                        double r = rgbValues[i++];
-                                        double g = rgbValues[i++];
                                         double b = rgbValues[i++];
+                                        double g = rgbValues[i++];
+                                        double r = rgbValues[i++];
                                         double a = rgbValues[i++];
-                                        var newBlue = b1*b + b2*g + b3*r + b4*a + b5*255;
-                                        var newGreen = g1*b + g2*g + g3*r + g4*a + g5*255;
-                                        var newRed = r1*b + r2*g + r3*r + r4*a + r5*255;
-                                        newValue = a1*b + a2*g + a3*r + a4*a + a5*255;
+                                        var newBlue = b1*r + b2*g + b3*b + b4*a + b5*255;
+                                        var newGreen = g1*r + g2*g + g3*b + g4*a + g5*255;
+                                        var newRed = r1*r + r2*g + r3*b + r4*a + r5*255;
+                                        newValue = a1*r + a2*g + a3*b + a4*a + a5*255;
                                         rgbValues2[j++] = (byte)(newBlue > 255 ? 255 : newBlue < 0 ? 0 : newBlue);
                                         rgbValues2[j++] = (byte)(newGreen > 255 ? 255 : newGreen < 0 ? 0 : newGreen);
                                         rgbValues2[j++] = (byte)(newRed > 255 ? 255 : newRed < 0 ? 0 : newRed);

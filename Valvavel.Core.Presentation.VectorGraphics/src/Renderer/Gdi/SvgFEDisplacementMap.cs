@@ -70,7 +70,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 
                 Rectangle rect = new Rectangle(0, 0, resultImage.Width, resultImage.Height);
                 int arrSize = rect.Height * rect.Width * 4;
-                byte[] nyb1 = new byte[arrSize];
+                byte[] resultBuffer = new byte[arrSize];
 
                 int offsetXC = GetOffsetForChannelSelector(_attributes.XChannelSelector);
                 int offsetYC = GetOffsetForChannelSelector(_attributes.YChannelSelector);
@@ -124,17 +124,17 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                         {
                             int offset = (i * sourceImage.Width + j) * 4;
                             int newOffset = (imgResPosY * resultImage.Width + imgResPosX) * 4;
-                            nyb1[newOffset++] = sourceImageBuffer[offset++];
-                            nyb1[newOffset++] = sourceImageBuffer[offset++];
-                            nyb1[newOffset++] = sourceImageBuffer[offset++];
-                            nyb1[newOffset++] = sourceImageBuffer[offset++];
+                            resultBuffer[newOffset++] = sourceImageBuffer[offset++];
+                            resultBuffer[newOffset++] = sourceImageBuffer[offset++];
+                            resultBuffer[newOffset++] = sourceImageBuffer[offset++];
+                            resultBuffer[newOffset++] = sourceImageBuffer[offset++];
                         }
                     }
                 }
 
                 BitmapData data = resultImage.LockBits(rect, ImageLockMode.WriteOnly, resultImage.PixelFormat);
                 IntPtr intPtr = data.Scan0;
-                Marshal.Copy(nyb1, 0, intPtr, arrSize);
+                Marshal.Copy(resultBuffer, 0, intPtr, arrSize);
                 resultImage.UnlockBits(data);
             }
 

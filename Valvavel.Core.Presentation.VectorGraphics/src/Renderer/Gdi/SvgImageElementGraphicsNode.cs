@@ -72,18 +72,18 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                     // The scale is target size divided by group size, capped at 1, so the embedded
                     // drawing is only shrunk, never enlarged. Example: width 100 over group width
                     // 400 gives 0.25; width 800 gives 2, capped to 1.
-                    Single svgncx = _imageAttributes.Width / ((rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).Attributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.GroupAttributes).Width;
-                    Single svgncy = _imageAttributes.Height / ((rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).Attributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.GroupAttributes).Height;
-                    if (svgncx > 1.0f)
+                    Single scaleX = _imageAttributes.Width / ((rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).Attributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.GroupAttributes).Width;
+                    Single scaleY = _imageAttributes.Height / ((rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).Attributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.GroupAttributes).Height;
+                    if (scaleX > 1.0f)
                     {
-                        svgncx = 1.0f;
+                        scaleX = 1.0f;
                     }
-                    if (svgncy > 1.0f)
+                    if (scaleY > 1.0f)
                     {
-                        svgncy = 1.0f;
+                        scaleY = 1.0f;
                     }
-                    (rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).ScaleX = svgncx;
-                    (rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).ScaleY = svgncy;
+                    (rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).ScaleX = scaleX;
+                    (rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).ScaleY = scaleY;
                 }
                 // RasterImage is read only after Render has drawn the tree into it.
                 gdiRenderer.Render(rn);

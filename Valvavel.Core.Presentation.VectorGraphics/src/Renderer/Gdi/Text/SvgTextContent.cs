@@ -279,7 +279,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 			return p;
 		}
 
-		protected void AddGraphicsPath(ref PointF ctp, string text, bool chi, GraphicsPath gp)
+		protected void AddGraphicsPath(ref PointF ctp, string text, bool perGlyph, GraphicsPath gp)
 		{
 			if (string.IsNullOrEmpty(text.Trim()))
 				return;
@@ -344,8 +344,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 				}
 				glyphArr[strpos].ABCRect = char_ABCRect;
 				{ // apply glyph-orientation-vertical to each character
-					SvgAngle studentval = (SvgAngle)_textAttributes.GlyphOrientationVertical;
-					glyphArr[strpos].RotateChar((int)studentval.Value);
+					SvgAngle glyphOrientation = (SvgAngle)_textAttributes.GlyphOrientationVertical;
+					glyphArr[strpos].RotateChar((int)glyphOrientation.Value);
 				}
 			}
 			{
@@ -457,8 +457,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 
 						glyphArr[strpos] = new SvgGlyph(s[0], grfx, text_gp);
 						glyphArr[strpos].ABCRect = char_ABCRect;
-						SvgAngle studentval = (SvgAngle)_textAttributes.GlyphOrientationVertical;
-						glyphArr[strpos].RotateChar((int) studentval.Value);
+						SvgAngle glyphOrientation = (SvgAngle)_textAttributes.GlyphOrientationVertical;
+						glyphArr[strpos].RotateChar((int) glyphOrientation.Value);
 					}
 				}
 			}
@@ -667,12 +667,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 						ctp.Y -= (float)shift;
 						float spacing = _textAttributes.LetterSpacing;
 						StringFormat sf = GetGDIStringFormat();
-						SvgAngle studentvar = (SvgAngle)_textAttributes.GlyphOrientationVertical;
+						SvgAngle glyphOrientation = (SvgAngle)_textAttributes.GlyphOrientationVertical;
 						SvgFont svgFont = this.m_svgFont;
 
 						if (svgFont != null)
 							AddGraphicsPathWithGlyphs(ref ctp, textContent, svgFont, p);
-						else if (spacing != float.MinValue || (sf.FormatFlags & StringFormatFlags.DirectionVertical) != 0 || studentvar.Value != 0)
+						else if (spacing != float.MinValue || (sf.FormatFlags & StringFormatFlags.DirectionVertical) != 0 || glyphOrientation.Value != 0)
 							AddGraphicsPath(ref ctp, textContent, true, p);
 						else
 							AddGraphicsPath(ref ctp, textContent, p);
