@@ -297,7 +297,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi {
 				{
 					if (_element != null)
 					{
-						resultPen = new Pen((Brush)new SolidBrush(Color.FromArgb(GetOpacity(false), _element.RGBColor)), strokeWidth);
+						resultPen = new Pen(new SolidBrush(Color.FromArgb(GetOpacity(false), _element.RGBColor)), strokeWidth);
 					}
 				}
 				else if (this._paintType == SvgPaintType.RgbColor)

@@ -72,8 +72,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                     // The scale is target size divided by group size, capped at 1, so the embedded
                     // drawing is only shrunk, never enlarged. Example: width 100 over group width
                     // 400 gives 0.25; width 800 gives 2, capped to 1.
-                    Single scaleX = _imageAttributes.Width / ((rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).Attributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.GroupAttributes).Width;
-                    Single scaleY = _imageAttributes.Height / ((rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).Attributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.GroupAttributes).Height;
+                    Single scaleX = _imageAttributes.Width / (rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).Attributes.Width;
+                    Single scaleY = _imageAttributes.Height / (rn as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG).Attributes.Height;
                     if (scaleX > 1.0f)
                     {
                         scaleX = 1.0f;

@@ -177,7 +177,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Animation
 				bezier = _splines[i-1].PointOnCubicBezier(delta).Y;
 			}
 
-			double newsimple = valdelta * (double)bezier;
+			double newsimple = valdelta * bezier;
 			return (values[i-1] + newsimple);
 		}
         

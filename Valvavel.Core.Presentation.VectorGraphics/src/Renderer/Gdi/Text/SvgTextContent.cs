@@ -344,7 +344,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 				}
 				glyphArr[strpos].ABCRect = char_ABCRect;
 				{ // apply glyph-orientation-vertical to each character
-					SvgAngle glyphOrientation = (SvgAngle)_textAttributes.GlyphOrientationVertical;
+					ISvgAngle glyphOrientation = _textAttributes.GlyphOrientationVertical;
 					glyphArr[strpos].RotateChar((int)glyphOrientation.Value);
 				}
 			}
@@ -457,7 +457,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 
 						glyphArr[strpos] = new SvgGlyph(s[0], grfx, text_gp);
 						glyphArr[strpos].ABCRect = char_ABCRect;
-						SvgAngle glyphOrientation = (SvgAngle)_textAttributes.GlyphOrientationVertical;
+						ISvgAngle glyphOrientation = _textAttributes.GlyphOrientationVertical;
 						glyphArr[strpos].RotateChar((int) glyphOrientation.Value);
 					}
 				}
@@ -667,7 +667,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 						ctp.Y -= (float)shift;
 						float spacing = _textAttributes.LetterSpacing;
 						StringFormat sf = GetGDIStringFormat();
-						SvgAngle glyphOrientation = (SvgAngle)_textAttributes.GlyphOrientationVertical;
+						ISvgAngle glyphOrientation = _textAttributes.GlyphOrientationVertical;
 						SvgFont svgFont = this.m_svgFont;
 
 						if (svgFont != null)
