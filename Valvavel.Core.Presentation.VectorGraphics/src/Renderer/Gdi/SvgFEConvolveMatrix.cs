@@ -124,8 +124,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             {
                 return 0;
             }
-            byte ret = pIn[GetOffset(x, y, width) + offset];
-            return ret;
+            return pIn[GetOffset(x, y, width) + offset];
         }
 
         public FEConvolveMatrixAttributes Attributes

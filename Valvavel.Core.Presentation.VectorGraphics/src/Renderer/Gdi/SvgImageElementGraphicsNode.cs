@@ -64,7 +64,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             if (elm.IsSvgImage)
             {
                 SvgWindow window = getSvgWindow(elm);
-                GdiRenderer ssrp = GetGdiRenderer();
+                GetGdiRenderer();
                 gdiRenderer.BackColor = Color.Empty;
                 RenderingNode rn = gdiRenderer.BuildTreeFromDOM(window.Document as SvgDocument);
                 if (rn is Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElements.SvgG)
@@ -203,7 +203,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                     }
                 }
                 BeforeRender(renderer);
-                GdiRenderer gi = GetGdiRenderer();
+                GetGdiRenderer();
                 GraphicsWrapper g = r.GraphicsWrapper;
 
                 ImageAttributes imgattrs = new ImageAttributes();

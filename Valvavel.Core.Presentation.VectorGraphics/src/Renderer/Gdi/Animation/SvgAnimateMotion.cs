@@ -177,8 +177,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Animation
 				bezier = _splines[i-1].PointOnCubicBezier(delta).Y;
 			}
 
-			double newsimple = valdelta * bezier;
-			return (values[i-1] + newsimple);
+			return (values[i-1] + valdelta * bezier);
 		}
         
 		protected override string BuildValue(params float[] val)

@@ -381,9 +381,7 @@ SetAttribute(_attName, BuildValue(result));
 			// Only the Y of the curve point is used as the eased fraction, with t put in directly
 			// as the curve parameter.
 			PointF point = _splines[_valueIndex - 1].PointOnCubicBezier(t);
-			double val = point.Y;
-			double addValue = difValue * val;
-			return values[_valueIndex - 1] + addValue;
+			return values[_valueIndex - 1] + difValue * point.Y;
 		}
 
 		protected virtual double LinearCalculation(double simpleTime, double[] values)

@@ -285,14 +285,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 					// new paint server.
 					attributeObject.FillColor = new RgbColor(attValue).GdiColor;
 					attributeObject.Fill = new SolidBrush(attributeObject.FillColor);
-					GdiSvgPaint gdiSvgPaint = new GdiSvgPaint(attributeObject);
-					attributeObject.FillPaintServer = gdiSvgPaint;
+					attributeObject.FillPaintServer = new GdiSvgPaint(attributeObject);
 					break;
 				case "stroke":
 					attributeObject.StrokeColor = new RgbColor(attValue).GdiColor;
 					attributeObject.Stroke = new Pen(attributeObject.StrokeColor);
-					GdiSvgPaint gdiSvgPaint2 = new GdiSvgPaint(attributeObject);
-					attributeObject.StrokePaintServer = gdiSvgPaint2;
+					attributeObject.StrokePaintServer = new GdiSvgPaint(attributeObject);
 					break;
 				case "fill-rule":
 					attributeObject.FillRule = StringUtil.GetFillRuleValue(attValue, FillMode.Winding);

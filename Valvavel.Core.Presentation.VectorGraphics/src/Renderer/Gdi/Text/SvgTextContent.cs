@@ -181,7 +181,6 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 		private GraphicsPath TransformString(string text, SvgGlyph[] glyphs, ref PointF strtPt,
 			StringFormat sf, float charSpace, float wordSpace, float lineSpace, GraphicsPath gp)
 		{
-			StringFormatFlags formatFlags = sf.FormatFlags;
 			GraphicsPath allChar = new GraphicsPath();
 			allChar.FillMode = FillMode.Winding;
 			// float.MinValue means letter-spacing is unset and is treated as no extra spacing.
@@ -344,8 +343,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 				}
 				glyphArr[strpos].ABCRect = char_ABCRect;
 				{ // apply glyph-orientation-vertical to each character
-					ISvgAngle glyphOrientation = _textAttributes.GlyphOrientationVertical;
-					glyphArr[strpos].RotateChar((int)glyphOrientation.Value);
+					glyphArr[strpos].RotateChar((int)_textAttributes.GlyphOrientationVertical.Value);
 				}
 			}
 			{
@@ -457,8 +455,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Text
 
 						glyphArr[strpos] = new SvgGlyph(s[0], grfx, text_gp);
 						glyphArr[strpos].ABCRect = char_ABCRect;
-						ISvgAngle glyphOrientation = _textAttributes.GlyphOrientationVertical;
-						glyphArr[strpos].RotateChar((int) glyphOrientation.Value);
+						glyphArr[strpos].RotateChar((int) _textAttributes.GlyphOrientationVertical.Value);
 					}
 				}
 			}
