@@ -162,7 +162,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                     {
                         bool inILoop = i >= y && i - y < imageH;
                         int offsetI = (i - y) * dataSrcImg.Stride;
-                        int stridePos2 = offsetI + imageW * 4;
+                        int stridePos2 = offsetI + imageW * bytesPerPixel;
 
                         for (int j = 0; j < w; ++j)
                         {
@@ -175,7 +175,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 
                             // Starts radiusX pixels left of the output pixel, shifted back by the
                             // source's offset in the result.
-                            int offset = offsetI + (j - radiusX - x) * 4;
+                            int offset = offsetI + (j - radiusX - x) * bytesPerPixel;
 
                             for (int n = 0; n < kernel1.KernelSize; ++n)
                             {
@@ -208,7 +208,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 
                                 kSum += kernel1.KernelWeight[n];
 
-                                offset += 4;
+                                offset += bytesPerPixel;
                             }
 
                             rgbValuesRes[arrPos + offsetR] = (byte)(sumRed / kSum);
@@ -240,7 +240,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                             int sumBlue = 0;
                             int sumAlpha = 0;
 
-                            int offset = stridePos + j * 4;
+                            int offset = stridePos + j * bytesPerPixel;
                             bool inJLoop = j >= x && j - x < imageW;
 
                             // Fill the image of pixel

@@ -257,12 +257,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                 {
                                     if (0 <= yShift && yShift < newHeight)
                                     {
-                                        // Literal offsets here match the named B, G, R, A
-                                        // constants.
-                                        valueR = Math.Min(valueR, middleValues[currOffset + 2]);
-                                        valueG = Math.Min(valueG, middleValues[currOffset + 1]);
-                                        valueB = Math.Min(valueB, middleValues[currOffset + 0]);
-                                        valueA = Math.Min(valueA, middleValues[currOffset + 3]);
+                                        valueR = Math.Min(valueR, middleValues[currOffset + offsetR]);
+                                        valueG = Math.Min(valueG, middleValues[currOffset + offsetG]);
+                                        valueB = Math.Min(valueB, middleValues[currOffset + offsetB]);
+                                        valueA = Math.Min(valueA, middleValues[currOffset + offsetA]);
                                     }
                                     else
                                     {
