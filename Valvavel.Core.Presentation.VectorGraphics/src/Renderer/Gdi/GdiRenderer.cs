@@ -81,7 +81,6 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             set { _currentViewBox = value; }
         }
 
-        /// <summary>The colour a new raster is cleared to; Empty leaves it transparent.</summary>
         /// <summary>Runs the animations of the trees this renderer built.</summary>
         public GraphicsAnimationServer AnimationServer
         {
@@ -95,6 +94,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
             set { _window = value; }
         }
 
+        /// <summary>The colour a new raster is cleared to; Empty leaves it transparent.</summary>
         public Color BackColor
         {
             get { return _backColor; }

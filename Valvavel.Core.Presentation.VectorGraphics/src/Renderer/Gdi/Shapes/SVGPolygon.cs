@@ -289,7 +289,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
 		{
 			index--;
 			PointF[] pts=this.MarkerPositions;
-			// An index past the last point returns 0.
+			// An index at or past the last point returns 0, as there is no following point.
 			if(index + 1 > pts.Length - 1)
 			{
 				return 0.0F;
