@@ -263,8 +263,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
                 string StrokeDashOffsetStr = el.GetPropertyValue("stroke-dashoffset");
                 if (StrokeDashOffsetStr.Length > 0)
                 {
-                    SvgLength StrokeWidth = new SvgLength(el, "stroke-dashoffset", SvgLengthDirection.Viewport, StrokeDashOffsetStr);
-                    attributeObject.StrokeDashOffset = (float) StrokeWidth.Value;
+                    SvgLength DashOffset = new SvgLength(el, "stroke-dashoffset", SvgLengthDirection.Viewport, StrokeDashOffsetStr);
+                    attributeObject.StrokeDashOffset = (float) DashOffset.Value;
                 }
                 else
                 {
