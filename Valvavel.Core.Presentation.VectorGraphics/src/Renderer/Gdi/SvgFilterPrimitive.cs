@@ -26,7 +26,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
         {
             if (_attributes != null)
             {
-                return _attributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IDrawingAttribute;
+                return _attributes;
             }
 
             return null;
@@ -36,7 +36,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
         {
             if (_attributes != null)
             {
-                return _attributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IGraphicsAttribute;
+                return _attributes;
             }
 
             return null;

@@ -36,12 +36,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
         #region GraphicsNode Implementation
         protected override  Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IDrawingAttribute GetDrawingAttribute()
         {
-            return (_pathAttributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IDrawingAttribute);
+            return _pathAttributes;
         }
 
         protected override Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IGraphicsAttribute GetGraphicsAttribute()
         {
-            return (_pathAttributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IGraphicsAttribute);
+            return _pathAttributes;
         }
 
         /// <summary>

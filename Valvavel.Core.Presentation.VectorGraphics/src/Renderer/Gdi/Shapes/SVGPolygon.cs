@@ -32,12 +32,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
 
         protected override Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IDrawingAttribute GetDrawingAttribute()
         {
-            return(_polygonAttributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IDrawingAttribute);
+            return _polygonAttributes;
         }
 
         protected override Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IGraphicsAttribute GetGraphicsAttribute()
         {
-            return (_polygonAttributes as Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes.Interfaces.IGraphicsAttribute);
+            return _polygonAttributes;
         }
 
         /// <summary>
