@@ -289,8 +289,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 if (DomNode == null)
                 {
                     pathEl = new SvgPathElement(string.Empty, "path", NameSpace, doc);
-                    DomNode = (ISvgElement)pathEl;
-                    parentNode.AppendChild((XmlNode) pathEl);
+                    DomNode = pathEl;
+                    parentNode.AppendChild(pathEl);
                 }
 
                 if (DomNode as SvgPathElement != null)

@@ -209,7 +209,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.Shapes
                 {
                     polyEl = new SvgPolygonElement(string.Empty, "polygon", NameSpace, doc);
                     DomNode = polyEl;
-                    parentNode.AppendChild((XmlNode)polyEl);
+                    parentNode.AppendChild(polyEl);
                 }
 
                 if (DomNode as SvgPolygonElement != null)
