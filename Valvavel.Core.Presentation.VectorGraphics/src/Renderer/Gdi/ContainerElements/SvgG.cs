@@ -195,8 +195,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElemen
             double viewboxX = 0, viewboxY = 0, viewboxWidth = 0, viewboxHeight = 0;
             Matrix matrix = new Matrix();
 
-            double x = _groupAttributes.Width;
-            double y = _groupAttributes.Height;
+            double width = _groupAttributes.Width;
+            double height = _groupAttributes.Height;
 
             matrix.Translate(_groupAttributes.X, _groupAttributes.Y);
 
@@ -217,21 +217,21 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElemen
             else
             {
                 // With no view box the size maps onto itself, so the scale stays 1.
-                viewboxWidth = x;
-                viewboxHeight = y;
+                viewboxWidth = width;
+                viewboxHeight = height;
             }
 
             double scaleX = 1;
             double scaleY = 1;
 
             // A zero size on either side keeps scale 1 on that axis instead of dividing by zero.
-            if (viewboxWidth != 0 && (x != 0))
+            if (viewboxWidth != 0 && (width != 0))
             {
-                scaleX = x / viewboxWidth;
+                scaleX = width / viewboxWidth;
             }
-            if (viewboxHeight != 0 && (y != 0))
+            if (viewboxHeight != 0 && (height != 0))
             {
-                scaleY = y / viewboxHeight;
+                scaleY = height / viewboxHeight;
             }
 
             matrix.Scale((float)scaleX, (float)scaleY);
