@@ -70,7 +70,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                     newXOffset = newXOffset < 0 ? 0 : newXOffset;
                     newYOffset = newYOffset < 0 ? 0 : newYOffset;
                     int rWidth = boundsRect.Width;
-                    int cWidth = Math.Min(boundsRect.Height - newYOffset, boundsRect2.Height);
+                    int cHeight = Math.Min(boundsRect.Height - newYOffset, boundsRect2.Height);
                     int rPitch;
                     int cPitch;
                     if (rWidth - newXOffset < boundsRect2.Width)
@@ -88,10 +88,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                     switch(_attributes.Type)
                     {
                         case SvgFilterColorMatrix.LuminanceToAlpha:
-                            for (x = 0; x < cWidth; x++)
+                            for (y = 0; y < cHeight; y++)
                             {
-                                j = ((newYOffset + x)*rWidth + newXOffset)*4;
-                                for (y = 0; y < rPitch; y++)
+                                j = ((newYOffset + y)*rWidth + newXOffset)*4;
+                                for (x = 0; x < rPitch; x++)
                                 {
                                     newValue = 0.0721f*rgbValues[i++] +
                                         0.7154f*rgbValues[i++] +
@@ -106,10 +106,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                         case SvgFilterColorMatrix.Huerotate:
                             if (_attributes.ValueHueRotate == 0)
                             {
-                                for (x = 0; x < cWidth; x++)
+                                for (y = 0; y < cHeight; y++)
                                 {
-                                    j = ((newYOffset + x)*rWidth + newXOffset) * 4;
-                                    for (y = 0; y < rPitch * 4; y++)
+                                    j = ((newYOffset + y)*rWidth + newXOffset) * 4;
+                                    for (x = 0; x < rPitch * 4; x++)
                                     {
                                         rgbValues2[j++] = rgbValues[i++];
                                     }
@@ -130,10 +130,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                 var tr = 0.213 - 0.213*cosinus - 0.787*sinus;
                                 var tg = 0.715 - 0.715*cosinus + 0.715*sinus;
                                 var tb = 0.072 + 0.928*cosinus + 0.072*sinus;
-                                for (x = 0; x < cWidth; x++)
+                                for (y = 0; y < cHeight; y++)
                                 {
-                                    j = ((newYOffset + x) * rWidth + newXOffset) * 4;
-                                    for (y = 0; y < rPitch; y++)
+                                    j = ((newYOffset + y) * rWidth + newXOffset) * 4;
+                                    for (x = 0; x < rPitch; x++)
                                     {
                                         var b = rgbValues[i++];
                                         var g = rgbValues[i++];
@@ -156,10 +156,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                         case SvgFilterColorMatrix.Saturate:
                             if (_attributes.ValueSaturate == 1)
                             {
-                                for (x = 0; x < cWidth; x++)
+                                for (y = 0; y < cHeight; y++)
                                 {
-                                    j = ((newYOffset + x) * rWidth + newXOffset) * 4;
-                                    for (y = 0; y < rPitch * 4; y++)
+                                    j = ((newYOffset + y) * rWidth + newXOffset) * 4;
+                                    for (x = 0; x < rPitch * 4; x++)
                                     {
                                         rgbValues2[j++] = rgbValues[i++];
                                     }
@@ -178,10 +178,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                 var tr = 0.213 - 0.213 * t;
                                 var tg = 0.715 - 0.715 * t;
                                 var tb = 0.072 + 0.928 * t;
-                                for (x = 0; x < cWidth; x++)
+                                for (y = 0; y < cHeight; y++)
                                 {
-                                    j = ((newYOffset + x) * rWidth + newXOffset) * 4;
-                                    for (y = 0; y < rPitch; y++)
+                                    j = ((newYOffset + y) * rWidth + newXOffset) * 4;
+                                    for (x = 0; x < rPitch; x++)
                                     {
                                         var b = rgbValues[i++];
                                         var g = rgbValues[i++];
@@ -203,10 +203,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                         default:
                             if (_attributes.Values.NumberOfItems < 20)
                             {
-                                for (x = 0; x < cWidth; x++)
+                                for (y = 0; y < cHeight; y++)
                                 {
-                                    j = ((newYOffset + x) * rWidth + newXOffset) * 4;
-                                    for (y = 0; y < rPitch * 4; y++)
+                                    j = ((newYOffset + y) * rWidth + newXOffset) * 4;
+                                    for (x = 0; x < rPitch * 4; x++)
                                     {
                                         rgbValues2[j++] = rgbValues[i++];
                                     }
@@ -235,10 +235,10 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                 var a3 = _attributes.Values.GetItem(17).Value;
                                 var a4 = _attributes.Values.GetItem(18).Value;
                                 var a5 = _attributes.Values.GetItem(19).Value;
-                                for (x = 0; x < cWidth; x++)
+                                for (y = 0; y < cHeight; y++)
                                 {
-                                    j = ((newYOffset + x) * rWidth + newXOffset) * 4;
-                                    for (y = 0; y < rPitch; y++)
+                                    j = ((newYOffset + y) * rWidth + newXOffset) * 4;
+                                    for (x = 0; x < rPitch; x++)
                                     {
                                         double b = rgbValues[i++];
                                         double g = rgbValues[i++];
