@@ -88,132 +88,132 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                 switch (_attributes.Mode)
                 {
                     case SvgFilterBlendMode.Darken:
-                        for (int x = 0; x < height; x++)
+                        for (int y = 0; y < height; y++)
                         {
-                            for (int y = 0; y < width; y++)
+                            for (int x = 0; x < width; x++)
                             {
                                 var a1 = 1 - rgbValues[k+3] / (float)255;
                                 var a2 = 1 - rgbValues2[k + 3] / (float)255;
-                                var red = (int)Math.Min(rgbValues2[k] * a1 + rgbValues[k],
+                                var blue = (int)Math.Min(rgbValues2[k] * a1 + rgbValues[k],
                                     rgbValues[k] * a2 + rgbValues2[k]);
                                 var green = (int)Math.Min(rgbValues2[k + 1] * a1 + rgbValues[k + 1],
                                     rgbValues[k + 1] * a2 + rgbValues2[k + 1]);
-                                var blue = (int)Math.Min(rgbValues2[k + 2] * a1 + rgbValues[k + 2],
+                                var red = (int)Math.Min(rgbValues2[k + 2] * a1 + rgbValues[k + 2],
                                     rgbValues[k + 2] * a2 + rgbValues2[k + 2]);
-                                blue = blue > 255 ? 255 : blue;
-                                blue = blue < 0 ? 0 : blue;
-                                green = green > 255 ? 255 : green;
-                                green = green < 0 ? 0 : green;
                                 red = red > 255 ? 255 : red;
                                 red = red < 0 ? 0 : red;
-                                rgbValues3[k + 2] = (byte)blue;
+                                green = green > 255 ? 255 : green;
+                                green = green < 0 ? 0 : green;
+                                blue = blue > 255 ? 255 : blue;
+                                blue = blue < 0 ? 0 : blue;
+                                rgbValues3[k + 2] = (byte)red;
                                 rgbValues3[k + 1] = (byte)green;
-                                rgbValues3[k] = (byte)red;
+                                rgbValues3[k] = (byte)blue;
                                 rgbValues3[k + 3] = (byte)((1 - a1 * a2) * 255);
                                 k = k + 4;
                             }
                         }
                         break;
                     case SvgFilterBlendMode.Lighten:
-                        for (int x = 0; x < height; x++)
+                        for (int y = 0; y < height; y++)
                         {
-                            for (int y = 0; y < width; y++)
+                            for (int x = 0; x < width; x++)
                             {
                                 var a1 = 1 - rgbValues[k + 3] / (float)255;
                                 var a2 = 1 - rgbValues2[k + 3] / (float)255;
-                                var red = Math.Max((int)(rgbValues2[k] * a1 + rgbValues[k]),
+                                var blue = Math.Max((int)(rgbValues2[k] * a1 + rgbValues[k]),
                                     (int)(rgbValues[k] * a2 + rgbValues2[k]));
                                 var green = Math.Max((int)(rgbValues2[k + 1] * a1 + rgbValues[k + 1]),
                                     (int)(rgbValues[k + 1] * a2 + rgbValues2[k + 1]));
-                                var blue = Math.Max((int)(rgbValues2[k + 2] * a1 + rgbValues[k + 2]),
+                                var red = Math.Max((int)(rgbValues2[k + 2] * a1 + rgbValues[k + 2]),
                                     (int)(rgbValues[k + 2] * a2 + rgbValues2[k + 2]));
-                                blue = blue > 255 ? 255 : blue;
-                                blue = blue < 0 ? 0 : blue;
-                                green = green > 255 ? 255 : green;
-                                green = green < 0 ? 0 : green;
                                 red = red > 255 ? 255 : red;
                                 red = red < 0 ? 0 : red;
-                                rgbValues3[k + 2] = (byte)blue;
+                                green = green > 255 ? 255 : green;
+                                green = green < 0 ? 0 : green;
+                                blue = blue > 255 ? 255 : blue;
+                                blue = blue < 0 ? 0 : blue;
+                                rgbValues3[k + 2] = (byte)red;
                                 rgbValues3[k + 1] = (byte)green;
-                                rgbValues3[k] = (byte)red;
+                                rgbValues3[k] = (byte)blue;
                                 rgbValues3[k + 3] = (byte)((1 - a1 * a2) * 255);
                                 k = k + 4;
                             }
                         }
                         break;
                     case SvgFilterBlendMode.Multiply:
-                        for (int x = 0; x < height; x++)
+                        for (int y = 0; y < height; y++)
                         {
-                            for (int y = 0; y < width; y++)
+                            for (int x = 0; x < width; x++)
                             {
                                 var a1 = 1 - rgbValues[k + 3] / (float)255;
                                 var a2 = 1 - rgbValues2[k + 3] / (float)255;
-                                var blue = (int)(rgbValues2[k + 2] * a1 + rgbValues[k + 2] * a2 +
+                                var red = (int)(rgbValues2[k + 2] * a1 + rgbValues[k + 2] * a2 +
                                                  rgbValues2[k + 2] * rgbValues[k + 2] / 255);
                                 var green = (int)(rgbValues2[k + 1] * a1 + rgbValues[k + 1] * a2 +
                                                   rgbValues2[k + 1] * rgbValues[k + 1] / 255);
-                                var red = (int)(rgbValues2[k] * a1 + rgbValues[k] * a2 +
+                                var blue = (int)(rgbValues2[k] * a1 + rgbValues[k] * a2 +
                                                 rgbValues2[k] * rgbValues[k] / 255);
-                                blue = blue > 255 ? 255 : blue;
-                                blue = blue < 0 ? 0 : blue;
-                                green = green > 255 ? 255 : green;
-                                green = green < 0 ? 0 : green;
                                 red = red > 255 ? 255 : red;
                                 red = red < 0 ? 0 : red;
-                                rgbValues3[k + 2] = (byte)blue;
+                                green = green > 255 ? 255 : green;
+                                green = green < 0 ? 0 : green;
+                                blue = blue > 255 ? 255 : blue;
+                                blue = blue < 0 ? 0 : blue;
+                                rgbValues3[k + 2] = (byte)red;
                                 rgbValues3[k + 1] = (byte)green;
-                                rgbValues3[k] = (byte)red;
+                                rgbValues3[k] = (byte)blue;
                                 rgbValues3[k + 3] = (byte)((1 - a1 * a2) * 255);
                                 k = k + 4;
                             }
                         }
                         break;
                     case SvgFilterBlendMode.Normal:
-                        for (int x = 0; x < height; x++)
+                        for (int y = 0; y < height; y++)
                         {
-                            for (int y = 0; y < width; y++)
+                            for (int x = 0; x < width; x++)
                             {
                                 var a1 = 1 - rgbValues[k + 3] / (float)255;
                                 var a2 = 1 - rgbValues2[k + 3] / (float)255;
-                                var blue = (int)(rgbValues2[k + 2] * a1 + rgbValues[k + 2]);
+                                var red = (int)(rgbValues2[k + 2] * a1 + rgbValues[k + 2]);
                                 var green = (int)(rgbValues2[k + 1] * a1 + rgbValues[k + 1]);
-                                var red = (int)(rgbValues2[k] * a1 + rgbValues[k]);
-                                blue = blue > 255 ? 255 : blue;
-                                blue = blue < 0 ? 0 : blue;
-                                green = green > 255 ? 255 : green;
-                                green = green < 0 ? 0 : green;
+                                var blue = (int)(rgbValues2[k] * a1 + rgbValues[k]);
                                 red = red > 255 ? 255 : red;
                                 red = red < 0 ? 0 : red;
-                                rgbValues3[k + 2] = (byte)blue;
+                                green = green > 255 ? 255 : green;
+                                green = green < 0 ? 0 : green;
+                                blue = blue > 255 ? 255 : blue;
+                                blue = blue < 0 ? 0 : blue;
+                                rgbValues3[k + 2] = (byte)red;
                                 rgbValues3[k + 1] = (byte)green;
-                                rgbValues3[k] = (byte)red;
+                                rgbValues3[k] = (byte)blue;
                                 rgbValues3[k + 3] = (byte)((1 - a1 * a2) * 255);
                                 k = k + 4;
                             }
                         }
                         break;
                     case SvgFilterBlendMode.Screen:
-                        for (int x = 0; x < height; x++)
+                        for (int y = 0; y < height; y++)
                         {
-                            for (int y = 0; y < width; y++)
+                            for (int x = 0; x < width; x++)
                             {
                                 var a1 = 1 - rgbValues[k + 3] / (float)255;
                                 var a2 = 1 - rgbValues2[k + 3] / (float)255;
-                                var blue = (int)(rgbValues2[k + 2] + rgbValues[k + 2] -
+                                var red = (int)(rgbValues2[k + 2] + rgbValues[k + 2] -
                                                  rgbValues2[k + 2] * rgbValues[k + 2] / 255f);
                                 var green = (int)(rgbValues2[k + 1] + rgbValues[k + 1] -
                                                   rgbValues2[k + 1] * rgbValues[k + 1] / 255f);
-                                var red = (int)(rgbValues2[k] + rgbValues[k] -
+                                var blue = (int)(rgbValues2[k] + rgbValues[k] -
                                                 rgbValues2[k] * rgbValues[k] / 255f);
-                                blue = blue > 255 ? 255 : blue;
-                                blue = blue < 0 ? 0 : blue;
-                                green = green > 255 ? 255 : green;
-                                green = green < 0 ? 0 : green;
                                 red = red > 255 ? 255 : red;
                                 red = red < 0 ? 0 : red;
-                                rgbValues3[k + 2] = (byte)blue;
+                                green = green > 255 ? 255 : green;
+                                green = green < 0 ? 0 : green;
+                                blue = blue > 255 ? 255 : blue;
+                                blue = blue < 0 ? 0 : blue;
+                                rgbValues3[k + 2] = (byte)red;
                                 rgbValues3[k + 1] = (byte)green;
-                                rgbValues3[k] = (byte)red;
+                                rgbValues3[k] = (byte)blue;
                                 rgbValues3[k + 3] = (byte)((1 - a1 * a2) * 255);
                                 k = k + 4;
                             }
@@ -235,21 +235,21 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                 else
                 {
                     byte[] rgbValues4 = new byte[bytes3];
-                    for (int x = 0; x < height; x++)
+                    for (int y = 0; y < height; y++)
                     {
-                        if (x < newYOffset || x - newYOffset >= newInterHeight)
+                        if (y < newYOffset || y - newYOffset >= newInterHeight)
                         {
                             k = k + stride3;
                             continue;
                         }
-                        for (int y = 0; y < width; y++)
+                        for (int x = 0; x < width; x++)
                         {
-                            if (y < newXOffset || y - newXOffset >= newInterWidth)
+                            if (x < newXOffset || x - newXOffset >= newInterWidth)
                             {
                                 k = k + 4;
                                 continue;
                             }
-                            int m = 4*(newInterWidth*(x - newYOffset) + (y - newXOffset));
+                            int m = 4*(newInterWidth*(y - newYOffset) + (x - newXOffset));
                             rgbValues4[k + 2] = rgbValues3[m + 2];
                             rgbValues4[k + 1] = rgbValues3[m + 1];
                             rgbValues4[k] = rgbValues3[m];

@@ -134,20 +134,20 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                     // scaled down to the 0 to 1 range and the sum is then scaled
                                     // back by 255. For example, K2 = 1 with others 0 and a value
                                     // of 200 gives 200 / 256 * 255, about 199.
-                                    int red = (int)((_attributes.K1 * rgbValues2[arrPos + 0] * rgbValues1[arrPos + 0] / 65536 + (_attributes.K2 * rgbValues1[arrPos + 0] / 256) + (_attributes.K3 * rgbValues2[arrPos + 0] / 256) + _attributes.K4) * 255);
+                                    int blue = (int)((_attributes.K1 * rgbValues2[arrPos + 0] * rgbValues1[arrPos + 0] / 65536 + (_attributes.K2 * rgbValues1[arrPos + 0] / 256) + (_attributes.K3 * rgbValues2[arrPos + 0] / 256) + _attributes.K4) * 255);
                                     int green = (int)((_attributes.K1 * rgbValues2[arrPos + 1] * rgbValues1[arrPos + 1] / 65536 + (_attributes.K2 * rgbValues1[arrPos + 1] / 256) + (_attributes.K3 * rgbValues2[arrPos + 1] / 256) + _attributes.K4) * 255);
-                                    int blue = (int)((_attributes.K1 * rgbValues2[arrPos + 2] * rgbValues1[arrPos + 2] / 65536 + (_attributes.K2 * rgbValues1[arrPos + 2] / 256) + (_attributes.K3 * rgbValues2[arrPos + 2] / 256) + _attributes.K4) * 255);
+                                    int red = (int)((_attributes.K1 * rgbValues2[arrPos + 2] * rgbValues1[arrPos + 2] / 65536 + (_attributes.K2 * rgbValues1[arrPos + 2] / 256) + (_attributes.K3 * rgbValues2[arrPos + 2] / 256) + _attributes.K4) * 255);
 
                                     // Every operator clamps to 0 to 255 before the byte cast,
                                     // because a cast without clamping would wrap the value.
-                                    if (blue > 255)
+                                    if (red > 255)
                                     {
-                                        blue = 255;
+                                        red = 255;
                                     }
 
-                                    if (blue < 0)
+                                    if (red < 0)
                                     {
-                                        blue = 0;
+                                        red = 0;
                                     }
 
                                     if (green > 255)
@@ -160,14 +160,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         green = 0;
                                     }
 
-                                    if (red > 255)
+                                    if (blue > 255)
                                     {
-                                        red = 255;
+                                        blue = 255;
                                     }
 
-                                    if (red < 0)
+                                    if (blue < 0)
                                     {
-                                        red = 0;
+                                        blue = 0;
                                     }
 
                                     // Only the lower bound of alpha is checked here.
@@ -178,9 +178,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 
                                     // Channels are written at the same offsets they were read
                                     // from, so the byte order stays the same as the source.
-                                    rgbValues[arrPos + 2] = (byte)blue;
+                                    rgbValues[arrPos + 2] = (byte)red;
                                     rgbValues[arrPos + 1] = (byte)green;
-                                    rgbValues[arrPos + 0] = (byte)red;
+                                    rgbValues[arrPos + 0] = (byte)blue;
                                     rgbValues[arrPos + 3] = (byte)alpha;
 
                                     arrPos += 4;
@@ -200,19 +200,19 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                     float destAlpha = ((float)rgbValues2[arrPos + 3]) / 255;
                                     // The first input is kept where the second is present, and the
                                     // second shows through where the first is transparent.
-                                    int red = (int)((rgbValues1[arrPos + 0] * destAlpha) + (rgbValues2[arrPos + 0] * (1 - srcAlpha)));
+                                    int blue = (int)((rgbValues1[arrPos + 0] * destAlpha) + (rgbValues2[arrPos + 0] * (1 - srcAlpha)));
                                     int green = (int)((rgbValues1[arrPos + 1] * destAlpha) + (rgbValues2[arrPos + 1] * (1 - srcAlpha)));
-                                    int blue = (int)((rgbValues1[arrPos + 2] * destAlpha) + (rgbValues2[arrPos + 2] * (1 - srcAlpha)));
+                                    int red = (int)((rgbValues1[arrPos + 2] * destAlpha) + (rgbValues2[arrPos + 2] * (1 - srcAlpha)));
                                     int alpha = (int)((rgbValues1[arrPos + 3] * destAlpha) + (rgbValues2[arrPos + 3] * (1 - srcAlpha)));
 
-                                    if (blue > 255)
+                                    if (red > 255)
                                     {
-                                        blue = 255;
+                                        red = 255;
                                     }
 
-                                    if (blue < 0)
+                                    if (red < 0)
                                     {
-                                        blue = 0;
+                                        red = 0;
                                     }
 
                                     if (green > 255)
@@ -225,14 +225,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         green = 0;
                                     }
 
-                                    if (red > 255)
+                                    if (blue > 255)
                                     {
-                                        red = 255;
+                                        blue = 255;
                                     }
 
-                                    if (red < 0)
+                                    if (blue < 0)
                                     {
-                                        red = 0;
+                                        blue = 0;
                                     }
 
                                     if (alpha < 0)
@@ -240,9 +240,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         alpha = 0;
                                     }
 
-                                    rgbValues[arrPos + 2] = (byte)blue;
+                                    rgbValues[arrPos + 2] = (byte)red;
                                     rgbValues[arrPos + 1] = (byte)green;
-                                    rgbValues[arrPos + 0] = (byte)red;
+                                    rgbValues[arrPos + 0] = (byte)blue;
                                     rgbValues[arrPos + 3] = (byte)alpha;
 
                                     arrPos += 4;
@@ -262,19 +262,19 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                     float destAlpha = ((float)rgbValues2[arrPos + 3]) / 255;
                                     // The first input is scaled by the second input's alpha; the
                                     // second input's colour is not used.
-                                    int red = (int)(rgbValues1[arrPos + 0] * destAlpha);
+                                    int blue = (int)(rgbValues1[arrPos + 0] * destAlpha);
                                     int green = (int)(rgbValues1[arrPos + 1] * destAlpha);
-                                    int blue = (int)(rgbValues1[arrPos + 2] * destAlpha);
+                                    int red = (int)(rgbValues1[arrPos + 2] * destAlpha);
                                     int alpha = (int)(rgbValues1[arrPos + 3] * destAlpha);
 
-                                    if (blue > 255)
+                                    if (red > 255)
                                     {
-                                        blue = 255;
+                                        red = 255;
                                     }
 
-                                    if (blue < 0)
+                                    if (red < 0)
                                     {
-                                        blue = 0;
+                                        red = 0;
                                     }
 
                                     if (green > 255)
@@ -287,14 +287,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         green = 0;
                                     }
 
-                                    if (red > 255)
+                                    if (blue > 255)
                                     {
-                                        red = 255;
+                                        blue = 255;
                                     }
 
-                                    if (red < 0)
+                                    if (blue < 0)
                                     {
-                                        red = 0;
+                                        blue = 0;
                                     }
 
                                     if (alpha < 0)
@@ -302,9 +302,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         alpha = 0;
                                     }
 
-                                    rgbValues[arrPos + 2] = (byte)blue;
+                                    rgbValues[arrPos + 2] = (byte)red;
                                     rgbValues[arrPos + 1] = (byte)green;
-                                    rgbValues[arrPos + 0] = (byte)red;
+                                    rgbValues[arrPos + 0] = (byte)blue;
                                     rgbValues[arrPos + 3] = (byte)alpha;
 
                                     arrPos += 4;
@@ -324,19 +324,19 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                     float destAlpha = ((float)rgbValues2[arrPos + 3]) / 255;
                                     // The first input is kept only where the second is
                                     // transparent.
-                                    int red = (int)(rgbValues1[arrPos + 0] * (1 - destAlpha));
+                                    int blue = (int)(rgbValues1[arrPos + 0] * (1 - destAlpha));
                                     int green = (int)(rgbValues1[arrPos + 1] * (1 - destAlpha));
-                                    int blue = (int)(rgbValues1[arrPos + 2] * (1 - destAlpha));
+                                    int red = (int)(rgbValues1[arrPos + 2] * (1 - destAlpha));
                                     int alpha = (int)(rgbValues1[arrPos + 3] * (1 - destAlpha));
 
-                                    if (blue > 255)
+                                    if (red > 255)
                                     {
-                                        blue = 255;
+                                        red = 255;
                                     }
 
-                                    if (blue < 0)
+                                    if (red < 0)
                                     {
-                                        blue = 0;
+                                        red = 0;
                                     }
 
                                     if (green > 255)
@@ -349,14 +349,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         green = 0;
                                     }
 
-                                    if (red > 255)
+                                    if (blue > 255)
                                     {
-                                        red = 255;
+                                        blue = 255;
                                     }
 
-                                    if (red < 0)
+                                    if (blue < 0)
                                     {
-                                        red = 0;
+                                        blue = 0;
                                     }
 
                                     if (alpha < 0)
@@ -364,9 +364,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         alpha = 0;
                                     }
 
-                                    rgbValues[arrPos + 2] = (byte)blue;
+                                    rgbValues[arrPos + 2] = (byte)red;
                                     rgbValues[arrPos + 1] = (byte)green;
-                                    rgbValues[arrPos + 0] = (byte)red;
+                                    rgbValues[arrPos + 0] = (byte)blue;
                                     rgbValues[arrPos + 3] = (byte)alpha;
 
                                     arrPos += 4;
@@ -387,19 +387,19 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
 
                                     // The first input is added unscaled, so its colour values are
                                     // treated as already multiplied by alpha.
-                                    int red = (int)(rgbValues1[arrPos + 0] + (rgbValues2[arrPos + 0] * (1 - srcAlpha)));
+                                    int blue = (int)(rgbValues1[arrPos + 0] + (rgbValues2[arrPos + 0] * (1 - srcAlpha)));
                                     int green = (int)(rgbValues1[arrPos + 1] + (rgbValues2[arrPos + 1] * (1 - srcAlpha)));
-                                    int blue = (int)(rgbValues1[arrPos + 2] + (rgbValues2[arrPos + 2] * (1 - srcAlpha)));
+                                    int red = (int)(rgbValues1[arrPos + 2] + (rgbValues2[arrPos + 2] * (1 - srcAlpha)));
                                     int alpha = (int)(rgbValues1[arrPos + 3] + (rgbValues2[arrPos + 3] * (1 - srcAlpha)));
 
-                                    if (blue > 255)
+                                    if (red > 255)
                                     {
-                                        blue = 255;
+                                        red = 255;
                                     }
 
-                                    if (blue < 0)
+                                    if (red < 0)
                                     {
-                                        blue = 0;
+                                        red = 0;
                                     }
 
                                     if (green > 255)
@@ -412,14 +412,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         green = 0;
                                     }
 
-                                    if (red > 255)
+                                    if (blue > 255)
                                     {
-                                        red = 255;
+                                        blue = 255;
                                     }
 
-                                    if (red < 0)
+                                    if (blue < 0)
                                     {
-                                        red = 0;
+                                        blue = 0;
                                     }
 
                                     if (alpha < 0)
@@ -427,9 +427,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         alpha = 0;
                                     }
 
-                                    rgbValues[arrPos + 2] = (byte)blue;
+                                    rgbValues[arrPos + 2] = (byte)red;
                                     rgbValues[arrPos + 1] = (byte)green;
-                                    rgbValues[arrPos + 0] = (byte)red;
+                                    rgbValues[arrPos + 0] = (byte)blue;
                                     rgbValues[arrPos + 3] = (byte)alpha;
 
                                     arrPos += 4;
@@ -448,19 +448,19 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                     float srcAlpha = ((float)rgbValues1[arrPos + 3]) / 255;
                                     float destAlpha = ((float)rgbValues2[arrPos + 3]) / 255;
                                     // Each input is kept only where the other is transparent.
-                                    int red = (int)((rgbValues1[arrPos + 0] * (1 - destAlpha)) + (rgbValues2[arrPos + 0] * (1 - srcAlpha)));
+                                    int blue = (int)((rgbValues1[arrPos + 0] * (1 - destAlpha)) + (rgbValues2[arrPos + 0] * (1 - srcAlpha)));
                                     int green = (int)((rgbValues1[arrPos + 1] * (1 - destAlpha)) + (rgbValues2[arrPos + 1] * (1 - srcAlpha)));
-                                    int blue = (int)((rgbValues1[arrPos + 2] * (1 - destAlpha)) + (rgbValues2[arrPos + 2] * (1 - srcAlpha)));
+                                    int red = (int)((rgbValues1[arrPos + 2] * (1 - destAlpha)) + (rgbValues2[arrPos + 2] * (1 - srcAlpha)));
                                     int alpha = (int)((rgbValues1[arrPos + 3] * (1 - destAlpha)) + (rgbValues2[arrPos + 3] * (1 - srcAlpha)));
 
-                                    if (blue > 255)
+                                    if (red > 255)
                                     {
-                                        blue = 255;
+                                        red = 255;
                                     }
 
-                                    if (blue < 0)
+                                    if (red < 0)
                                     {
-                                        blue = 0;
+                                        red = 0;
                                     }
 
                                     if (green > 255)
@@ -473,14 +473,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         green = 0;
                                     }
 
-                                    if (red > 255)
+                                    if (blue > 255)
                                     {
-                                        red = 255;
+                                        blue = 255;
                                     }
 
-                                    if (red < 0)
+                                    if (blue < 0)
                                     {
-                                        red = 0;
+                                        blue = 0;
                                     }
 
                                     if (alpha < 0)
@@ -488,9 +488,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                         alpha = 0;
                                     }
 
-                                    rgbValues[arrPos + 2] = (byte)blue;
+                                    rgbValues[arrPos + 2] = (byte)red;
                                     rgbValues[arrPos + 1] = (byte)green;
-                                    rgbValues[arrPos + 0] = (byte)red;
+                                    rgbValues[arrPos + 0] = (byte)blue;
                                     rgbValues[arrPos + 3] = (byte)alpha;
 
                                     arrPos += 4;
