@@ -162,14 +162,14 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                             }
 
                         }
-                        for (Int32 y = 0; y < (Int32)newHeight; ++y)
+                        for (Int32 y = 0; y < newHeight; ++y)
                         {
 
                             // The vertical pass reads middleValues, which already spans the full
                             // result size, so only result row bounds are checked.
                             colShift = (y - radiusY) * stride;
                             read = y * stride;
-                            for (Int32 x = 0; x < (Int32)newWidth; ++x)
+                            for (Int32 x = 0; x < newWidth; ++x)
                             {
                                 valueR = 0;
                                 valueG = 0;
@@ -240,12 +240,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                                 read += bytesPerPixel;
                             }
                         }
-                        for (Int32 y = 0; y < (Int32)newHeight; ++y)
+                        for (Int32 y = 0; y < newHeight; ++y)
                         {
 
                             colShift = (y - radiusY) * stride;
                             read = y * stride;
-                            for (Int32 x = 0; x < (Int32)newWidth; ++x)
+                            for (Int32 x = 0; x < newWidth; ++x)
                             {
                                 valueR = 255;
                                 valueG = 255;
