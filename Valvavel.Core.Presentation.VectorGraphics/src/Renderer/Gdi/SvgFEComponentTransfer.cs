@@ -185,8 +185,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi
                             outBytes[pointer] = functB(in1Bytes[pointer]);
                             // Alpha is mapped from its own stored value, and no colour channel
                             // feeds into it.
-                            byte A = in1Bytes[pointer + 3];
-                            outBytes[pointer + 3] = functA(A);
+                            outBytes[pointer + 3] = functA(in1Bytes[pointer + 3]);
                             pointer += 4;
                         }
 

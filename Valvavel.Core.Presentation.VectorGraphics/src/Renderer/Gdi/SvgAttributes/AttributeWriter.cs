@@ -383,22 +383,19 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 					{
 						// A fresh GUID gives each definition a unique id, so repeated exports add
 						// new definitions and never reuse old ones.
-						Guid guid = Guid.NewGuid();
-						string text = guid.ToString();
+						string text = Guid.NewGuid().ToString();
 						CreateLinearGradientDefinition(attributeObject, domElm.OwnerDocument, text, attributeObject.Fill as LinearGradientBrush, nfi);
 						domElm.SetAttribute("fill", "url(#" + text + ")");
 					}
 					else if (attributeObject.Fill is PathGradientBrush)
 					{
-						Guid guid = Guid.NewGuid();
-						string text = guid.ToString();
+						string text = Guid.NewGuid().ToString();
 						CreateRadialGradientDefinition(attributeObject, domElm.OwnerDocument, text, attributeObject.Fill as PathGradientBrush, nfi);
 						domElm.SetAttribute("fill", "url(#" + text + ")");
 					}
 					else if (attributeObject.Fill is TextureBrush)
 					{
-						Guid guid = Guid.NewGuid();
-						string text = guid.ToString();
+						string text = Guid.NewGuid().ToString();
 						CreatePatternDefinition(attributeObject, domElm.OwnerDocument, text, attributeObject.Fill as TextureBrush, nfi);
 						domElm.SetAttribute("fill", "url(#" + text + ")");
 					}
@@ -414,22 +411,19 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
 				{
 					if (attributeObject.Stroke.Brush is LinearGradientBrush)
 					{
-						Guid guid = Guid.NewGuid();
-						string text = guid.ToString();
+						string text = Guid.NewGuid().ToString();
 						CreateLinearGradientDefinition(attributeObject, domElm.OwnerDocument, text, attributeObject.Stroke.Brush as LinearGradientBrush, nfi);
 						domElm.SetAttribute("stroke", "url(#" + text + ")");
 					}
 					else if (attributeObject.Stroke.Brush is PathGradientBrush)
 					{
-						Guid guid = Guid.NewGuid();
-						string text = guid.ToString();
+						string text = Guid.NewGuid().ToString();
 						CreateRadialGradientDefinition(attributeObject, domElm.OwnerDocument, text, attributeObject.Stroke.Brush as PathGradientBrush, nfi);
 						domElm.SetAttribute("stroke", "url(#" + text + ")");
 					}
 					else if (attributeObject.Stroke.Brush is TextureBrush)
 					{
-						Guid guid = Guid.NewGuid();
-						string text = guid.ToString();
+						string text = Guid.NewGuid().ToString();
 						CreatePatternDefinition(attributeObject, domElm.OwnerDocument, text, attributeObject.Stroke.Brush as TextureBrush, nfi);
 						domElm.SetAttribute("stroke", "url(#" + text + ")");
 					}
