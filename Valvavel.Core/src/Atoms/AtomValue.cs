@@ -1560,24 +1560,11 @@ namespace Valvavel.Core.Atoms
 		{
 			// The key is not part of the hash, matching Equals; two equal values with different
 			// keys get the same hash.
-			bool keyIsEmpty = string.IsNullOrEmpty(Key);
-
 			// Reading Value throws in state NotSet, so hashing a reset value also throws.
 			if (Value == null)
 			{
-				if (!keyIsEmpty)
-				{
-					return 0;
-				}
-
-				// A null value with no key hashes to 0, so all such values share one bucket.
+				// A null value hashes to 0, so all such values share one bucket.
 				return 0;
-			}
-
-			if (!keyIsEmpty)
-			{
-				// The key does not change the hash of the value.
-				return Value.GetHashCode();
 			}
 
 			return Value.GetHashCode();

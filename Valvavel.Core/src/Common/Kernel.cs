@@ -429,7 +429,6 @@ namespace Valvavel.Core.Common
          if (handler == null && Parent != null)
          {
             handler = Parent.GetHandler(key);
-            ComponentModel component = handler != null ? handler.ComponentModel : null;
          }
 
          return handler;
@@ -460,7 +459,6 @@ namespace Valvavel.Core.Common
          if (handler == null && Parent != null)
          {
             handler = Parent.GetHandler(service);
-            ComponentModel component = handler != null ? handler.ComponentModel : null;
          }
 
          return handler;

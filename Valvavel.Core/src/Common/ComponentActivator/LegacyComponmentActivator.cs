@@ -116,19 +116,11 @@ namespace Valvavel.Core.Common.ComponentActivator
             {
                 try
                 {
-                    if (implementation.IsContextful || implementation.IsCOMObject)
-                    {
-                        instance = Activator.CreateInstance(implementation, arguments);
-                    }
-                    else
-                    {
-                        instance = Activator.CreateInstance(implementation, arguments);
-                    }
+                    instance = Activator.CreateInstance(implementation, arguments);
                 }
                 catch (Exception ex)
                 {
-                    // Any failure while constructing
-                    // is rethrown wrapped with the implementation name and the model.
+                    // Any failure while constructing is rethrown wrapped with the implementation name and the model.
                     throw new ComponentActivatorException($"ComponentActivator: could not instantiate {Model.Implementation.FullName}", ex, Model);
                 }
             }

@@ -85,12 +85,6 @@ namespace Valvavel.Core.Common.ResourceUpdate
                     {
                         return; // We're already done, since we're either the same version or higher or conform to our compatibility setting
                     }
-
-                    // A higher major has already returned above.
-                    if (currentVersion.Major > targetVersion.Major)
-                    {
-                        throw new InvalidOperationException("Current version higher than target version and AcceptHigherVersion flag not set. Update impossible");
-                    }
                 }
             }
             else
