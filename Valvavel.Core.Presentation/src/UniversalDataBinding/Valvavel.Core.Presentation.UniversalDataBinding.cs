@@ -351,10 +351,11 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             Control control = _component as Control;
             string bindingPropertyName = GetPropertyName(bindingName);
             string bindingPropertyPath = GetBindingPropertyPath(bindingName);
-            object bindingParentObject = BindingDictionaryWrapper.CreateWrapper(bindingDictionary).FindBindingObject(GetParentBindingObjectName(bindingName));
+            BindingDictionaryWrapper wrapper = BindingDictionaryWrapper.CreateWrapper(bindingDictionary);
+            object bindingParentObject = wrapper.FindBindingObject(GetParentBindingObjectName(bindingName));
             if (control != null && serviceComponents.ContainsKey(propertyName))
             {
-                PerformReBindingViaIPropertyExtender(control, serviceComponents[propertyName] as IExtenderProvider, BindingDictionaryWrapper.CreateWrapper(bindingDictionary).FindBindingObject(dictionaryKey), propertyName, bindingPropertyName);
+                PerformReBindingViaIPropertyExtender(control, serviceComponents[propertyName] as IExtenderProvider, wrapper.FindBindingObject(dictionaryKey), propertyName, bindingPropertyName);
                 return;
             }
             if (control != null)

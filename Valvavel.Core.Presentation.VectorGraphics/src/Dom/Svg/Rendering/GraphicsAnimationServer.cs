@@ -309,8 +309,8 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
         /// <returns>Returns true if a redraw is needed.</returns>
         public bool ProcessAnimationAt(double time)
         {
-            
-            System.Threading.Monitor.Enter(_passLock);
+            lock (_passLock)
+            {
             // Marks a pass in progress so Stop, Restart, Dispose and timer ticks can wait for it.
             _processing = true;
             double timeVal = time;
@@ -376,9 +376,9 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Dom.Svg.Rendering
             finally
             {
                 _processing = false;
-                System.Threading.Monitor.Exit(_passLock);
             }
             return returnVal;
+            }
         }
 
         #endregion
