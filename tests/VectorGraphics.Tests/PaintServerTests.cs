@@ -43,11 +43,9 @@ namespace VectorGraphics.Tests
 
         private static Bitmap Filtered(string primitives)
         {
-            SvgDocument doc = new SvgDocument(null);
-            doc.LoadXml("<svg xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' width='80' height='80'>" +
+            return RenderTests.RenderXml("<svg xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' width='80' height='80'>" +
                 "<defs><filter id='f' x='-50%' y='-50%' width='200%' height='200%'>" + primitives + "</filter></defs>" +
                 "<rect x='20' y='20' width='40' height='40' fill='#ff0000' filter='url(#f)'/></svg>");
-            return RenderTests.Render(doc);
         }
 
         /// <summary>
@@ -107,11 +105,9 @@ namespace VectorGraphics.Tests
         [Fact]
         public void ErodeTakesTheEdgesAway()
         {
-            SvgDocument doc = new SvgDocument(null);
-            doc.LoadXml("<svg xmlns='http://www.w3.org/2000/svg' width='80' height='80'>" +
+            Bitmap bmp = RenderTests.RenderXml("<svg xmlns='http://www.w3.org/2000/svg' width='80' height='80'>" +
                 "<defs><filter id='f' x='0' y='0' width='1' height='1'><feMorphology operator='erode' radius='4'/></filter></defs>" +
                 "<rect x='20' y='20' width='40' height='40' fill='#ff0000' filter='url(#f)'/></svg>");
-            Bitmap bmp = RenderTests.Render(doc);
             Assert.True(Near(bmp.GetPixel(40, 40), 255, 0, 0, 3), bmp.GetPixel(40, 40).ToString());
             foreach (Point p in new[] { new Point(18, 40), new Point(40, 18), new Point(57, 40), new Point(40, 57) })
                 Assert.True(bmp.GetPixel(p.X, p.Y).A == 0, string.Format("{0} is {1}", p, bmp.GetPixel(p.X, p.Y)));

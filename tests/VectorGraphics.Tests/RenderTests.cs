@@ -82,7 +82,7 @@ namespace VectorGraphics.Tests
             Assert.True(dark > 30, dark.ToString());
         }
 
-        private static Bitmap RenderXml(string svg)
+        internal static Bitmap RenderXml(string svg)
         {
             SvgDocument doc = new SvgDocument(null);
             doc.LoadXml(svg);
