@@ -383,7 +383,7 @@ namespace Valvavel.InstallationService.Client
                     return _proxy;
 
                 _factory?.Abort();
-                var binding = new NetTcpBinding(SecurityMode.None);
+                var binding = new NetTcpBinding(SecurityMode.Transport);
                 var address = new EndpointAddress(string.Format(CultureInfo.InvariantCulture, "net.tcp://localhost:{0}/LannetraTallatix/InstallationServiceClientService", _port));
                 _factory = new DuplexChannelFactory<IClientService>(new InstanceContext(_callback), binding, address);
                 _proxy = _factory.CreateChannel();

@@ -55,11 +55,11 @@ namespace Valvavel.InstallationService.Service
                                                 {
                                                     Security =
                                                         {
-                                                            Mode = SecurityMode.None,
+                                                            Mode = SecurityMode.Transport,
                                                             Transport =
                                                                 {
                                                                     ClientCredentialType =
-                                                                        TcpClientCredentialType.None
+                                                                        TcpClientCredentialType.Windows
                                                                 },
                                                             Message =
                                                                 {
