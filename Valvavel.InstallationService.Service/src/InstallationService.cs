@@ -658,12 +658,9 @@ namespace Valvavel.InstallationService.Service
         [System.Security.SecurityCritical]
         private static bool VerifySignature(string fullPath)
         {
-            // Force skip signature verification on Windows Server 2008
+            // Skip WinVerifyTrust on Windows Server 2008, only the certificate's subject and issuer are checked there
             // Winverify Signatures does not verify on Windows Server 2008 while it is valid, maybe cng.dll missing or not working for Stream based signature check
-            if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 0)
-            {
-                return true;
-            }
+            bool skipWinVerifyTrust = Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 0;
             bool signatureValid = false, subjectLannetraCN = false, issuerVeriSign = false, issuerSymantec = false, issuerComodo = false, issuerSectigo = false, issuerGlobalsign = false;
 
             try
@@ -676,7 +673,7 @@ namespace Valvavel.InstallationService.Service
                 issuerSectigo = certificate2.Issuer.ToUpperInvariant().Contains("SECTIGO");
                 issuerGlobalsign = certificate2.Issuer.ToUpperInvariant().Contains("GLOBALSIGN");
 
-                signatureValid = WinTrust.VerifyEmbeddedSignature(fullPath);
+                signatureValid = skipWinVerifyTrust || WinTrust.VerifyEmbeddedSignature(fullPath);
             }
             catch (Exception e)
             {
