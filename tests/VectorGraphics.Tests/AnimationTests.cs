@@ -87,6 +87,18 @@ namespace VectorGraphics.Tests
             Assert.Equal("none", Describe(renderer.RasterImage.GetPixel(10, 30)));
         }
 
+        /// <summary>Before its begin, animateTransform leaves the target's own transform in place.</summary>
+        [Fact]
+        public void TransformStaysBeforeTheAnimationBegins()
+        {
+            GdiRenderer renderer = new GdiRenderer();
+            RenderingNode root = Load(renderer, "<rect transform='translate(50,0)' width='20' height='20' fill='#ff0000'>" +
+                "<animateTransform attributeName='transform' type='translate' from='0,50' to='0,50' begin='5s' dur='10s'/></rect>");
+            renderer.AnimationServer.ProcessAnimationAt(0);
+            renderer.Render(root);
+            Assert.Equal("#ff0000", Describe(renderer.RasterImage.GetPixel(60, 10)));
+        }
+
         /// <summary>A cleared server has nothing left to run and keeps working.</summary>
         [Fact]
         public void ClearedAnimationServerProcessesNothing()

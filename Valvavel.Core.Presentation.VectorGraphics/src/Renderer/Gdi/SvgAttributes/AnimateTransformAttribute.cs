@@ -10,7 +10,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.SvgAttributes
     /// them is null after construction.
     /// </summary>
     public class AnimateTransformAttributes : AnimationCommonAttributes, ICoreAttribute, IConditionalAttribute,
-        IAnimationAttributes, IAnimationTimingAttributes, IAnimationValueAttributes, IAnimationAdditionAttributes
+        IAnimationAttributes, IAnimationAttributeAttributes, IAnimationTimingAttributes, IAnimationValueAttributes, IAnimationAdditionAttributes
     {
         #region type
 
