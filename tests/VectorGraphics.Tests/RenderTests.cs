@@ -99,6 +99,22 @@ namespace VectorGraphics.Tests
             Assert.True(c.A > 250 && c.R > 250 && c.B < 5, c.ToString());
         }
 
+        /// <summary>A group's x or y set after loading moves its children once, by the group's offset.</summary>
+        [Theory]
+        [InlineData("x", 55, 25)]
+        [InlineData("y", 25, 55)]
+        public void GroupOffsetSetLaterMovesChildrenOnce(string name, int x, int y)
+        {
+            SvgDocument doc = new SvgDocument(null);
+            doc.LoadXml("<svg xmlns='http://www.w3.org/2000/svg' width='100' height='100'>" +
+                "<g id='g'><rect x='20' y='20' width='10' height='10' fill='#ff0000'/></g></svg>");
+            GdiRenderer renderer = new GdiRenderer();
+            RenderingNode root = renderer.BuildTreeFromDOM(doc);
+            ((SvgElement)doc.GetElementById("g")).SetAttribute(name, "30");
+            renderer.Render(root);
+            Assert.True(renderer.RasterImage.GetPixel(x, y).A > 250, renderer.RasterImage.GetPixel(x, y).ToString());
+        }
+
         /// <summary>Fill opacity scales the gradient, and stop-opacity is kept.</summary>
         [Theory]
         [InlineData("fill-opacity='0.5'", "")]

@@ -152,12 +152,12 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Renderer.Gdi.ContainerElemen
                     break;
             }
 
-            // Each attribute except transform and opacity is also pushed to direct graphics
-            // children, since those two would compound if a child applied them again on top of the
+            // Each attribute except transform, opacity, x and y is also pushed to direct graphics
+            // children, since those would compound if a child applied them again on top of the
             // group's.
             foreach (RenderingNode renderingNode in ChildNodesList)
             {
-                if (renderingNode is GraphicsNode && attName != "transform" && attName != "opacity")
+                if (renderingNode is GraphicsNode && attName != "transform" && attName != "opacity" && attName != "x" && attName != "y")
                 {
                     (renderingNode as GraphicsNode).SetAttribute(attName, attValue);
                 }
