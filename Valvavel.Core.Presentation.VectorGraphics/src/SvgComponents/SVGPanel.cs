@@ -498,7 +498,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                 }
                 Cursor = Cursors.Hand;
 
-                if ((shiftY != 0) && (shiftX != 0))
+                if ((shiftY != 0) || (shiftX != 0))
                 {
                     if (surface == null)
                         surface = CreateGraphics();
