@@ -129,6 +129,27 @@ namespace VectorGraphics.Tests
             }
         }
 
+        /// <summary>Two embedded controls of the same name: the later element's control is the one kept.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ControlsOfTheSameNameKeepTheLast(bool binding)
+        {
+            string svg = Write("doc.svg", Doc.Replace("{0}", "<rect id='ctl2' inherits='button' x='10' y='150' width='80' height='30'/>"));
+            using (Form form = new Form())
+            {
+                SVGPanel panel = NewPanel(form, 300, 200);
+                bool same = false;
+                panel.SvgEmbeddedControl += (s, e) => e.EmbeddedControl = new Button { Name = same ? "same" : e.DomElem.Id, Tag = e.DomElem.Id };
+                panel.SvgAllEmbeddedControls += (s, e) => e.ControlsListInfo.ForEach(i => i.EmbeddedControl = new Button { Name = "same", Tag = i.DomElem.Id });
+                panel.Load(svg);
+                same = true;
+                panel.BindingControls = binding;
+                panel.CollectCustomControls();
+                Assert.Equal("ctl2", ((Button)panel.GetControlByID("same")).Tag);
+            }
+        }
+
         [Fact]
         public void MouseActionsReachTheElementsListeners()
         {

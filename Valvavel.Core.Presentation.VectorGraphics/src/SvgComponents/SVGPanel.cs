@@ -1574,7 +1574,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                             {
                                 _ctrlsHash.Add(controlName, rObj);
                             }
-                            _controls.Add(embCtrl.Name, embCtrl);
+                            _controls[embCtrl.Name] = embCtrl;
 
                             base.Controls.Add(embCtrl);
                             HookEmbeddedControl(embCtrl);
@@ -1608,7 +1608,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                         {
                             _ctrlsHash.Add(controlName, controlInfo.GraphicsNode);
                         }
-                        _controls.Add(embCtrl.Name, embCtrl);
+                        _controls[embCtrl.Name] = embCtrl;
 
                         base.Controls.Add(embCtrl);
                         HookEmbeddedControl(embCtrl);
@@ -1655,7 +1655,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                             {
                                 _ctrlsHash.Add(controlName, rObj);
                             }
-                            _controls.Add(embCtrl.Name, embCtrl);
+                            _controls[embCtrl.Name] = embCtrl;
 
                             base.Controls.Add(embCtrl);
                             HookEmbeddedControl(embCtrl);
@@ -1689,7 +1689,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.SvgComponents
                         {
                             _ctrlsHash.Add(controlName, controlInfo.GraphicsNode);
                         }
-                        _controls.Add(embCtrl.Name, embCtrl);
+                        _controls[embCtrl.Name] = embCtrl;
 
                         base.Controls.Add(embCtrl);
                         HookEmbeddedControl(embCtrl);
