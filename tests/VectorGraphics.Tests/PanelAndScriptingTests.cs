@@ -275,6 +275,22 @@ namespace VectorGraphics.Tests
             }
         }
 
+        /// <summary>A script reads a font's externalResourcesRequired as an animated boolean.</summary>
+        [Fact]
+        public void ScriptReadsTheFontsExternalResourcesRequired()
+        {
+            string script = "<script type='text/ecmascript'><![CDATA[" +
+                "var e = document.getElementById('f').externalResourcesRequired;" +
+                "document.getElementById('r2').setAttribute('fill', e.baseVal + ' ' + e.animVal);]]></script>";
+            string svg = Write("doc.svg", Doc.Replace("{0}", "<font id='f' externalResourcesRequired='true'/>" + script));
+            using (Form form = new Form())
+            {
+                SVGPanel panel = NewPanel(form, 300, 200);
+                panel.Load(svg);
+                Assert.Equal("true true", panel.GetElementByID("r2").GetAttribute("fill"));
+            }
+        }
+
         [Fact]
         public void AFailingEventScriptStillRedrawsItsChanges()
         {

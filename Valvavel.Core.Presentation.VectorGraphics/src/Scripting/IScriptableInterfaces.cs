@@ -59,6 +59,7 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Scripting
     public interface IScriptableCssValue : IScriptableObject { }
     public interface IScriptableCssStyleDeclaration : IScriptableObject { }
     public interface IScriptableSvgAnimatedString : IScriptableObject { }
+    public interface IScriptableSvgAnimatedBoolean : IScriptableObject { }
     public interface IScriptableSvgFontElement : IScriptableSvgElement { }
     public interface IScriptableSvgGlyphElement : IScriptableSvgElement { }
     public interface IScriptableSvgMissingGlyphElement : IScriptableSvgElement { }

@@ -52,4 +52,20 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Scripting
             get { return ((ISvgAnimatedString)baseObject).AnimVal; }
         }
     }
+
+    /// <summary>An attribute boolean as scripts see it.</summary>
+    public class ScriptableSvgAnimatedBoolean : ScriptableObject, IScriptableSvgAnimatedBoolean
+    {
+        public ScriptableSvgAnimatedBoolean(object baseObject) : base(baseObject) { }
+
+        public bool baseVal
+        {
+            get { return ((SvgAnimatedBoolean)baseObject).BaseVal; }
+        }
+
+        public bool animVal
+        {
+            get { return ((SvgAnimatedBoolean)baseObject).AnimVal; }
+        }
+    }
 }

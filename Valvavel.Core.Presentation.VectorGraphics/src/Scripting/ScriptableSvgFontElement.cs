@@ -49,13 +49,11 @@ namespace Valvavel.Core.Presentation.VectorGraphics.Scripting
         /// Type: IScriptableSvgAnimatedBoolean
         /// </p>
         /// </summary>
-        public bool externalResourcesRequired
+        public IScriptableSvgAnimatedBoolean externalResourcesRequired
         {
             get
             {
-                // Returns only the base value as a plain bool, not a wrapper, so the animated
-                // value is never read here.
-                return ((ISvgExternalResourcesRequired)baseObject).ExternalResourcesRequired.BaseVal;
+                return (IScriptableSvgAnimatedBoolean)ScriptableObject.CreateWrapper(((ISvgExternalResourcesRequired)baseObject).ExternalResourcesRequired);
             }
         }
 
