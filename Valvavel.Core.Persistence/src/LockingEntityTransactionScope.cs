@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Transactions;
 using System.Diagnostics;
 using System.Threading;
@@ -478,7 +479,7 @@ namespace Valvavel.Core.Persistence
 					// reads.
 					RelatedEntityLoader.LoadRelation(entity, relationConfiguration.Name);
 
-					foreach (IRelatedEntityCollection relatedMappedEntries in entity.RelatedEntitiesCache.Values)
+					foreach (IRelatedEntityCollection relatedMappedEntries in entity.RelatedEntitiesCache.Values.Where(related => related.RelationInfo.Name == relationConfiguration.Name))
 					{
 						foreach (IEntity relatedMappedEntry in relatedMappedEntries)
 						{

@@ -289,6 +289,34 @@ namespace Persistence.Tests
             }
         }
 
+        [Fact]
+        public void Locking_an_entity_locks_the_entities_of_its_cascading_relations_only()
+        {
+            EntityContext context = Databases.Get("SQLite");
+            EntityContext cascading = TestContext.Create("SQLiteCascadeLocks", "SQLite", ((DatabaseProvider)context.GetProviderInstance(null)).ConnectionString);
+            cascading.GetEntityConfiguration(typeof(Customer)).RelationList["Orders"].CascadeLocks = true;
+            var customers = new EntityAccessor<Customer>(cascading);
+            var orders = new EntityAccessor<Order>(cascading);
+            using (new EntityContextScope(cascading))
+            {
+                Customer carl = null, dora = null;
+                Order lamp = null, pen = null;
+                Save(cascading, () => { carl = NewCustomer(customers, "Carl"); dora = NewCustomer(customers, "Dora"); });
+                Save(cascading, () =>
+                {
+                    lamp = orders.New(); lamp.CustomerId = carl.Id; lamp.Article = "Lamp";
+                    pen = orders.New(); pen.CustomerId = dora.Id; pen.Article = "Pen";
+                });
+                Save(cascading, () => carl.Favorites.Add(pen));
+
+                using (var scope = new LockingEntityTransactionScope(carl))
+                {
+                    Assert.True(scope.IsLocked(carl.Orders.Single()));
+                    Assert.False(scope.IsLocked(pen));
+                }
+            }
+        }
+
         [Theory]
         [InlineData("SQLite")]
         [InlineData("Postgres")]
