@@ -107,6 +107,26 @@ namespace Persistence.Tests
             }
         }
 
+        [Fact]
+        public void Two_entity_readers_open_at_once_each_read_their_own_rows()
+        {
+            EntityContext context = Databases.Get("SQLite");
+            using (new EntityContextScope(context))
+            {
+                Fill(context);
+                var accessor = new QueryEntityAccessor<CustomerTotal>();
+                using (IQueryEntityCollection<CustomerTotal> first = accessor.GetEntityReader(Minimum(8)))
+                using (IQueryEntityCollection<CustomerTotal> second = accessor.GetEntityReader(Minimum(0)))
+                {
+                    Assert.True(first.MoveNext());
+                    Assert.True(second.MoveNext());
+                    Assert.True(second.MoveNext());
+                    Assert.Equal("Anna", first.Current.Name);
+                    Assert.Equal("Bert", second.Current.Name);
+                }
+            }
+        }
+
         [Theory]
         [InlineData("SQLite")]
         [InlineData("Postgres")]

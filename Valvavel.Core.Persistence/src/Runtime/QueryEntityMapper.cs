@@ -278,7 +278,7 @@ namespace Valvavel.Core.Persistence.Runtime
 			// if creating the reader fails.
 			DatabaseConnectionScope databaseConnectionScope = new DatabaseConnectionScope(database);
 
-			QueryObjectIDataAccessor<T> accessor = RegistryHelper.UseAccessorPooling ? GetObjectPool(namedSelect).Take() : GetAccessorInstance(namedSelect);
+			QueryObjectIDataAccessor<T> accessor = RegistryHelper.UseAccessorPooling ? GetObjectPool(namedSelect).Take() : new QueryObjectIDataAccessor<T>(Context, namedSelect);
 
 			try
 			{
@@ -291,16 +291,13 @@ namespace Valvavel.Core.Persistence.Runtime
 			catch
 			{
 				databaseConnectionScope.Dispose();
-				throw;
-			}
-			finally
-			{
-				// The accessor goes back to the pool as soon as this method ends, while the
-				// returned collection still holds it.
+				// The accessor goes back to the pool only when no collection was made; a returned
+				// collection keeps it, since it reads with it after this method ends.
 				if (RegistryHelper.UseAccessorPooling && accessor != null)
 				{
 					GetObjectPool(namedSelect).Return(accessor);
 				}
+				throw;
 			}
 		}
 
