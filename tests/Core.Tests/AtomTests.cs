@@ -34,6 +34,22 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void AnUnnamedRootWithSeveralChildrenIsWrittenAndReadBack()
+        {
+            IAtom root = AtomKernel.Instance.GetService<IAtom>();
+            root["Server/Port"] = 80;
+            root["Client/Name"] = "first";
+
+            var formatter = AtomKernel.Instance.GetService<IAtomFormatter>();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, root);
+            IAtom read = formatter.Deserialize(new MemoryStream(stream.ToArray()));
+
+            Assert.Equal(80, (int)read["Server/Port"]);
+            Assert.Equal("first", (string)read["Client/Name"]);
+        }
+
+        [Fact]
         public void ChildrenOfAnAtomThatGetsAValueLaterStayInTheTree()
         {
             IAtom root = AtomKernel.Instance.GetService<IAtom>();

@@ -29,6 +29,8 @@ namespace Valvavel.Core.Atoms
             }
 
             XmlReaderSettings settings = new XmlReaderSettings();
+            // An unnamed root is written as several top-level elements, so a fragment is read.
+            settings.ConformanceLevel = ConformanceLevel.Fragment;
 
             using (XmlReader reader = XmlReader.Create(inputStream, settings))
             {
@@ -50,6 +52,8 @@ namespace Valvavel.Core.Atoms
 
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
+            // An unnamed root writes each child as a top-level element.
+            settings.ConformanceLevel = ConformanceLevel.Fragment;
 
             using (XmlWriter writer = XmlWriter.Create(outputStream, settings))
             {
