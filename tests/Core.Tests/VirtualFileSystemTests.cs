@@ -44,6 +44,22 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void EntriesCreatedInAMountedFolderOutliveTheCache()
+        {
+            var vfs = new Vfs();
+            var disk = vfs.RootFolder.CreateFolder("disk");
+            disk.MountFolder(new LocalFileSystemFolder(_dir));
+            disk.CreateFile("new.txt");
+            disk.CreateFolder("new");
+            vfs.CacheDuration = -1;
+
+            Assert.True(disk.ExistsFile("new.txt"));
+            Assert.True(disk.ExistsFolder("new"));
+            Assert.True(disk.ExistsFile("local.txt"));
+            Assert.True(disk.ExistsFolder("sub"));
+        }
+
+        [Fact]
         public void JoinedFolderShowsTheFilesOfAllItsFoldersAndSearchFileFindsThem()
         {
             var vfs = new Vfs();

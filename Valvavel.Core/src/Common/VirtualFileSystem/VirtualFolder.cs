@@ -75,6 +75,13 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         /// </summary>
         private IFolder _mountedFolder;
 
+        /// <summary>
+        /// The files and folders loaded from the mounted folder; only these are dropped when the
+        /// cache expires.
+        /// </summary>
+        private readonly List<IVirtualFile> _cachedFiles = new List<IVirtualFile>();
+        private readonly List<IVirtualFolder> _cachedFolders = new List<IVirtualFolder>();
+
         #endregion Private Fields
 
         #region Public Constructors
@@ -1104,8 +1111,14 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                 if (_fileCacheTime.AddMinutes(_vfs.CacheDuration) < DateTime.Now)
                 {
                     _areFilesCached = false;
-                    _files.Clear();
-                    _fileDictionary.Clear();
+                    // Files created or linked here are kept.
+                    foreach (IVirtualFile file in _cachedFiles)
+                    {
+                        if (_files.Remove(file))
+                        {
+                            _fileDictionary.Remove(file.Name);
+                        }
+                    }
                 }
             }
 
@@ -1114,8 +1127,13 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                 if (_folderCacheTime.AddMinutes(_vfs.CacheDuration) < DateTime.Now)
                 {
                     _areFoldersCached = false;
-                    _folders.Clear();
-                    _folderDictionary.Clear();
+                    foreach (IVirtualFolder folder in _cachedFolders)
+                    {
+                        if (_folders.Remove(folder))
+                        {
+                            _folderDictionary.Remove(folder.Name);
+                        }
+                    }
                 }
             }
         }
@@ -1160,12 +1178,11 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         {
             InvalidateCache();
 
-            // A refill happens only when the list is empty; entries added by CreateFile while
-            // unfilled stop the real files from being loaded.
-            if (_files.Count == 0 && IsMounted)
+            if (IsMounted)
             {
                 if (!_areFilesCached)
                 {
+                    _cachedFiles.Clear();
                     foreach (IFile file in _mountedFolder.Files)
                     {
                         // Names already present are skipped, so a real file never replaces a
@@ -1175,6 +1192,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                             var virtualFile = new VirtualFile(file.Name, this);
                             _files.Add(virtualFile);
                             _fileDictionary.Add(virtualFile.Name, virtualFile);
+                            _cachedFiles.Add(virtualFile);
                             virtualFile.MountFile(file);
                         }
                     }
@@ -1189,10 +1207,11 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         {
             InvalidateCache();
 
-            if (_folders.Count == 0 && IsMounted)
+            if (IsMounted)
             {
                 if (!_areFoldersCached)
                 {
+                    _cachedFolders.Clear();
                     foreach (IFolder folder in _mountedFolder.Folders)
                     {
                         if (!_folderDictionary.ContainsKey(folder.Name))
@@ -1200,6 +1219,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                             var virtualFolder = new VirtualFolder(_vfs, folder.Name, this);
                             _folders.Add(virtualFolder);
                             _folderDictionary.Add(virtualFolder.Name, virtualFolder);
+                            _cachedFolders.Add(virtualFolder);
                             // Each new subfolder mounts its real folder and loads its own children
                             // only when they are first accessed.
                             virtualFolder.MountFolder(folder);

@@ -38,6 +38,12 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         /// according to CacheDuration.
         /// </summary>
         private IFolder _mountedFolder;
+        /// <summary>
+        /// The files and folders loaded from the mounted folder; only these are dropped when the
+        /// cache expires.
+        /// </summary>
+        private readonly List<IVirtualFile> _cachedFiles = new List<IVirtualFile>();
+        private readonly List<IVirtualFolder> _cachedFolders = new List<IVirtualFolder>();
 
         /// <summary>
         /// The search mode that was applied on a search.
@@ -919,20 +925,31 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         private void InvalidateCache()
         {
             // Each cache expires once it is older than CacheDuration minutes. Only the flags and
-            // collections are reset, and the cache times are left as they were.
+            // the entries loaded from the mount are reset, and the cache times are left as they
+            // were; files and folders created or linked here are kept.
             if (_areFilesCached
                 && _fileCacheTime.AddMinutes(_vfs.CacheDuration) < DateTime.Now)
             {
                 _areFilesCached = false;
-                _files.Clear();
-                _fileDictionary.Clear();
+                foreach (IVirtualFile file in _cachedFiles)
+                {
+                    if (_files.Remove(file))
+                    {
+                        _fileDictionary.Remove(file.Name);
+                    }
+                }
             }
             if (_areFoldersCached
                 && _folderCacheTime.AddMinutes(_vfs.CacheDuration) < DateTime.Now)
             {
                 _areFoldersCached = false;
-                _folders.Clear();
-                _folderDictionary.Clear();
+                foreach (IVirtualFolder folder in _cachedFolders)
+                {
+                    if (_folders.Remove(folder))
+                    {
+                        _folderDictionary.Remove(folder.Name);
+                    }
+                }
             }
         }
 
@@ -974,10 +991,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         private void UpdateFileCache()
         {
             InvalidateCache();
-            // This refills only when the list is empty. If local files exist alongside the mount,
-            // the mounted files are never loaded.
-            if (_files.Count == 0 && IsMounted && !_areFilesCached)
+            if (IsMounted && !_areFilesCached)
             {
+                _cachedFiles.Clear();
                 foreach (IFile file in _mountedFolder.Files)
                 {
                     if (!_fileDictionary.ContainsKey(file.Name))
@@ -985,6 +1001,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                         var virtualFile = new VirtualFile(file.Name, this);
                         _files.Add(virtualFile);
                         _fileDictionary.Add(virtualFile.Name, virtualFile);
+                        _cachedFiles.Add(virtualFile);
                         // Each child is mounted after it is added, so each one loads its own
                         // contents lazily.
                         virtualFile.MountFile(file);
@@ -1001,8 +1018,9 @@ namespace Valvavel.Core.Common.VirtualFileSystem
         private void UpdateFolderCache()
         {
             InvalidateCache();
-            if (_folders.Count == 0 && IsMounted && !_areFoldersCached)
+            if (IsMounted && !_areFoldersCached)
             {
+                _cachedFolders.Clear();
                 foreach (IFolder folder in _mountedFolder.Folders)
                 {
                     if (!_folderDictionary.ContainsKey(folder.Name))
@@ -1010,6 +1028,7 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                         var virtualFolder = new VirtualFolder(_vfs, folder.Name, this);
                         _folders.Add(virtualFolder);
                         _folderDictionary.Add(virtualFolder.Name, virtualFolder);
+                        _cachedFolders.Add(virtualFolder);
                         virtualFolder.MountFolder(folder);
                     }
                 }
