@@ -128,6 +128,20 @@ namespace Core.Tests
             Assert.True(y.ExistsFile("note.txt"));
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MemoryFileIsReadFromTheStartAfterItsWriterIsDone(bool closeWriter)
+        {
+            var file = new Vfs().RootFolder.CreateFile("note.txt");
+            var writer = new StreamWriter(file.Open(FileMode.OpenOrCreate, FileAccess.ReadWrite));
+            writer.Write("in memory");
+            writer.Flush();
+            if (closeWriter) writer.Dispose();
+
+            Assert.Equal("in memory", new StreamReader(file.Open(FileMode.OpenOrCreate, FileAccess.ReadWrite)).ReadToEnd());
+        }
+
         [Fact]
         public void MemoryFileKeepsWhatIsWrittenAndRejectsOtherModes()
         {

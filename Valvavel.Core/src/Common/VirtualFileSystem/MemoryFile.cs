@@ -147,13 +147,17 @@ namespace Valvavel.Core.Common.VirtualFileSystem
                     access.ToString() );
             }
 
-            // The stream is created lazily and the same instance is returned on every call. The
-            // position is not reset, and a caller who closes it closes it for everyone.
-            if( _stream == null )
+            // The stream is created lazily and the same instance is returned on every call,
+            // rewound to the start. A stream closed by a caller is replaced by a new one holding
+            // the same content.
+            if( ( _stream == null ) || ( _stream.CanRead == false ) )
             {
+                byte[] content = ( _stream == null ) ? new byte[0] : ( ( MemoryStream )_stream ).ToArray();
                 _stream = new MemoryStream();
+                _stream.Write( content, 0, content.Length );
             }
 
+            _stream.Position = 0;
             return _stream;
         }
 

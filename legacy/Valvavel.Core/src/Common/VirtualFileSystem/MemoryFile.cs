@@ -12,8 +12,8 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 		// Flag: Has Dispose already been called
 		private bool _disposed;
 		/// <summary>
-		/// Created on the first Open and handed back on every later Open, so all callers share one
-		/// position and one content.
+		/// Created on the first Open and handed back, rewound, on every later Open, so all callers
+		/// share one content.
 		/// </summary>
 		private Stream _stream;
 
@@ -198,13 +198,17 @@ namespace Valvavel.Core.Common.VirtualFileSystem
 				throw new VirtualFileSystemException(Resources.TheFileAccess0IsNotSupportedForThisType, access.ToString());
 			}
 
-			if ( _stream == null )
+			// A stream closed by an earlier caller is replaced by a new one holding the same
+			// content.
+			if ( _stream == null || !_stream.CanRead )
 			{
+				byte[] content = _stream == null ? new byte[0] : ((MemoryStream) _stream).ToArray();
 				_stream = new MemoryStream();
+				_stream.Write(content, 0, content.Length);
 			}
 
-			// The stream is not rewound, so a new caller starts where the last one stopped;
-			// disposing it breaks every later Open, because the same object is returned.
+			// The stream is rewound, so every caller starts at the beginning.
+			_stream.Position = 0;
 			return _stream;
 		}
 
