@@ -41,6 +41,13 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void DynamicProxyOfAClassHandsItsInterfaceCallsToTheDelegate()
+        {
+            IGreeter greeter = new DynamicProxyFactory().Create<Greeter>((method, args) => method.Name + " " + args[0]);
+            Assert.Equal("Greet Ann", greeter.Greet("Ann"));
+        }
+
+        [Fact]
         public void GenericFactoryCreatesTypesNamedWithTheirAssembly()
         {
             string assembly = typeof(Box<>).Assembly.FullName;

@@ -113,9 +113,10 @@ namespace Valvavel.Core.Common.Dynamics
                     interfaces = interfaceType.GetInterfaces();
                 }
 
-                // Uses System.Object as the base type, so the proxy exposes only the interface
-                // members and the handler field.
-                TypeBuilder typeBuilder = this.Module.Builder.DefineType(typeName, TypeAttributes.Public, typeof(object), interfaces);
+                // Uses System.Object as the base type of an interface proxy, so the proxy exposes
+                // only the interface members and the handler field. A class proxy derives from the
+                // class, so it can be returned as that class.
+                TypeBuilder typeBuilder = this.Module.Builder.DefineType(typeName, TypeAttributes.Public, interfaceType.IsInterface ? typeof(object) : interfaceType, interfaces);
 
                 FieldBuilder handlerField = EmitFieldsAndConstructorImplementation(typeBuilder);
 
@@ -176,10 +177,10 @@ namespace Valvavel.Core.Common.Dynamics
 
             ILGenerator ilg = typeBuilder.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new System.Type[] { s_DelegateType }).GetILGenerator();
 
-            // Calls the object base constructor before storing the field, as IL for a constructor
-            // requires.
+            // Calls the parameterless base constructor before storing the field, as IL for a
+            // constructor requires.
             ilg.Emit(OpCodes.Ldarg_0);
-            ConstructorInfo baseConstructor = typeof(object).GetConstructor(new System.Type[0]);
+            ConstructorInfo baseConstructor = typeBuilder.BaseType.GetConstructor(new System.Type[0]);
             ilg.Emit(OpCodes.Call, baseConstructor);
 
             ilg.Emit(OpCodes.Ldarg_0);
