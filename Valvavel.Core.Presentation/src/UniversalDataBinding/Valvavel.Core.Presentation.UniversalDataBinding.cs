@@ -902,7 +902,7 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
                 }
                 return GetSubPropertyValue(descriptor.GetValue(bindingComponent), builder.ToString());
             }
-            PropertyDescriptor property = TypeDescriptor.GetProperties(bindingComponent)[propertyName];
+            PropertyDescriptor property = bindingComponent == null ? null : TypeDescriptor.GetProperties(bindingComponent)[propertyName];
             if (property == null)
             {
                 return null;
@@ -940,7 +940,7 @@ namespace Valvavel.Core.Presentation.UniversalDataBinding
             }
             else
             {
-                PropertyDescriptor property = TypeDescriptor.GetProperties(bindingComponent)[propertyName];
+                PropertyDescriptor property = bindingComponent == null ? null : TypeDescriptor.GetProperties(bindingComponent)[propertyName];
                 if (property != null)
                 {
                     try
