@@ -100,5 +100,25 @@ namespace Diagnostics.Tests
                 System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void RemoteTestParametersSentInOneCultureAreReadInAnother()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var stream = new MemoryStream();
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                formatter.Serialize(stream, new RemoteTestParameters { { "d", 0.1 + 0.2 }, { "m", 1.5m }, { "t", new DateTime(2024, 2, 3, 4, 5, 6) } });
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                stream.Position = 0;
+                Assert.Equal(new object[] { 0.1 + 0.2, 1.5m, new DateTime(2024, 2, 3, 4, 5, 6) }, ((RemoteTestParameters) formatter.Deserialize(stream)).Values);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }

@@ -111,7 +111,7 @@ namespace VALVAVEL.Core.Diagnostics.RemoteTestingV4
 
         /// <summary>
         /// Reads the Count and Key/Type/Value entries written by GetObjectData. Values travel as
-        /// text and are converted back by type name.
+        /// text in the invariant culture and are converted back by type name.
         /// </summary>
         protected RemoteTestDictionary(SerializationInfo info, StreamingContext ctxt)
         {
@@ -130,20 +130,20 @@ namespace VALVAVEL.Core.Diagnostics.RemoteTestingV4
                     case "System.Int64":
                     case "System.Int32":
                     case "System.Int16":
-                        newValue = Convert.ToInt32(value);
+                        newValue = Convert.ToInt32(value, CultureInfo.InvariantCulture);
                         break;
                     case "System.Double":
                     case "System.Single":
-                        newValue = Convert.ToDouble(value);
+                        newValue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                         break;
                     case "System.Decimal":
-                        newValue = Convert.ToDecimal(value);
+                        newValue = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                         break;
                     case "System.Boolean":
                         newValue = Convert.ToBoolean(value);
                         break;
                     case "System.DateTime":
-                        newValue = Convert.ToDateTime(value);
+                        newValue = Convert.ToDateTime(value, CultureInfo.InvariantCulture);
                         break;
                     default:
                         newValue = value;
@@ -167,7 +167,8 @@ namespace VALVAVEL.Core.Diagnostics.RemoteTestingV4
             {
                 info.AddValue("Key" + i, key);
                 info.AddValue("Type" + i, this[key].GetType().ToString());
-                info.AddValue("Value" + i, this[key].ToString());
+                // Doubles are written in round-trip form, so no digits are lost.
+                info.AddValue("Value" + i, this[key] is double ? ((double) this[key]).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(this[key], CultureInfo.InvariantCulture));
                 i++;
             }
         }
