@@ -52,51 +52,47 @@ namespace VectorGraphics.Tests
             Assert.False(new BitmapComparator().Compare(start, middle));
         }
 
-        private static RenderingNode Load(GdiRenderer renderer, string body)
+        /// <summary>Loads the body into a 200 x 100 document, runs its animations to the given time and renders it.</summary>
+        private static Bitmap RenderAt(string body, double seconds)
         {
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vganim-" + System.Guid.NewGuid().ToString("N") + ".svg");
             System.IO.File.WriteAllText(path, "<svg xmlns='http://www.w3.org/2000/svg' width='200' height='100'>" + body + "</svg>");
             SvgDocument doc = new SvgDocument(null);
             doc.Load(path);
-            return renderer.BuildTreeFromDOM(doc);
+            GdiRenderer renderer = new GdiRenderer();
+            RenderingNode root = renderer.BuildTreeFromDOM(doc);
+            renderer.AnimationServer.ProcessAnimationAt(seconds);
+            renderer.Render(root);
+            return renderer.RasterImage;
         }
 
         /// <summary>animateMotion with only "to" starts from where the target is.</summary>
         [Fact]
         public void MotionWithoutFromStartsAtTheTarget()
         {
-            GdiRenderer renderer = new GdiRenderer();
-            RenderingNode root = Load(renderer, "<rect width='20' height='20' fill='#ff0000'>" +
-                "<animateMotion to='100,50' dur='10s' fill='freeze'/></rect>");
-            renderer.AnimationServer.ProcessAnimationAt(5);
-            renderer.Render(root);
-            Assert.Equal("none", Describe(renderer.RasterImage.GetPixel(10, 10)));
-            Assert.Equal("#ff0000", Describe(renderer.RasterImage.GetPixel(60, 35)));
+            Bitmap image = RenderAt("<rect width='20' height='20' fill='#ff0000'>" +
+                "<animateMotion to='100,50' dur='10s' fill='freeze'/></rect>", 5);
+            Assert.Equal("none", Describe(image.GetPixel(10, 10)));
+            Assert.Equal("#ff0000", Describe(image.GetPixel(60, 35)));
         }
 
         /// <summary>skewX by 45 degrees moves each row right by its height.</summary>
         [Fact]
         public void AnimatedSkewTurnsTheAngleIntoAShear()
         {
-            GdiRenderer renderer = new GdiRenderer();
-            RenderingNode root = Load(renderer, "<rect width='20' height='40' fill='#ff0000'>" +
-                "<animateTransform attributeName='transform' type='skewX' from='45' to='45' dur='10s' fill='freeze'/></rect>");
-            renderer.AnimationServer.ProcessAnimationAt(5);
-            renderer.Render(root);
-            Assert.Equal("#ff0000", Describe(renderer.RasterImage.GetPixel(40, 30)));
-            Assert.Equal("none", Describe(renderer.RasterImage.GetPixel(10, 30)));
+            Bitmap image = RenderAt("<rect width='20' height='40' fill='#ff0000'>" +
+                "<animateTransform attributeName='transform' type='skewX' from='45' to='45' dur='10s' fill='freeze'/></rect>", 5);
+            Assert.Equal("#ff0000", Describe(image.GetPixel(40, 30)));
+            Assert.Equal("none", Describe(image.GetPixel(10, 30)));
         }
 
         /// <summary>Before its begin, animateTransform leaves the target's own transform in place.</summary>
         [Fact]
         public void TransformStaysBeforeTheAnimationBegins()
         {
-            GdiRenderer renderer = new GdiRenderer();
-            RenderingNode root = Load(renderer, "<rect transform='translate(50,0)' width='20' height='20' fill='#ff0000'>" +
-                "<animateTransform attributeName='transform' type='translate' from='0,50' to='0,50' begin='5s' dur='10s'/></rect>");
-            renderer.AnimationServer.ProcessAnimationAt(0);
-            renderer.Render(root);
-            Assert.Equal("#ff0000", Describe(renderer.RasterImage.GetPixel(60, 10)));
+            Bitmap image = RenderAt("<rect transform='translate(50,0)' width='20' height='20' fill='#ff0000'>" +
+                "<animateTransform attributeName='transform' type='translate' from='0,50' to='0,50' begin='5s' dur='10s'/></rect>", 0);
+            Assert.Equal("#ff0000", Describe(image.GetPixel(60, 10)));
         }
 
         /// <summary>A cleared server has nothing left to run and keeps working.</summary>
